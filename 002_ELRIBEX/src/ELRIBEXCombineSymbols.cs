@@ -1,0 +1,69 @@
+using System;
+using System.Xml;
+using System.Collections;
+
+namespace ELRIBEX
+{
+	/// <summary>
+    /// Counts identical symbols, keyed by their combined field values.
+	/// </summary>
+	public class ELRIBEXCombineSymbols
+	{
+        /// <summary>
+        /// Keys are the concatenated field strings and values are boxed int counts. The table is
+        /// reused across calls on the same instance, so a second call adds to the earlier counts.
+        /// </summary>
+        private Hashtable m_symbolTable;
+        private XmlDocument m_doc;
+
+		public ELRIBEXCombineSymbols()
+		{
+            m_symbolTable = new Hashtable();
+            m_doc = new XmlDocument();
+		}
+
+        /// <summary>
+        /// Two symbols count as identical only when their child elements have the same names,
+        /// values and order. ID is left out so that otherwise identical copies merge.
+        /// </summary>
+        public Hashtable CombineSymbols(string xml)
+        {
+            m_doc.LoadXml(xml);
+            string outString;
+            XmlNodeList symbolList = m_doc.GetElementsByTagName("Symbol");
+
+            foreach (XmlNode symbol in symbolList)
+            {
+                XmlNodeList fields = symbol.ChildNodes;
+                outString = "";
+                foreach (XmlNode field in fields)
+                {
+                    // The separator is added before the name check, so a skipped ID or text node
+                    // after the first field still adds a '~' and an empty field. For example ID,
+                    // STYLE gives "STYLE:A"; but STYLE, ID, SQ gives "STYLE:A~~SQ:B".
+                    if (outString != "")
+                    {
+                        outString += "~";
+                    }
+                    if (!field.Name.Equals("#text") && !field.Name.Equals("ID"))
+                    {
+                        outString += field.Name + ":" + field.InnerText;
+                    }
+                }
+                if (m_symbolTable.ContainsKey(outString))
+                {
+                    int value = (int)m_symbolTable[outString];
+                    value++;
+                    m_symbolTable[outString] = value;
+                }
+                else
+                {
+                    // A symbol with no child elements produces the empty key and is still counted.
+                    m_symbolTable.Add(outString, 1);
+                }
+            }
+
+            return m_symbolTable;
+        }
+	}
+}
