@@ -132,11 +132,11 @@ namespace ELRIBEX
 
 			try
 			{
-				fileName = m_config.HierarchyDirectory.ToUpper();
+				fileName = m_config.HierarchyDirectory;
                 catCode = m_config.LastCatalogCode;
 				catCode += ".xml";
-				// Example: directory "C:\DATA\HIER" and catalog code "AB" give
-				// "C:\DATA\HIER\AB.xml".
+				// Example: directory "C:\Data\Hierarchy" and catalog code "AB" give
+				// "C:\Data\Hierarchy\AB.xml"; the directory keeps its case.
 				fileNamePath = fileName + "\\" + catCode;
 				if (File.Exists(fileNamePath) == false)
 				{
