@@ -58,7 +58,8 @@ namespace ELRIBEX
 
 		/// <summary>
 		/// Constructor. Loads the catalog and symbol tables when asked and none are loaded yet,
-		/// fills the catalog combo and restores the window's place, size and tab.
+		/// fills the catalog combo and restores the last tab (the window's place and size are
+		/// restored on Load).
 		/// </summary>
 		public mainForm(bool loadData, ref ELRIBEXConfig config)
 		{
@@ -93,10 +94,6 @@ namespace ELRIBEX
 			// 3D symbols can only be chosen when they are installed.
 			rb3D.Enabled = m_config.ThreeDSymbolsInstalled;
 
-			// The stored size is kept unless it is smaller than the window's own layout (the
-			// defaults, 400 x 200, are).
-			this.Location = new Point(m_config.MainFrameLeft, m_config.MainFrameTop);
-			this.Size = new Size(Math.Max(m_config.MainFrameWidth, this.Width), Math.Max(m_config.MainFrameHeight, this.Height));
 			if (m_config.LastTab >= 0 && m_config.LastTab < tabControl1.TabCount)
 			{
 				tabControl1.SelectedIndex = m_config.LastTab;
@@ -677,6 +674,11 @@ namespace ELRIBEX
 			tip.SetToolTip(this.rb3D,			"Insert the 3D symbol");
 			tip.SetToolTip(this.insertBtn,		"Press to insert the selected symbol");
 			tip.SetToolTip(this.cancelBtn,		"Press to close window without inserting");
+
+			// Restored here, once the form is scaled to its font. The stored size is kept unless
+			// it is smaller than the window's own layout (the defaults, 400 x 200, are).
+			this.Location = new Point(m_config.MainFrameLeft, m_config.MainFrameTop);
+			this.Size = new Size(Math.Max(m_config.MainFrameWidth, this.Width), Math.Max(m_config.MainFrameHeight, this.Height));
 
 			styleHeader.Width			= m_config.StyleCol1Width;
 			descriptionHeader.Width		= m_config.StyleCol2Width;

@@ -15,7 +15,7 @@ namespace FslTests
 
         public static string Install()
         {
-            string prefix = Path.Combine(Path.GetTempPath(), "fsl-sample-" + Guid.NewGuid().ToString("N"));
+            string prefix = Path.Combine(Path.GetTempPath(), "fsl-sample-" + DateTime.Now.Ticks);
             Run("bash", "\"" + Path.Combine(Dir, "install.sh") + "\" \"" + prefix + "\"", prefix + "/unused-registry");
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Fenvalor", false);
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Fenvalor", false);
