@@ -29,9 +29,8 @@ namespace ELRIBEX
             m_fileName = m_saveFileDialog.FileName;
             if (!m_fileName.Equals(""))
             {
-                // The text after the last backslash; with no backslash, LastIndexOf is -1, so the
-                // whole name is used.
-                m_fileNameShort = m_fileName.Substring(Math.Max(m_fileName.LastIndexOf(@"\") + 1, 0));
+                // The text after the last separator (the dialog gives '/' paths under Mono).
+                m_fileNameShort = Path.GetFileName(m_fileName);
             }
 		}
 		

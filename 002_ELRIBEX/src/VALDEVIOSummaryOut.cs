@@ -83,10 +83,12 @@ namespace ELRIBEX
                                                          DateTime.Now.ToLongTimeString().Replace(":",
                                                                                                  "").Replace(" ", ""));
                 // The workbook is launched only when an Excel path is configured; an empty path
-                // leaves the saved file unopened.
+                // leaves the saved file unopened. The program is given the full path, so the
+                // joined backslashes become this system's separators (Mono maps them only for its
+                // own file access, not in a program's arguments).
                 if (WriteExcelFile())
                     if (!m_config.ExcelPath.Equals(""))
-                        Process.Start(m_config.ExcelPath, "\"" + m_fileName + "\"");
+                        Process.Start(m_config.ExcelPath, "\"" + Path.GetFullPath(m_fileName) + "\"");
             }
             else
             {

@@ -100,6 +100,26 @@ namespace FslTests
             return this;
         }
 
+        /// <summary>
+        /// Answers Mono's save file dialog: types the file name and presses Save, or with null
+        /// presses Cancel.
+        /// </summary>
+        public Ui SaveAs(string file)
+        {
+            lock (m_steps)
+                m_steps.Enqueue(new Step
+                {
+                    Fits = f => f.GetType().FullName == "System.Windows.Forms.CommonDialog+DialogForm",
+                    Act = f =>
+                    {
+                        if (file != null)
+                            All(f).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                        Click(f, file == null ? "Cancel" : "Save");
+                    }
+                });
+            return this;
+        }
+
         public int Pending
         {
             get { lock (m_steps) return m_steps.Count; }
