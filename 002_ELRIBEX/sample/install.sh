@@ -8,7 +8,7 @@ here=$(cd "$(dirname "$0")" && pwd)
 mkdir -p "$prefix/data/symbols" "$prefix/data/Utils" "$prefix/data/Output" "$prefix/data/User" \
          "$prefix/public/FenvalorFSL/Working"
 cp -r "$here/data/." "$prefix/data/"
-mkdir -p "$prefix/public/SteelcaseFSL/Acad/R18_1" && cp "$here/elribex.cuix" "$prefix/public/SteelcaseFSL/Acad/R18_1/"
+mkdir -p "$prefix/public/FenvalorFSL/Acad/R18_1" && cp "$here/elribex.cuix" "$prefix/public/FenvalorFSL/Acad/R18_1/"
 # Each symbol zip named in Symbols2.4.xml holds <SYMBOLNAME>.dwg of its view.
 python3 - "$here" "$prefix/data" <<'PY'
 import sys, zipfile, xml.etree.ElementTree as ET

@@ -16,6 +16,7 @@ using Autodesk.AutoCAD.Geometry;
 
 
 using ELRIBEX;
+using PELNEREN;
 # if R17
 	using acCui;
 #endif

@@ -103,7 +103,7 @@ namespace WELRADEX
         {
             // The path is keyed on the AutoCAD major and minor version, so each release looks in
             // its own folder, for example R18_1.
-            string cuiPath = CommonAppDataDir + string.Format(@"\SteelcaseFSL\Acad\R{0}_{1}\elribex.cuix", acadApp.Version.Major, acadApp.Version.Minor);
+            string cuiPath = CommonAppDataDir + string.Format(@"\FenvalorFSL\Acad\R{0}_{1}\elribex.cuix", acadApp.Version.Major, acadApp.Version.Minor);
             // FILEDIA 0 makes _cuiload read the file name from the command line instead of opening
             // a dialog; it is set back to 1 further down, not to the value it had before.
             acadApp.SetSystemVariable("FILEDIA", 0);

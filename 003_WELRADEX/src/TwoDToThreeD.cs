@@ -8,7 +8,6 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using System.Xml;
 using System.ComponentModel;
-using WELRADEX.ThreeDImportExport;
 
 namespace WELRADEX
 {

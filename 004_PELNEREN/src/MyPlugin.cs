@@ -3,6 +3,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 using DW = Autodesk.AutoCAD.DatabaseServices;
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("WELRADEX")]
 namespace PELNEREN
 {
     /// <summary>

@@ -12,13 +12,11 @@ using System.Xml;
 using System.Collections.Specialized;
 using Microsoft.Win32;
 using System.Windows.Forms;
-using CommonApplicationDataDir;
 
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using AcAp = Autodesk.AutoCAD.Interop;
 using COMAP =Autodesk.AutoCAD.Interop.Common;
 using AcCui = Autodesk.AutoCAD.Interop.Common;
-using Tools;
 using AcColor = Autodesk.AutoCAD.Colors;
 
 using ELRIBEX;
@@ -114,7 +112,7 @@ namespace PELNEREN
             
             // The path depends on the host's major and minor version, for example R19_1 for
             // version 19.1. Each release therefore loads its own elribex.cuix.
-            string myPath = CommonAppDataDir + string.Format(@"\SteelcaseFSL\Acad\R{0}_{1}\elribex.cuix", Application.Version.Major, Application.Version.Minor);
+            string myPath = CommonAppDataDir + string.Format(@"\FenvalorFSL\Acad\R{0}_{1}\elribex.cuix", Application.Version.Major, Application.Version.Minor);
 
             // FILEDIA 0 makes _cuiload read the path from the command line instead of opening a
             // file dialog. It is set back to 1 below whatever its value was before.
