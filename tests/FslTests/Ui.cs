@@ -163,7 +163,18 @@ namespace FslTests
                         if (IsMessageBox(f))
                             lock (Messages)
                                 Messages.Add(TextOf(f));
-                        f.BeginInvoke((Action)(() => step.Act(f)));
+                        f.BeginInvoke((Action)(() =>
+                        {
+                            try
+                            {
+                                step.Act(f);
+                            }
+                            catch (Exception e)
+                            {
+                                lock (Unexpected)
+                                    Unexpected.Add("step failed on " + f.GetType().Name + ": " + e);
+                            }
+                        }));
                         lastProgress = DateTime.Now;
                         Thread.Sleep(400);
                     }
