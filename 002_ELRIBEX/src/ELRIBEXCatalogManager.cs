@@ -27,13 +27,10 @@ namespace ELRIBEX
 				label1.Text = "Select the catalogs to download to complete the setup:";
 			}
 
-			string installed = " " + m_config.InstalledCatalogs + " ";
 			foreach (DataRow row in m_config.dtCatalogs.Rows)
 			{
 				string code = row["CatalogCode"].ToString();
-				bool check = m_config.InstalledCatalogs.Trim() == "*"
-					|| installed.IndexOf(" " + code + " ") >= 0
-					|| (!catalogCode.Equals("") && catalogCode.Equals(code));
+				bool check = m_config.IsCatalogInstalled(code) || (!catalogCode.Equals("") && catalogCode.Equals(code));
 				lstCatalogs.Items.Add(code + " - " + row["CatalogName"].ToString(), check);
 			}
 

@@ -865,6 +865,14 @@ namespace ELRIBEX
             get { return m_InstalledCats; }
             set { m_InstalledCats = value; }
         }
+        /// <summary>
+        /// True when InstalledCatalogs is "*" (all) or lists the code among its space-separated
+        /// codes.
+        /// </summary>
+        public bool IsCatalogInstalled(string catalogCode)
+        {
+            return m_InstalledCats.Trim().Equals("*") || (" " + m_InstalledCats + " ").IndexOf(" " + catalogCode + " ") >= 0;
+        }
         public string CADPlatform
         {
             get { return m_cadPlatform; }

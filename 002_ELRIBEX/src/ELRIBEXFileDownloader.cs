@@ -72,11 +72,7 @@ namespace ELRIBEX
 
 		private void ELRIBEXFileDownloader_Shown(object sender, System.EventArgs e)
 		{
-			WebClient webClient = new WebClient();
-			if (!m_config.ProxyServer.Equals(""))
-			{
-				webClient.Proxy = new WebProxy(m_config.ProxyServer, Convert.ToInt16(m_config.ProxyPort));
-			}
+			WebClient webClient = VALDEVIOWebCheck.NewWebClient(m_config);
 
 			progressBar.Maximum = m_urls.Count;
 			for (int index = 0; index < m_urls.Count; index++)

@@ -20,12 +20,7 @@ namespace ELRIBEX
 			m_config = config;
 			try
 			{
-				WebClient webClient = new WebClient();
-				if (!m_config.ProxyServer.Equals(""))
-				{
-					webClient.Proxy = new WebProxy(m_config.ProxyServer, Convert.ToInt16(m_config.ProxyPort));
-				}
-				m_updateText = webClient.DownloadString(m_config.CloudFrontSymbolsUrl + "update.txt");
+				m_updateText = NewWebClient(m_config).DownloadString(m_config.CloudFrontSymbolsUrl + "update.txt");
 				m_webPresent = true;
 			}
 			catch (Exception ex)
@@ -35,6 +30,20 @@ namespace ELRIBEX
 				m_webPresent = false;
 			}
 			m_config.WebPresent = m_webPresent;
+		}
+
+		/// <summary>
+		/// A WebClient that goes through ProxyServer/ProxyPort when a proxy server is set.
+		/// </summary>
+		internal static WebClient NewWebClient(ELRIBEXConfig config)
+		{
+			WebClient webClient = new WebClient();
+			if (!config.ProxyServer.Equals(""))
+			{
+				webClient.Proxy = new WebProxy(config.ProxyServer, Convert.ToInt16(config.ProxyPort));
+				webClient.Credentials = CredentialCache.DefaultCredentials;
+			}
+			return webClient;
 		}
 
 		/// <summary>

@@ -52,13 +52,7 @@ namespace ELRIBEX
 			{
 
                 // Create a WebClient for downloading the catalog and symbol info
-				WebClient webClient = new WebClient();
-
-				if (!m_config.ProxyServer.Equals(""))
-				{
-					webClient.Proxy = new WebProxy(m_config.ProxyServer,Convert.ToInt16(m_config.ProxyPort));
-					webClient.Credentials = CredentialCache.DefaultCredentials;
-				}
+				WebClient webClient = VALDEVIOWebCheck.NewWebClient(m_config);
 
 				//Make sure the mdb is copied and overwritten
 				Msg("Connecting to Fenvalor Furniture Symbol Library download site");

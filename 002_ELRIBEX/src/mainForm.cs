@@ -398,11 +398,10 @@ namespace ELRIBEX
 			catalogCb.Items.Clear();
 			m_catalogCodes.Clear();
 
-			string installed = " " + m_config.InstalledCatalogs + " ";
 			foreach (DataRow row in m_config.dtCatalogs.Select("", "CatalogName"))
 			{
 				string code = row["CatalogCode"].ToString().Trim();
-				if (m_config.InstalledCatalogs.Trim().Equals("*") || installed.IndexOf(" " + code + " ") >= 0)
+				if (m_config.IsCatalogInstalled(code))
 				{
 					m_catalogCodes.Add(code);
 					catalogCb.Items.Add(row["CatalogName"].ToString().Trim());
@@ -509,13 +508,7 @@ namespace ELRIBEX
 			{
 				if (source.IndexOf("://") > 0)
 				{
-					WebClient webClient = new WebClient();
-					if (!m_config.ProxyServer.Equals(""))
-					{
-						webClient.Proxy = new WebProxy(m_config.ProxyServer, Convert.ToInt16(m_config.ProxyPort));
-						webClient.Credentials = CredentialCache.DefaultCredentials;
-					}
-					webClient.DownloadFile(source, destination);
+					VALDEVIOWebCheck.NewWebClient(m_config).DownloadFile(source, destination);
 				}
 				else
 				{
@@ -622,12 +615,7 @@ namespace ELRIBEX
 
 			try
 			{
-				m_previewClient = new WebClient();
-				if (!m_config.ProxyServer.Equals(""))
-				{
-					m_previewClient.Proxy = new WebProxy(m_config.ProxyServer, Convert.ToInt16(m_config.ProxyPort));
-					m_previewClient.Credentials = CredentialCache.DefaultCredentials;
-				}
+				m_previewClient = VALDEVIOWebCheck.NewWebClient(m_config);
 				m_previewClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(previewClient_DownloadDataCompleted);
 				m_previewClient.DownloadDataAsync(new Uri(m_config.CloudFrontLineArtUrl + "/" + sds.SymbolName + ".gif"));
 			}
