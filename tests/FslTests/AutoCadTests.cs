@@ -254,9 +254,7 @@ namespace FslTests
         public void HelpSupportAndAboutShowTheLinks(string plugin)
         {
             string prefix = Start(plugin);
-            File.WriteAllText(prefix + "/browser", "#!/bin/sh\necho \"$@\" > " + prefix + "/opened.txt\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + prefix + "/browser").WaitForExit();
-            Environment.SetEnvironmentVariable("BROWSER", prefix + "/browser");
+            string opened = Sample.Browser(prefix);
             string support = null, about = null;
             using (Ui ui = new Ui())
             {
@@ -265,9 +263,7 @@ namespace FslTests
                 Run("RALMEFEN_FSLHELP\nRALMEFEN_FSLSUPPORT\nRALMEFEN_FSLABOUT\n");
                 Assert.Empty(ui.Unexpected);
             }
-            for (int i = 0; i < 50 && !File.Exists(prefix + "/opened.txt"); i++)
-                System.Threading.Thread.Sleep(100);
-            Assert.Equal("http://www.fenvalor.example/help/", File.ReadAllText(prefix + "/opened.txt").Trim());
+            Assert.Equal("http://www.fenvalor.example/help/", Sample.Opened(opened));
             Assert.Contains("555-555-0100", support);
             Assert.Contains("Version 2.51", about);
         }

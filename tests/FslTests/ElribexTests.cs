@@ -176,10 +176,7 @@ namespace FslTests
         {
             string prefix = Sample.Install();
             string working = prefix + "/public/FenvalorFSL/Working/";
-            string opened = prefix + "/opened.txt";
-            File.WriteAllText(prefix + "/browser", "#!/bin/sh\necho \"$@\" > " + opened + "\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + prefix + "/browser").WaitForExit();
-            Environment.SetEnvironmentVariable("BROWSER", prefix + "/browser");
+            string opened = Sample.Browser(prefix);
             ELRIBEXInterface fsl = new ELRIBEXInterface();
             string about = null, support = null;
             using (Ui ui = new Ui())
@@ -205,7 +202,7 @@ namespace FslTests
             Assert.Contains("http://www.fenvalor.example/", about);
             Assert.Contains("555-555-0100", support);
             Assert.Contains("http://www.fenvalor.example/help/", support);
-            Assert.Equal("http://www.fenvalor.example/help/", File.ReadAllText(opened).Trim());
+            Assert.Equal("http://www.fenvalor.example/help/", Sample.Opened(opened));
             Assert.Empty(Directory.GetFiles(working));
         }
 

@@ -37,6 +37,24 @@ namespace FslTests
                 key.SetValue(name, value);
         }
 
+        /// <summary>Makes BROWSER a script that writes what it is given to the returned file.</summary>
+        public static string Browser(string prefix)
+        {
+            string opened = prefix + "/opened.txt";
+            File.WriteAllText(prefix + "/browser", "#!/bin/sh\necho \"$@\" > " + opened + "\n");
+            Process.Start("chmod", "+x " + prefix + "/browser").WaitForExit();
+            Environment.SetEnvironmentVariable("BROWSER", prefix + "/browser");
+            return opened;
+        }
+
+        /// <summary>What the browser was given, once it has run (waiting up to 5 s).</summary>
+        public static string Opened(string opened)
+        {
+            for (int i = 0; i < 50 && !File.Exists(opened); i++)
+                System.Threading.Thread.Sleep(100);
+            return File.ReadAllText(opened).Trim();
+        }
+
         static void Run(string file, string args, string registry)
         {
             ProcessStartInfo start = new ProcessStartInfo(file, args) { UseShellExecute = false };
