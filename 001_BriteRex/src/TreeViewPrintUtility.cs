@@ -281,16 +281,16 @@ namespace BriteRex
                 //Can we print more to the right?
                 if (orgRect.Right < m_controlImage.Width - this.m_scrollBarWidth)
                 {
-                    // The next piece starts one pixel past this piece's right edge. For example, X
-                    // 0 with width 650 gives 651.
-                    this.m_lastPrintPosition.X += orgRect.Width + 1;
+                    // The next piece starts at this piece's right edge. For example, X 0 with
+                    // width 650 gives 650.
+                    this.m_lastPrintPosition.X += orgRect.Width;
                 }
                 else
                 {
                     //Reset the X position
                     this.m_lastPrintPosition.X = 0;
                     //Move down
-                    this.m_lastPrintPosition.Y += orgRect.Height + 1;
+                    this.m_lastPrintPosition.Y += orgRect.Height;
                     //Change to Vertical Direction
                     this.m_currentDir = PrintDirection.Vertical;
                 }
@@ -303,11 +303,11 @@ namespace BriteRex
                 {
                     //Change to Horizontal Direction
                     this.m_currentDir = PrintDirection.Horizontal;
-                    this.m_lastPrintPosition.X += orgRect.Width + 1;
+                    this.m_lastPrintPosition.X += orgRect.Width;
                 }
                 else
                 {
-                    this.m_lastPrintPosition.Y += orgRect.Height + 1;
+                    this.m_lastPrintPosition.Y += orgRect.Height;
                 }
             }
 

@@ -775,7 +775,7 @@ namespace ELRIBEX
 			tip.SetToolTip(this.outputEd,				"Directory where output files will be placed");
 			tip.SetToolTip(this.outputBtn,				"Press to browse for output directory");
 			tip.SetToolTip(this.enablePreviewCk,		"Check to enable symbol previewing. Uncheck to improve performance");
-			tip.SetToolTip(this.autoReloadCk,			"Check to enable symbol previewing. Uncheck to improve performance");
+			tip.SetToolTip(this.autoReloadCk,			"Check to open the symbol window again after a symbol is placed");
 			tip.SetToolTip(this.btnProxy,				"Check to set proxy server settings");
 
 			// Load runs after the constructor, so a "CD" install turns the catalog manager off

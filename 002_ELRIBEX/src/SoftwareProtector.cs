@@ -392,9 +392,9 @@ namespace ELRIBEX
                 return -1;
 
             ELRIBEXZip zip = new ELRIBEXZip( m_config );
-            // Reports success as 1 and every failure as -1, matching the early return when the
-            // form is not initialized.
-            if ( zip.GetSymbol( zipfile, symbol, pathOut, symbolOut ) )
+            // Reports success (the symbol file was written) as 1 and every failure as -1, matching
+            // the early return when the form is not initialized.
+            if ( zip.GetSymbol( zipfile, symbol, pathOut, symbolOut ) && File.Exists( pathOut + "\\" + symbolOut ) )
                 return 1;
             else
                 return -1;
@@ -586,22 +586,29 @@ namespace ELRIBEX
                         }
                         File.Move( s, DataDir + "Hierarchy\\" + Path.GetFileName( s ) );
                     }
-                    // Recursive delete. Subfolders were never moved, since GetFiles lists only
-                    // top-level files, so anything nested under the old folder is lost.
+                    foreach ( String d in Directory.GetDirectories( PreviousInstallDataDir + "Hierarchy" ) )
+                    {
+                        Directory.Move( d, DataDir + "Hierarchy\\" + Path.GetFileName( d ) );
+                    }
+                    // Everything in it has been moved, subfolders too, so nothing is lost.
                     Directory.Delete( PreviousInstallDataDir + "Hierarchy", true );
                 }
-                if ( Directory.Exists( PreviousInstallDataDir + "output" ) )
+                if ( Directory.Exists( PreviousInstallDataDir + "Output" ) )
                 {
-                    String[] output = Directory.GetFiles( PreviousInstallDataDir + "output", "*.*" );
+                    String[] output = Directory.GetFiles( PreviousInstallDataDir + "Output", "*.*" );
                     foreach ( String s in output )
                     {
-                        if ( File.Exists( DataDir + "output\\" + Path.GetFileName( s ) ) )
+                        if ( File.Exists( DataDir + "Output\\" + Path.GetFileName( s ) ) )
                         {
-                            File.Delete( DataDir + "output\\" + Path.GetFileName( s ) );
+                            File.Delete( DataDir + "Output\\" + Path.GetFileName( s ) );
                         }
-                        File.Move( s, DataDir + "output\\" + Path.GetFileName( s ) );
+                        File.Move( s, DataDir + "Output\\" + Path.GetFileName( s ) );
                     }
-                    Directory.Delete( PreviousInstallDataDir + "output", true );
+                    foreach ( String d in Directory.GetDirectories( PreviousInstallDataDir + "Output" ) )
+                    {
+                        Directory.Move( d, DataDir + "Output\\" + Path.GetFileName( d ) );
+                    }
+                    Directory.Delete( PreviousInstallDataDir + "Output", true );
                 }
                 if ( Directory.Exists( PreviousInstallDataDir + "symbols" ) )
                 {
@@ -614,20 +621,28 @@ namespace ELRIBEX
                         }
                         File.Move( s, DataDir + "symbols\\" + Path.GetFileName( s ) );
                     }
+                    foreach ( String d in Directory.GetDirectories( PreviousInstallDataDir + "symbols" ) )
+                    {
+                        Directory.Move( d, DataDir + "symbols\\" + Path.GetFileName( d ) );
+                    }
                     Directory.Delete( PreviousInstallDataDir + "symbols", true );
                 }
-                if ( Directory.Exists( PreviousInstallDataDir + "user" ) )
+                if ( Directory.Exists( PreviousInstallDataDir + "User" ) )
                 {
-                    String[] user = Directory.GetFiles( PreviousInstallDataDir + "user", "*.*" );
+                    String[] user = Directory.GetFiles( PreviousInstallDataDir + "User", "*.*" );
                     foreach ( String s in user )
                     {
-                        if ( File.Exists( DataDir + "user\\" + Path.GetFileName( s ) ) )
+                        if ( File.Exists( DataDir + "User\\" + Path.GetFileName( s ) ) )
                         {
-                            File.Delete( DataDir + "user\\" + Path.GetFileName( s ) );
+                            File.Delete( DataDir + "User\\" + Path.GetFileName( s ) );
                         }
-                        File.Move( s, DataDir + "user\\" + Path.GetFileName( s ) );
+                        File.Move( s, DataDir + "User\\" + Path.GetFileName( s ) );
                     }
-                    Directory.Delete( PreviousInstallDataDir + "user", true );
+                    foreach ( String d in Directory.GetDirectories( PreviousInstallDataDir + "User" ) )
+                    {
+                        Directory.Move( d, DataDir + "User\\" + Path.GetFileName( d ) );
+                    }
+                    Directory.Delete( PreviousInstallDataDir + "User", true );
                 }
 
             }
@@ -645,9 +660,7 @@ namespace ELRIBEX
         /// </summary>
         public void CheckForUpdates()
         {
-            // Runs at most once per instance, and only when CheckForUpdates is on. When a new
-            // version is announced the return below leaves the flag unset, so the message comes
-            // back on every later call in the session.
+            // Runs at most once per instance, and only when CheckForUpdates is on.
             if ( m_alreadyCheckedForUpdates == true ) return;
 
             if ( m_config.CheckForUpdates )
@@ -679,6 +692,7 @@ namespace ELRIBEX
                         MessageBox.Show( msg,
                             "New version available!", MessageBoxButtons.OK );
 
+                        m_alreadyCheckedForUpdates = true;
                         return;
                     }
                     else
@@ -698,8 +712,7 @@ namespace ELRIBEX
                     }
                 }
 
-                // Set only on the path that did not find a new version. With CheckForUpdates off,
-                // the flag stays false, but the check is skipped anyway.
+                // With CheckForUpdates off, the flag stays false, but the check is skipped anyway.
                 m_alreadyCheckedForUpdates = true;
             }
         }

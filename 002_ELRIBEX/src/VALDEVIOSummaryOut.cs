@@ -165,8 +165,6 @@ namespace ELRIBEX
 
                 sw.WriteLine("</TR>");
 
-                // Declared outside the loop, so a record without a STYLE field keeps the previous
-                // record's style number when its qualifier description is looked up.
                 string styleNumber = "";
                 int totalFields;
                 int fieldIndex;
@@ -193,6 +191,9 @@ namespace ELRIBEX
                     // "STYLE:A100~SQ:B~DESC1:Chair" splits into three fields.
                     fieldAry = record.Split(splitter);
                     totalFields = fieldAry.Length;
+                    // This record's own style number, for its SQ description lookup further down.
+                    string styleField = Array.Find(fieldAry, f => f.IndexOf("STYLE") == 0);
+                    styleNumber = (styleField == null) ? "" : styleField.Substring(styleField.IndexOf(":") + 1);
                     if (m_config.ReportStyle)
                     {
                         strData = "";
@@ -206,10 +207,6 @@ namespace ELRIBEX
                                 // Everything after the first ':' is the value, so a value that
                                 // itself contains ':' stays whole.
                                 strData = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
-                                // Remembered for the SQ description lookup further down, which
-                                // needs a style number to go with the qualifier. This only happens
-                                // when the Style column is enabled.
-                                styleNumber = strData;
                                 break;
                             }
                         }
@@ -270,8 +267,7 @@ namespace ELRIBEX
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             // Looks up the description in the database for every record, using the
-                            // style number captured above. If the Style column is off, that number
-                            // is still empty or left over from earlier.
+                            // record's own style number.
                             if (fieldAry[fieldIndex].IndexOf("SQ") == 0)
                             {
                                 strData = GetQualifierDescription(fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1), styleNumber);
@@ -429,6 +425,10 @@ namespace ELRIBEX
                 {
                     columnCount++;
                 }
+                if (m_config.ReportStyleQualifierDescription)
+                {
+                    columnCount++;
+                }
                 if (m_config.ReportSymbolName)
                 {
                     columnCount++;
@@ -514,6 +514,9 @@ namespace ELRIBEX
                     string[] fieldAry = null;
                     fieldAry = record.Split(splitter);
                     totalFields = fieldAry.Length;
+                    // This record's own style number, for its SQ description lookup further down.
+                    string styleField = Array.Find(fieldAry, f => f.IndexOf("STYLE") == 0);
+                    styleNumber = (styleField == null) ? "" : styleField.Substring(styleField.IndexOf(":") + 1);
                     if (m_config.ReportStyle)
                     {
                         descriptionNumber = "";
@@ -522,10 +525,6 @@ namespace ELRIBEX
                             if (fieldAry[fieldIndex].IndexOf("STYLE") == 0)
                             {
                                 descriptionNumber = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
-                                // Carried into the SQ description lookup; it is stale when this
-                                // record has no STYLE field, or empty when the Style column is
-                                // disabled.
-                                styleNumber = descriptionNumber;
                                 break;
                             }
                         }

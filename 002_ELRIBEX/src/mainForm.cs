@@ -527,8 +527,9 @@ namespace ELRIBEX
 		#region Private Methods
 
 		/// <summary>
-		/// Clears and refills the three lists for LastCatalogCode. The lists fill on their own
-		/// threads through Invoke, so the window handle must exist.
+		/// Clears and refills the three lists for LastCatalogCode; with no installed catalog in the
+		/// combo they stay empty. The lists fill on their own threads through Invoke, so the
+		/// window handle must exist.
 		/// </summary>
 		private void loadLists(bool firstTime)
 		{
@@ -536,6 +537,8 @@ namespace ELRIBEX
 			symbolsLv.Items.Clear();
 			hierarchyTv.Nodes.Clear();
 			previewPb.Image = null;
+			if (catalogCb.SelectedIndex < 0)
+				return;
 
 			stylesLv.loadList(ref m_config, firstTime);
 			symbolsLv.loadSymbolList(ref m_config, firstTime);

@@ -222,6 +222,9 @@ namespace FslTests
             // A zip that is gone: the cache names the catalog's 2D zip, turned into its 3D one.
             Assert.Equal("1", Program.Run(fsl, "ExtractSymbolFromZipfile " + prefix + "/data/symbols\\old3d.zip TABLE42.dwg " + outDir + " T3C.dwg"));
             Assert.Equal(File.ReadAllText(outDir + "/T3.dwg"), File.ReadAllText(outDir + "/T3C.dwg"));
+            // In neither the zip nor the cache: nothing written.
+            Assert.Equal("-1", Program.Run(fsl, "ExtractSymbolFromZipfile " + prefix + "/data/symbols\\tsa3d.zip NOSUCH.dwg " + outDir + " N.dwg"));
+            Assert.False(File.Exists(outDir + "/N.dwg"));
         }
 
         [Fact]

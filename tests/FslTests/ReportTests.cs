@@ -32,12 +32,12 @@ namespace FslTests
             new[] { "STOR36_3D", "6A", "STOR36", "PCS-S36", "", "Storage 36", "Storage cabinet 36 wide", "PCS", "", "" },
         };
 
-        static string Symbols(string folder)
+        static string Symbols(string folder, params string[][] more)
         {
             Directory.CreateDirectory(folder);
             XmlDocument doc = new XmlDocument();
             XmlNode root = doc.AppendChild(doc.CreateElement("FSLSymbols"));
-            foreach (string[] s in Placed)
+            foreach (string[] s in Placed.Concat(more))
                 foreach (string id in s[1].Split(' '))
                 {
                     XmlElement symbol = (XmlElement)root.AppendChild(doc.CreateElement("Symbol"));
@@ -118,7 +118,8 @@ namespace FslTests
 
                 ui.On<VALDEVIOSummaryForm>(f =>
                 {
-                    foreach (string name in new[] { "quantityCk", "styleCk", "symbolCk", "sqCk", "sqDescCk" })
+                    // SQ Description without Style Number: each row's description still follows its style.
+                    foreach (string name in new[] { "quantityCk", "symbolCk", "sqCk", "sqDescCk" })
                         Ui.Find<CheckBox>(f, name).Checked = true;
                     Ui.Click(f, "OK");
                 });
@@ -135,14 +136,14 @@ namespace FslTests
 
             string[] expected =
             {
-                "1|PCS-P48|PANEL48||", "1|PCS-S36|STOR36||", "1|TSA-C100|CHAIR100|GY|Gray fabric", "1|TSA-D6030|DESK6030L|LR|Left return",
-                "2|@T42|TABLE42||", "2|TSA-D6030|DESK6030||", "3|TSA-C100|CHAIR100|BK|Black fabric"
+                "1|CHAIR100|GY|Gray fabric", "1|DESK6030L|LR|Left return", "1|PANEL48||", "1|STOR36||",
+                "2|DESK6030||", "2|TABLE42||", "3|CHAIR100|BK|Black fabric"
             };
             string html = output + "stlcfslsummary.html";
             string[] rows = Regex.Matches(File.ReadAllText(html), "<TR>(.*?)</TR>", RegexOptions.Singleline).Cast<Match>()
                 .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<T[HD][^>]*>\\s*(?:<B>)?\\s*(.*?)\\s*(?:&nbsp;|</B>)", RegexOptions.Singleline)
                     .Cast<Match>().Select(c => c.Groups[1].Value))).ToArray();
-            Assert.Equal("Quantity|Style Number|Symbol Name|SQ|SQ Description", rows[0]);
+            Assert.Equal("Quantity|Symbol Name|SQ|SQ Description", rows[0]);
             Assert.Equal(expected, Sorted(rows.Skip(1)));
 
             string book = Directory.GetFiles(output, "stlcfslsummary*.xml").Single();
@@ -151,7 +152,7 @@ namespace FslTests
             XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
             ns.AddNamespace("ss", "urn:schemas-microsoft-com:office:spreadsheet");
             XmlNode[] sheetRows = doc.SelectNodes("/ss:Workbook/ss:Worksheet/ss:Table/ss:Row", ns).Cast<XmlNode>().ToArray();
-            Assert.Equal("Quantity|Style Number|Symbol Name|SQ|SQ Description", Cells(sheetRows[0], "ss:Cell/ss:Data", ns));
+            Assert.Equal("Quantity|Symbol Name|SQ|SQ Description", Cells(sheetRows[0], "ss:Cell/ss:Data", ns));
             Assert.Equal(expected, Sorted(sheetRows.Skip(1).Select(r => Cells(r, "ss:Cell/ss:Data", ns))));
             Assert.Equal(Enumerable.Repeat("Number", 7), sheetRows.Skip(1).Select(r => Cells(r, "ss:Cell[1]/ss:Data/@ss:Type", ns)));
 
@@ -207,7 +208,9 @@ namespace FslTests
         public void EditGroupsSymbolsAndWritesBackOnlyTheAppliedGroups()
         {
             string prefix = Sample.Install();
-            string xml = Symbols(prefix);
+            // Two chairs that differ only in which tag holds "12" stay two rows.
+            string xml = Symbols(prefix, new[] { "CHAIR100_2D", "7A", "CHAIR100", "TSA-C100", "BK", "Task chair", "Task chair", "TSA", "12", "" },
+                new[] { "CHAIR100_2D", "7B", "CHAIR100", "TSA-C100", "BK", "Task chair", "Task chair", "TSA", "", "12" });
             ELRIBEXInterface fsl = new ELRIBEXInterface();
             string[] groups = null, flagged = null, chairStyles = null, applied = null;
             string result;
@@ -232,7 +235,7 @@ namespace FslTests
                       Ui.Click(f, "Apply");
                       applied = new[] { text(table), table.ForeColor.Name };
                       Ui.Click(f, "OK");
-                  }, f => Ui.Find<ListView>(f, "selectedSymbolsListView").Items.Count == 7);
+                  }, f => Ui.Find<ListView>(f, "selectedSymbolsListView").Items.Count == 9);
                 result = Program.Run(fsl, "Edit " + xml);
 
                 ui.Message("non-cross referenced")
@@ -244,7 +247,8 @@ namespace FslTests
 
             Assert.Equal(new[]
             {
-                "1|PCS|PCS-P48|Panel 48 wide|", "1|PCS|PCS-S36|Storage 36|", "1|TSA|TSA-C100|Task chair|GY", "1|TSA|TSA-D6030|Desk 60x30|LR",
+                "1|PCS|PCS-P48|Panel 48 wide|", "1|PCS|PCS-S36|Storage 36|", "1|TSA|TSA-C100|Task chair|BK", "1|TSA|TSA-C100|Task chair|BK",
+                "1|TSA|TSA-C100|Task chair|GY", "1|TSA|TSA-D6030|Desk 60x30|LR",
                 "2|TSA|TSA-D6030|Desk 60x30|", "2||@T42|Round table|", "3|TSA|TSA-C100|Task chair|BK"
             }, groups);
             Assert.Equal(new[] { "2||@T42|Round table|" }, flagged);

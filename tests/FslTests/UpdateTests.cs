@@ -111,6 +111,18 @@ namespace FslTests
                 key.SetValue("CheckForUpdates", 1);
                 key.SetValue("UpdateDaysToWait", 7);
             }
+            // A new version is announced once a session, and nothing is fetched.
+            using (new Cdn("2.60"))
+            using (Ui ui = new Ui())
+            {
+                ui.Message("New version available!");
+                ELRIBEXInterface fsl = new ELRIBEXInterface();
+                Program.Run(fsl, "CheckForUpdates");
+                Program.Run(fsl, "CheckForUpdates");
+                Assert.Empty(ui.Unexpected);
+                Assert.Equal(0, ui.Pending);
+                Assert.False(File.Exists(data + "Catalogs2.4.zip"));
+            }
             using (new Cdn())
             using (Ui ui = new Ui())
             {
@@ -134,8 +146,13 @@ namespace FslTests
         {
             string prefix = Sample.Install();
             string data = prefix + "/data/";
-            Directory.CreateDirectory(prefix + "/old/Hierarchy");
+            Directory.CreateDirectory(prefix + "/old/Hierarchy/sub");
             File.WriteAllText(prefix + "/old/Hierarchy/OLD.xml", "<Catalog />");
+            File.WriteAllText(prefix + "/old/Hierarchy/sub/SUB.xml", "<Catalog />");
+            Directory.CreateDirectory(prefix + "/old/Output");
+            File.WriteAllText(prefix + "/old/Output/report.html", "");
+            Directory.CreateDirectory(prefix + "/old/User");
+            File.WriteAllText(prefix + "/old/User/MINE.dwg", "");
             Sample.SetMachineValue("DataDirPreviousInstall", prefix + "/old/");
             Sample.SetMachineValue("InstallType", "Web");
             Sample.SetMachineValue("Network", "1");
@@ -160,8 +177,9 @@ namespace FslTests
                 Assert.Equal(0, ui.Pending);
                 Assert.Equal("TSA - Answer Furniture System|PCS - Panel and Case System|0", offered);
                 Assert.True(File.Exists(data + "Catalogs2.4.zip") && HasPcs(data));
-                Assert.True(File.Exists(data + "Hierarchy/OLD.xml"));
-                Assert.False(Directory.Exists(prefix + "/old/Hierarchy"));
+                Assert.True(File.Exists(data + "Hierarchy/OLD.xml") && File.Exists(data + "Hierarchy/sub/SUB.xml"));
+                Assert.True(File.Exists(data + "Output/report.html") && File.Exists(data + "User/MINE.dwg"));
+                Assert.Empty(Directory.GetDirectories(prefix + "/old"));
                 ELRIBEXConfig saved = new ELRIBEXInterface().GetConfig();
                 Assert.False(saved.FirstRun);
                 Assert.Equal("PCS", saved.InstalledCatalogs);
@@ -176,6 +194,18 @@ namespace FslTests
                 saved = new ELRIBEXInterface().GetConfig();
                 Assert.False(saved.FirstRun);
                 Assert.Equal("", saved.InstalledCatalogs);
+                // No catalog installed: the insert window lists nothing (the lists would fill in well under 2 s).
+                DateTime opened = DateTime.MaxValue;
+                int listed = -1;
+                ui.On<mainForm>(f => opened = DateTime.Now)
+                  .On<mainForm>(f =>
+                  {
+                      listed = Ui.Find<ComboBox>(f, "catalogCb").Items.Count + Ui.Find<ListView>(f, "stylesLv").Items.Count
+                          + Ui.Find<ListView>(f, "symbolsLv").Items.Count + Ui.Find<TreeView>(f, "hierarchyTv").Nodes.Count;
+                      Ui.Click(f, "Cancel");
+                  }, f => (DateTime.Now - opened).TotalSeconds > 2);
+                Program.Run(new ELRIBEXInterface(), "Insert");
+                Assert.Equal(0, listed);
 
                 // A network client uses the master's data: every catalog, nothing fetched.
                 File.Delete(data + "Utils/FSLUpdate.xml");
