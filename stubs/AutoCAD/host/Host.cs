@@ -29,6 +29,13 @@ namespace StandIn
         {
             Acad.Open(drawing);
             Acad.Commands.Clear();
+            // As NETLOAD does, the plug-in's own dependencies come from its folder.
+            string folder = Path.GetDirectoryName(Path.GetFullPath(plugin));
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+            {
+                string file = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             foreach (Type type in Assembly.LoadFrom(plugin).GetTypes())
             {
                 if (typeof(IExtensionApplication).IsAssignableFrom(type) && !type.IsInterface)
