@@ -826,12 +826,12 @@ namespace WELRADEX
 
             CaddZone.ApplicationServices.CommandLine.Command("_insert", symbol, point, dXScale, dYScale, dRotation);
 
-            // ELEVATION is set to 0 above but is not part of this restore.
             acadApp.SetSystemVariable("ATTREQ", attreqsave);
             acadApp.SetSystemVariable("INSUNITS", insunitssave);
             acadApp.SetSystemVariable("INSUNITSDEFSOURCE", insunitsdefsourcesave);
             acadApp.SetSystemVariable("INSUNITSDEFTARGET", insunitsdeftargetsave);
             acadApp.SetSystemVariable("OSMODE", osmodesave);
+            acadApp.SetSystemVariable("ELEVATION", elevationsave);
             acadApp.SetSystemVariable("OSNAPZ", osnapzsave);
             // 18.0 does not have this property so give it a default value here
             if (sVer.Substring(0, 4).ToLower() != "18.0")

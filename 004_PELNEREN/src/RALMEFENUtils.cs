@@ -956,6 +956,7 @@ namespace PELNEREN
             Application.SetSystemVariable("INSUNITSDEFSOURCE", insUnitDefSourceSVar);
             Application.SetSystemVariable("INSUNITSDEFTARGET", insUnitsDefTargetSVar);
             Application.SetSystemVariable("OSMODE", osmodSVar);
+            Application.SetSystemVariable("ELEVATION", elevationSVar);
             Application.SetSystemVariable("OSNAPZ", osnapzSVar);
             Application.SetSystemVariable("3DOSMODE", ze3DOsModeSVar);      
             
