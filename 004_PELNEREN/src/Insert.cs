@@ -27,8 +27,8 @@ namespace PELNEREN
         }
 
         /// <summary>
-        /// Returns false if the DWG or block is missing or the user cancels the drag. Those early
-        /// returns skip the layer and system-variable restore at the end.
+        /// Returns false if the DWG or block is missing or the user cancels the drag. Either way the
+        /// layers and system variables are restored at the end.
         /// </summary>
         public bool InsertNewSymbol(string xmlFile, ELRIBEXConfig config)
         {
@@ -40,6 +40,7 @@ namespace PELNEREN
             
             string Scale = this.Scale;
             double scale = 1.0;
+            bool inserted = false;
 
             if (Scale != "")
             {
@@ -75,7 +76,7 @@ namespace PELNEREN
             {
                 WriteTraceLog(String.Format("File {0} does not exist", fileName));
                 doc.Editor.WriteMessage(String.Format("\nFile {0} does not exist\n", fileName));
-                return false;
+                goto restoreVariables;
             }
 
 			string zCoord = "0.0";
@@ -230,11 +231,10 @@ namespace PELNEREN
                 {
                     WriteTraceLog("Get Object");
                     BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
-                    // Returning here leaves the layers opened and the system variables changed.
                     if (!bt.Has(path))
                     {
                         doc.Editor.WriteMessage(String.Format("\nBlock {0} not found!", path));
-                        return false;
+                        goto restoreLayers;
                     }
 
                     WriteTraceLog("Get Work Space");
@@ -302,17 +302,17 @@ namespace PELNEREN
                     jig = new BlockInsertJig(tr, blk, attributes);
 
                     // On cancel, the transaction is disposed without a commit, so the new
-                    // reference is discarded. Layers and system variables are not restored on this
-                    // path.
+                    // reference is discarded.
                     if (jig.Run() != PromptStatus.OK)
                     {
-                        return false;
+                        goto restoreLayers;
                     }
 
                     WriteTraceLog("Commit Transaction");
                     // The commit must come first, because UpdateAttributes runs on the committed
                     // entity rather than through this transaction.
                     tr.Commit();
+                    inserted = true;
 
                     // Update attributes to proper values
                     WriteTraceLog("Update Attributes");
@@ -388,6 +388,7 @@ namespace PELNEREN
                 }
             }
 
+        restoreLayers:
             // Reset the states of the locked and frozen layers
             WriteTraceLog("Locking layers");
             // These must run after all transactions end, so the relock and refreeze do not affect
@@ -396,6 +397,7 @@ namespace PELNEREN
             WriteTraceLog("Freezing layers");
             this.m_Utils.ReFreezeLayers(ref thawedLayers);
 
+        restoreVariables:
             // Restore AutoCAD variable settings
 
             WriteTraceLog(string.Format("SetSystemVariable ATTREQ = {0}", attreqVariable));
@@ -407,7 +409,7 @@ namespace PELNEREN
             WriteTraceLog(string.Format("SetSystemVariable INSUNITSDEFTARGET = {0}", insUnitsDefTarget));
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("INSUNITSDEFTARGET", insUnitsDefTarget);
             WriteTraceLog("Exiting InsertNewSymbol");
-            return true;
+            return inserted;
         }
     }
 }

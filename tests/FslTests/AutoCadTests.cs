@@ -199,9 +199,10 @@ namespace FslTests
                   })
                   .On<ELRIBEX.mainForm>(f => { second = f; Choose(f, "TSA-D6030", "LR"); }, Filled)
                   .On<ELRIBEX.mainForm>(f => Choose(f, "TSA-D6030", "LR"), Filled)
+                  .On<ELRIBEX.mainForm>(f => Choose(f, "TSA-D6030", "LR"), Filled)
                   .On<ELRIBEX.mainForm>(f => Ui.Click(f, "Cancel"), Filled);
                 before = Run("LIST\nLAYERS\n");
-                output = Run("RALMEFEN_FSLAPP\nLIST\nRALMEFEN_FSLOPTIONS\nRALMEFEN_FSLAPP\n50,50,0\n90\n70,50\n0\nLIST\nLAYERS\n");
+                output = Run("RALMEFEN_FSLAPP\nLIST\nRALMEFEN_FSLOPTIONS\nRALMEFEN_FSLAPP\n50,50,0\n90\n70,50\n0\n\nLIST\nLAYERS\n");
                 Assert.Empty(ui.Unexpected);
                 Assert.Equal(0, ui.Pending);
             }
