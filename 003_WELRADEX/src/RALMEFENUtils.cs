@@ -1107,8 +1107,6 @@ namespace WELRADEX
 
         /// <summary>
         /// Renames every unlocked layer whose name starts with "A-" so that it starts with "I-".
-        /// Replace changes every "A-" in the name, not only the prefix, for example "A-WALL-A-1"
-        /// becomes "I-WALL-I-1".
         /// </summary>
         public void ConvertLayersForDOD()
         {
@@ -1128,7 +1126,7 @@ namespace WELRADEX
                         if (acLyrTblRec.Name.Length > 1 && acLyrTblRec.Name.Substring(0, 2).Equals(@"A-"))
                         {
                             WriteTraceLog(string.Format("Renaming {0}",acLyrTblRec.Name));
-                            acLyrTblRec.Name = acLyrTblRec.Name.Replace("A-", "I-");
+                            acLyrTblRec.Name = "I-" + acLyrTblRec.Name.Substring(2);
                         }
                     }
                 }

@@ -1292,14 +1292,13 @@ namespace PELNEREN
                     LayerTableRecord lyr = tr.GetObject(lyrId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite
                         , true, true) as LayerTableRecord;
 
-                    // Only unlocked layers whose names begin with "A-" are renamed. Replace
-                    // changes every "A-" in the name, not just the prefix, for example
-                    // "A-WALL-A-1" becomes "I-WALL-I-1". A clash with an existing name makes the
-                    // commit fail.
+                    // Only unlocked layers whose names begin with "A-" are renamed, and only that
+                    // prefix changes: "A-WALL-A-1" becomes "I-WALL-A-1". A clash with an existing
+                    // name makes the commit fail.
                     if ((lyr.IsLocked == false) && (lyr.Name.Length > 1) && (lyr.Name.Substring(0,2).Equals("A-")))
                     {
                         WriteTraceLog(string.Format("Renaming {0}", lyr.Name));
-                        lyr.Name = lyr.Name.Replace("A-", "I-");
+                        lyr.Name = "I-" + lyr.Name.Substring(2);
                     }
 
                 }

@@ -150,9 +150,15 @@ namespace FslTests
         [InlineData("WELRADEX")]
         public void ConvertLayersForDodRenamesUnlockedALayers(string plugin)
         {
-            Start(plugin);
+            string prefix = Start(plugin);
             string layers = Printed(Run("RALMEFEN_CONVERTLAYERSDOD\nLAYERS\n"), "LAYERS", 0);
             Assert.Equal(new[] { "LAYERS", "0", "I-FURN", "A-PANL locked", "FURN-3D frozen" }, layers.Trim().Split('\n'));
+
+            // Only the leading "A-" changes.
+            File.WriteAllText(prefix + "/layers.dwg", "<drawing><layer name='A-WALL-A-1'/><layer name='A-AREA-IDEN'/></drawing>");
+            Acad.Open(prefix + "/layers.dwg");
+            layers = Printed(Run("RALMEFEN_CONVERTLAYERSDOD\nLAYERS\n"), "LAYERS", 0);
+            Assert.Equal(new[] { "LAYERS", "0", "I-WALL-A-1", "I-AREA-IDEN" }, layers.Trim().Split('\n'));
         }
 
         [Fact]
