@@ -300,7 +300,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class LayerTableRecord : DBObject
     {
-        public string Name { get; set; }
+        string m_name;
+
+        /// <summary>In a drawing, a name that another layer has is refused, as AutoCAD refuses it.</summary>
+        public string Name
+        {
+            get { return m_name; }
+            set
+            {
+                if (db != null && db.layers.records.Any(l => l != this && string.Equals(l.Name, value, StringComparison.OrdinalIgnoreCase)))
+                    throw new Autodesk.AutoCAD.Runtime.Exception("eDuplicateRecordName");
+                m_name = value;
+            }
+        }
         public bool IsLocked { get; set; }
         public bool IsFrozen { get; set; }
     }

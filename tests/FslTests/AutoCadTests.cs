@@ -154,11 +154,16 @@ namespace FslTests
             string layers = Printed(Run("RALMEFEN_CONVERTLAYERSDOD\nLAYERS\n"), "LAYERS", 0);
             Assert.Equal(new[] { "LAYERS", "0", "I-FURN", "A-PANL locked", "FURN-3D frozen" }, layers.Trim().Split('\n'));
 
-            // Only the leading "A-" changes.
+            // Only the leading "A-" changes; a name that another layer has is refused.
             File.WriteAllText(prefix + "/layers.dwg", "<drawing><layer name='A-WALL-A-1'/><layer name='A-AREA-IDEN'/></drawing>");
             Acad.Open(prefix + "/layers.dwg");
             layers = Printed(Run("RALMEFEN_CONVERTLAYERSDOD\nLAYERS\n"), "LAYERS", 0);
             Assert.Equal(new[] { "LAYERS", "0", "I-WALL-A-1", "I-AREA-IDEN" }, layers.Trim().Split('\n'));
+            File.WriteAllText(prefix + "/layers.dwg", "<drawing><layer name='A-CLASH'/><layer name='I-CLASH'/></drawing>");
+            Acad.Open(prefix + "/layers.dwg");
+            Assert.Throws<TargetInvocationException>(() => Acad.Command("RALMEFEN_CONVERTLAYERSDOD"));
+            layers = Printed(Run("LAYERS\n"), "LAYERS", 0);
+            Assert.Equal(new[] { "LAYERS", "0", "A-CLASH", "I-CLASH" }, layers.Trim().Split('\n'));
         }
 
         [Fact]
