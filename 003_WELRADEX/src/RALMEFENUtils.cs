@@ -23,7 +23,7 @@ namespace WELRADEX
     {
         // Native calls for Concurrent Users installations
         [System.Runtime.InteropServices.DllImport("acad.exe", EntryPoint = "acedGetEnv")]
-        public static extern int acedGetEnv(string strEnvironmentName, string strReturnValue);
+        public static extern int acedGetEnv(string strEnvironmentName, System.Text.StringBuilder strReturnValue);
         [System.Runtime.InteropServices.DllImport("acad.exe", EntryPoint = "acedSetEnv")]
         public static extern int acedSetEnv(string strEnvironmentName, string strNewValue);
 
@@ -1077,13 +1077,11 @@ namespace WELRADEX
 
         public string GetEnvironment(string strEnvironmentName)
         {
-            string returnvalue = "";
+            System.Text.StringBuilder returnvalue = new System.Text.StringBuilder(1024);
             try
             {
-                // returnvalue is passed by value to native code, so what is returned is the empty
-                // string it started with.
                 acedGetEnv(strEnvironmentName, returnvalue);
-                return returnvalue;
+                return returnvalue.ToString();
             }
             catch (System.Exception ex)
             {

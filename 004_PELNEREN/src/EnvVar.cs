@@ -12,7 +12,7 @@ namespace PELNEREN
 		// this function is an external method that c# will enable to access
 		// the AutoCAD API to get environment variables
 		[DllImport("acad.exe", EntryPoint = "acedGetEnv")]
-		public static extern int acedGetEnv(string strEnvironmentName, string strReturnValue);
+		public static extern int acedGetEnv(string strEnvironmentName, System.Text.StringBuilder strReturnValue);
 
 		// this function is an external method that c# will enable to access
 		// the AutoCAD API to set environment variables
@@ -23,12 +23,12 @@ namespace PELNEREN
 		// Gets the environment variable
 		public string GetEnvironment(string strEnvironmentName)
 		{
-            string strReturnValue = "";
+            System.Text.StringBuilder strReturnValue = new System.Text.StringBuilder(1024);
 
 			try
 			{
                 acedGetEnv(strEnvironmentName, strReturnValue);
-                return strReturnValue;
+                return strReturnValue.ToString();
 			}
 			catch(Exception ex)
 			{

@@ -43,7 +43,7 @@ namespace PELNEREN
 
         }
         [DllImport("acad.exe", EntryPoint = "acedGetEnv")]
-        public static extern int acedGetEnv(String strEnvironmentName, String strReturnValue);
+        public static extern int acedGetEnv(String strEnvironmentName, System.Text.StringBuilder strReturnValue);
 
         [DllImport("acad.exe", EntryPoint = "acedSetEnv")]
         public static extern int acedSetEnv(String strEnvironmentName, String strNewValue);
@@ -1241,15 +1241,15 @@ namespace PELNEREN
 
         public string GetEnvironment(string strEnvironmentName)
         {
-            String strReturnValue = "";
+            System.Text.StringBuilder strReturnValue = new System.Text.StringBuilder(1024);
 
             try
             {
                 // acedGetEnv writes into the buffer passed to it, and the result is read from that
-                // string.
+                // buffer.
                 acedGetEnv(strEnvironmentName, strReturnValue);
 
-                return strReturnValue;
+                return strReturnValue.ToString();
             }
             catch (System.Exception e)
             {

@@ -22,17 +22,13 @@ int acedMenuCmd(const uint16_t *cmd)
     return RTNORM;
 }
 
-/* Copies the variable's value into value. The callers pass a marshalled copy of a .NET string,
- * whose buffer is only as long as that string, so no more than its length is written. */
+/* Copies the variable's value into value, the caller's buffer, which has room for it. */
 int acedGetEnv(const char *name, char *value)
 {
     const char *v = name ? getenv(name) : NULL;
     if (v == NULL)
         return RTERROR;
-    size_t room = strlen(value);
-    size_t n = strlen(v) < room ? strlen(v) : room;
-    memcpy(value, v, n);
-    value[n] = 0;
+    strcpy(value, v);
     return RTNORM;
 }
 

@@ -177,7 +177,7 @@ namespace FslTests
                 MethodInfo set = target.GetType().GetMethod("SetEnvironment"), get = target.GetType().GetMethod("GetEnvironment");
                 Assert.Equal("OK", set.Invoke(target, new object[] { "FSLTEST", utils }));
                 Assert.Equal(utils, Environment.GetEnvironmentVariable("FSLTEST"));
-                Assert.Equal("", get.Invoke(target, new object[] { "FSLTEST" }));
+                Assert.Equal(utils, get.Invoke(target, new object[] { "FSLTEST" }));
             }
         }
 
