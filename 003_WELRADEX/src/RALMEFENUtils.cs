@@ -23,7 +23,7 @@ namespace WELRADEX
     {
         // Native calls for Concurrent Users installations
         [System.Runtime.InteropServices.DllImport("acad.exe", EntryPoint = "acedGetEnv")]
-        public static extern int acedGetEnv(string strEnvironmentName, string strReturnValue);
+        public static extern int acedGetEnv(string strEnvironmentName, System.Text.StringBuilder strReturnValue);
         [System.Runtime.InteropServices.DllImport("acad.exe", EntryPoint = "acedSetEnv")]
         public static extern int acedSetEnv(string strEnvironmentName, string strNewValue);
 
@@ -826,12 +826,12 @@ namespace WELRADEX
 
             CaddZone.ApplicationServices.CommandLine.Command("_insert", symbol, point, dXScale, dYScale, dRotation);
 
-            // ELEVATION is set to 0 above but is not part of this restore.
             acadApp.SetSystemVariable("ATTREQ", attreqsave);
             acadApp.SetSystemVariable("INSUNITS", insunitssave);
             acadApp.SetSystemVariable("INSUNITSDEFSOURCE", insunitsdefsourcesave);
             acadApp.SetSystemVariable("INSUNITSDEFTARGET", insunitsdeftargetsave);
             acadApp.SetSystemVariable("OSMODE", osmodesave);
+            acadApp.SetSystemVariable("ELEVATION", elevationsave);
             acadApp.SetSystemVariable("OSNAPZ", osnapzsave);
             // 18.0 does not have this property so give it a default value here
             if (sVer.Substring(0, 4).ToLower() != "18.0")
@@ -1077,13 +1077,11 @@ namespace WELRADEX
 
         public string GetEnvironment(string strEnvironmentName)
         {
-            string returnvalue = "";
+            System.Text.StringBuilder returnvalue = new System.Text.StringBuilder(1024);
             try
             {
-                // returnvalue is passed by value to native code, so what is returned is the empty
-                // string it started with.
                 acedGetEnv(strEnvironmentName, returnvalue);
-                return returnvalue;
+                return returnvalue.ToString();
             }
             catch (System.Exception ex)
             {
@@ -1107,8 +1105,6 @@ namespace WELRADEX
 
         /// <summary>
         /// Renames every unlocked layer whose name starts with "A-" so that it starts with "I-".
-        /// Replace changes every "A-" in the name, not only the prefix, for example "A-WALL-A-1"
-        /// becomes "I-WALL-I-1".
         /// </summary>
         public void ConvertLayersForDOD()
         {
@@ -1128,7 +1124,7 @@ namespace WELRADEX
                         if (acLyrTblRec.Name.Length > 1 && acLyrTblRec.Name.Substring(0, 2).Equals(@"A-"))
                         {
                             WriteTraceLog(string.Format("Renaming {0}",acLyrTblRec.Name));
-                            acLyrTblRec.Name = acLyrTblRec.Name.Replace("A-", "I-");
+                            acLyrTblRec.Name = "I-" + acLyrTblRec.Name.Substring(2);
                         }
                     }
                 }

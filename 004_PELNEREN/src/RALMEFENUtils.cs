@@ -43,7 +43,7 @@ namespace PELNEREN
 
         }
         [DllImport("acad.exe", EntryPoint = "acedGetEnv")]
-        public static extern int acedGetEnv(String strEnvironmentName, String strReturnValue);
+        public static extern int acedGetEnv(String strEnvironmentName, System.Text.StringBuilder strReturnValue);
 
         [DllImport("acad.exe", EntryPoint = "acedSetEnv")]
         public static extern int acedSetEnv(String strEnvironmentName, String strNewValue);
@@ -956,6 +956,7 @@ namespace PELNEREN
             Application.SetSystemVariable("INSUNITSDEFSOURCE", insUnitDefSourceSVar);
             Application.SetSystemVariable("INSUNITSDEFTARGET", insUnitsDefTargetSVar);
             Application.SetSystemVariable("OSMODE", osmodSVar);
+            Application.SetSystemVariable("ELEVATION", elevationSVar);
             Application.SetSystemVariable("OSNAPZ", osnapzSVar);
             Application.SetSystemVariable("3DOSMODE", ze3DOsModeSVar);      
             
@@ -1240,15 +1241,15 @@ namespace PELNEREN
 
         public string GetEnvironment(string strEnvironmentName)
         {
-            String strReturnValue = "";
+            System.Text.StringBuilder strReturnValue = new System.Text.StringBuilder(1024);
 
             try
             {
                 // acedGetEnv writes into the buffer passed to it, and the result is read from that
-                // string.
+                // buffer.
                 acedGetEnv(strEnvironmentName, strReturnValue);
 
-                return strReturnValue;
+                return strReturnValue.ToString();
             }
             catch (System.Exception e)
             {
@@ -1291,14 +1292,13 @@ namespace PELNEREN
                     LayerTableRecord lyr = tr.GetObject(lyrId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite
                         , true, true) as LayerTableRecord;
 
-                    // Only unlocked layers whose names begin with "A-" are renamed. Replace
-                    // changes every "A-" in the name, not just the prefix, for example
-                    // "A-WALL-A-1" becomes "I-WALL-I-1". A clash with an existing name makes the
-                    // commit fail.
+                    // Only unlocked layers whose names begin with "A-" are renamed, and only that
+                    // prefix changes: "A-WALL-A-1" becomes "I-WALL-A-1". A clash with an existing
+                    // name makes the commit fail.
                     if ((lyr.IsLocked == false) && (lyr.Name.Length > 1) && (lyr.Name.Substring(0,2).Equals("A-")))
                     {
                         WriteTraceLog(string.Format("Renaming {0}", lyr.Name));
-                        lyr.Name = lyr.Name.Replace("A-", "I-");
+                        lyr.Name = "I-" + lyr.Name.Substring(2);
                     }
 
                 }

@@ -55,7 +55,9 @@ namespace FslTests
         public void ConvertSwapsSymbolsBetween2DAnd3DInPlace(string plugin)
         {
             Start(plugin);
+            Acad.Variables["ELEVATION"] = 30.0;
             string output = Run("RALMEFEN_FSL2D3D\n2A 2C 2F\nLIST\nRALMEFEN_FSL3D2D\nALL\nLIST\n");
+            Assert.Equal(30, Convert.ToDouble(Acad.Variables["ELEVATION"]));
 
             string threeD = Printed(output, "LIST", 0);
             Assert.DoesNotContain("_2D layer=A-FURN at 10,20", threeD);
@@ -148,9 +150,20 @@ namespace FslTests
         [InlineData("WELRADEX")]
         public void ConvertLayersForDodRenamesUnlockedALayers(string plugin)
         {
-            Start(plugin);
+            string prefix = Start(plugin);
             string layers = Printed(Run("RALMEFEN_CONVERTLAYERSDOD\nLAYERS\n"), "LAYERS", 0);
             Assert.Equal(new[] { "LAYERS", "0", "I-FURN", "A-PANL locked", "FURN-3D frozen" }, layers.Trim().Split('\n'));
+
+            // Only the leading "A-" changes; a name that another layer has is refused.
+            File.WriteAllText(prefix + "/layers.dwg", "<drawing><layer name='A-WALL-A-1'/><layer name='A-AREA-IDEN'/></drawing>");
+            Acad.Open(prefix + "/layers.dwg");
+            layers = Printed(Run("RALMEFEN_CONVERTLAYERSDOD\nLAYERS\n"), "LAYERS", 0);
+            Assert.Equal(new[] { "LAYERS", "0", "I-WALL-A-1", "I-AREA-IDEN" }, layers.Trim().Split('\n'));
+            File.WriteAllText(prefix + "/layers.dwg", "<drawing><layer name='A-CLASH'/><layer name='I-CLASH'/></drawing>");
+            Acad.Open(prefix + "/layers.dwg");
+            Assert.Throws<TargetInvocationException>(() => Acad.Command("RALMEFEN_CONVERTLAYERSDOD"));
+            layers = Printed(Run("LAYERS\n"), "LAYERS", 0);
+            Assert.Equal(new[] { "LAYERS", "0", "A-CLASH", "I-CLASH" }, layers.Trim().Split('\n'));
         }
 
         [Fact]
@@ -164,7 +177,7 @@ namespace FslTests
                 MethodInfo set = target.GetType().GetMethod("SetEnvironment"), get = target.GetType().GetMethod("GetEnvironment");
                 Assert.Equal("OK", set.Invoke(target, new object[] { "FSLTEST", utils }));
                 Assert.Equal(utils, Environment.GetEnvironmentVariable("FSLTEST"));
-                Assert.Equal("", get.Invoke(target, new object[] { "FSLTEST" }));
+                Assert.Equal(utils, get.Invoke(target, new object[] { "FSLTEST" }));
             }
         }
 
@@ -197,9 +210,10 @@ namespace FslTests
                   })
                   .On<ELRIBEX.mainForm>(f => { second = f; Choose(f, "TSA-D6030", "LR"); }, Filled)
                   .On<ELRIBEX.mainForm>(f => Choose(f, "TSA-D6030", "LR"), Filled)
+                  .On<ELRIBEX.mainForm>(f => Choose(f, "TSA-D6030", "LR"), Filled)
                   .On<ELRIBEX.mainForm>(f => Ui.Click(f, "Cancel"), Filled);
                 before = Run("LIST\nLAYERS\n");
-                output = Run("RALMEFEN_FSLAPP\nLIST\nRALMEFEN_FSLOPTIONS\nRALMEFEN_FSLAPP\n50,50,0\n90\n70,50\n0\nLIST\nLAYERS\n");
+                output = Run("RALMEFEN_FSLAPP\nLIST\nRALMEFEN_FSLOPTIONS\nRALMEFEN_FSLAPP\n50,50,0\n90\n70,50\n0\n\nLIST\nLAYERS\n");
                 Assert.Empty(ui.Unexpected);
                 Assert.Equal(0, ui.Pending);
             }
