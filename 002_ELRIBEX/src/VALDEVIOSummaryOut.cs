@@ -191,26 +191,16 @@ namespace ELRIBEX
                     // "STYLE:A100~SQ:B~DESC1:Chair" splits into three fields.
                     fieldAry = record.Split(splitter);
                     totalFields = fieldAry.Length;
-                    // This record's own style number, for its SQ description lookup further down.
+                    // This record's own style number, for the Style column and for its SQ description
+                    // lookup further down. Matched by prefix only, so a field whose name merely starts
+                    // with STYLE would also match. The first match wins. Everything after the first ':'
+                    // is the value, so a value that itself contains ':' stays whole.
                     string styleField = Array.Find(fieldAry, f => f.IndexOf("STYLE") == 0);
                     styleNumber = (styleField == null) ? "" : styleField.Substring(styleField.IndexOf(":") + 1);
                     if (m_config.ReportStyle)
                     {
-                        strData = "";
                         sw.WriteLine("<TD ALIGN=left style=\"border:1px solid gray\">");
-                        for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
-                        {
-                            // Matched by prefix only, so a field whose name merely starts with
-                            // STYLE would also match. The first match wins.
-                            if (fieldAry[fieldIndex].IndexOf("STYLE") == 0)
-                            {
-                                // Everything after the first ':' is the value, so a value that
-                                // itself contains ':' stays whole.
-                                strData = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
-                                break;
-                            }
-                        }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(styleNumber + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportDescription)
@@ -514,21 +504,13 @@ namespace ELRIBEX
                     string[] fieldAry = null;
                     fieldAry = record.Split(splitter);
                     totalFields = fieldAry.Length;
-                    // This record's own style number, for its SQ description lookup further down.
+                    // This record's own style number, for the Style column and for its SQ description
+                    // lookup further down.
                     string styleField = Array.Find(fieldAry, f => f.IndexOf("STYLE") == 0);
                     styleNumber = (styleField == null) ? "" : styleField.Substring(styleField.IndexOf(":") + 1);
                     if (m_config.ReportStyle)
                     {
-                        descriptionNumber = "";
-                        for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
-                        {
-                            if (fieldAry[fieldIndex].IndexOf("STYLE") == 0)
-                            {
-                                descriptionNumber = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
-                                break;
-                            }
-                        }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(styleNumber, DataType.String));
                     }
                     if (m_config.ReportDescription)
                     {
