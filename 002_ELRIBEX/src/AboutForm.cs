@@ -5,14 +5,13 @@ using System.Windows.Forms;
 namespace ELRIBEX
 {
 	/// <summary>
-	/// The About box: product name, FSL version, CAD platform and a link to the Fenvalor site.
+	/// The About box: product name, FSL version and a link to the Fenvalor site.
 	/// </summary>
 	public class AboutForm : System.Windows.Forms.Form
 	{
 		private ELRIBEXConfig m_config;
 		private System.Windows.Forms.Label lblProduct;
 		private System.Windows.Forms.Label lblVersion;
-		private System.Windows.Forms.Label lblPlatform;
 		private System.Windows.Forms.LinkLabel lnkFenvalor;
 		private System.Windows.Forms.Button OKBtn;
 
@@ -22,7 +21,6 @@ namespace ELRIBEX
 
 			m_config = config;
 			lblVersion.Text = "Version " + m_config.FSLVersion;
-			lblPlatform.Text = "CAD platform: " + m_config.CADPlatform;
 			lnkFenvalor.Text = m_config.FenvalorLink;
 		}
 
@@ -31,7 +29,6 @@ namespace ELRIBEX
 		{
 			this.lblProduct = new System.Windows.Forms.Label();
 			this.lblVersion = new System.Windows.Forms.Label();
-			this.lblPlatform = new System.Windows.Forms.Label();
 			this.lnkFenvalor = new System.Windows.Forms.LinkLabel();
 			this.OKBtn = new System.Windows.Forms.Button();
 			this.SuspendLayout();
@@ -49,15 +46,9 @@ namespace ELRIBEX
 			this.lblVersion.Name = "lblVersion";
 			this.lblVersion.Size = new System.Drawing.Size(320, 20);
 			//
-			// lblPlatform
-			//
-			this.lblPlatform.Location = new System.Drawing.Point(16, 64);
-			this.lblPlatform.Name = "lblPlatform";
-			this.lblPlatform.Size = new System.Drawing.Size(320, 20);
-			//
 			// lnkFenvalor
 			//
-			this.lnkFenvalor.Location = new System.Drawing.Point(16, 88);
+			this.lnkFenvalor.Location = new System.Drawing.Point(16, 64);
 			this.lnkFenvalor.Name = "lnkFenvalor";
 			this.lnkFenvalor.Size = new System.Drawing.Size(320, 20);
 			this.lnkFenvalor.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.lnkFenvalor_LinkClicked);
@@ -65,17 +56,16 @@ namespace ELRIBEX
 			// OKBtn
 			//
 			this.OKBtn.DialogResult = System.Windows.Forms.DialogResult.OK;
-			this.OKBtn.Location = new System.Drawing.Point(136, 120);
+			this.OKBtn.Location = new System.Drawing.Point(136, 96);
 			this.OKBtn.Name = "OKBtn";
 			this.OKBtn.Text = "OK";
 			//
 			// AboutForm
 			//
 			this.AcceptButton = this.OKBtn;
-			this.ClientSize = new System.Drawing.Size(352, 160);
+			this.ClientSize = new System.Drawing.Size(352, 136);
 			this.Controls.Add(this.lblProduct);
 			this.Controls.Add(this.lblVersion);
-			this.Controls.Add(this.lblPlatform);
 			this.Controls.Add(this.lnkFenvalor);
 			this.Controls.Add(this.OKBtn);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;

@@ -787,7 +787,7 @@ namespace WELRADEX
             int insunitsdefsourcesave = Convert.ToInt32(acadApp.GetSystemVariable("INSUNITSDEFSOURCE"));
             int insunitsdeftargetsave = Convert.ToInt32(acadApp.GetSystemVariable("INSUNITSDEFTARGET"));
             int osmodesave = Convert.ToInt32(acadApp.GetSystemVariable("OSMODE"));
-            int elevationsave = Convert.ToInt32(acadApp.GetSystemVariable("ELEVATION"));
+            double elevationsave = Convert.ToDouble(acadApp.GetSystemVariable("ELEVATION"));
             int osnapzsave = Convert.ToInt32(acadApp.GetSystemVariable("OSNAPZ"));
             // 18.0 does not have this property so give it a default value here
             int os3dmodesave = 0;

@@ -925,7 +925,7 @@ namespace PELNEREN
             int insUnitDefSourceSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITSDEFSOURCE"));
             int insUnitsDefTargetSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITSDEFTARGET"));
             int osmodSVar = Convert.ToInt32(Application.GetSystemVariable("OSMODE"));
-            int elevationSVar = Convert.ToInt32(Application.GetSystemVariable("ELEVATION"));
+            double elevationSVar = Convert.ToDouble(Application.GetSystemVariable("ELEVATION"));
             int osnapzSVar = Convert.ToInt32(Application.GetSystemVariable("OSNAPZ"));
             int ze3DOsModeSVar = Convert.ToInt32(Application.GetSystemVariable("3DOSMODE"));
 

@@ -55,9 +55,9 @@ namespace FslTests
         public void ConvertSwapsSymbolsBetween2DAnd3DInPlace(string plugin)
         {
             Start(plugin);
-            Acad.Variables["ELEVATION"] = 30.0;
+            Acad.Variables["ELEVATION"] = 12.5;
             string output = Run("RALMEFEN_FSL2D3D\n2A 2C 2F\nLIST\nRALMEFEN_FSL3D2D\nALL\nLIST\n");
-            Assert.Equal(30, Convert.ToDouble(Acad.Variables["ELEVATION"]));
+            Assert.Equal(12.5, Convert.ToDouble(Acad.Variables["ELEVATION"]));
 
             string threeD = Printed(output, "LIST", 0);
             Assert.DoesNotContain("_2D layer=A-FURN at 10,20", threeD);
