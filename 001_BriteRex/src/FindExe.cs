@@ -10,7 +10,7 @@ namespace BriteRex
     public class FindExe
     {
         [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
-        public static extern long FindExecutableA(
+        public static extern IntPtr FindExecutableA(
             string lpFile,
             string lpDirectory,
             StringBuilder lpResult);
@@ -27,7 +27,7 @@ namespace BriteRex
             result = FindExe.FindExecutableA(
                 pv_strFilename,
                 "",
-                sb);
+                sb).ToInt64();
 
             if (result >= 32)
             {

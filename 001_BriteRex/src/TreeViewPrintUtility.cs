@@ -38,7 +38,7 @@ namespace BriteRex
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         private static extern IntPtr SendMessage(
             IntPtr hWnd, int msg,
-            IntPtr wParam, long lParam);
+            IntPtr wParam, IntPtr lParam);
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         static extern IntPtr GetDC(IntPtr hWnd);
@@ -48,6 +48,9 @@ namespace BriteRex
 
         [DllImport("gdi32.dll", CharSet=CharSet.Auto)]
         static extern IntPtr CreateCompatibleBitmap(IntPtr hDC, int width, int height);
+
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// Handlers are attached once. BeginPrint resets the paging state, so the same document can
@@ -165,7 +168,9 @@ namespace BriteRex
             // border is removed so it is not drawn into the image.
             tree.Dock = DockStyle.None;
 
-            //Create image
+            //Create image, freeing the one an earlier capture left
+            if (this.m_controlImage != null)
+                this.m_controlImage.Dispose();
             this.m_controlImage = this.GetImage(
                 tree.Handle,
                 tree.Width,
@@ -203,6 +208,8 @@ namespace BriteRex
 
             // Create a .NET Image object from the bitmap handle.
             Bitmap controlBmp = (Bitmap)Image.FromHbitmap(bitmaphDC);
+            // The Image holds its own copy, so the bitmap handle is freed.
+            DeleteObject(bitmaphDC);
 
             // Get a graphics context for the Bitmap.
             Graphics bitmapGraphics = Graphics.FromImage(controlBmp);
@@ -211,10 +218,11 @@ namespace BriteRex
             IntPtr thePtr = bitmapGraphics.GetHdc();
 
             //Ask the control to draw itself into our bitmap.
-            SendMessage(handle, 0x0318, thePtr, 0x00000016);
+            SendMessage(handle, 0x0318, thePtr, (IntPtr)0x00000016);
 
             //Release the device context
             bitmapGraphics.ReleaseHdc(thePtr);
+            bitmapGraphics.Dispose();
 
             //Release the hdc of the desktop since we're done with it.
             ReleaseDC(IntPtr.Zero, desktophDC);
@@ -353,6 +361,7 @@ namespace BriteRex
                     font2,
                     brs,
                     p3);
+                font2.Dispose();
 
                 //Print the description
                 Font font3 = new Font(
@@ -399,7 +408,10 @@ namespace BriteRex
                         brs,
                         p6);
                 }
+                font3.Dispose();
             }
+            font.Dispose();
+            brs.Dispose();
         }
     }
 }
