@@ -21,9 +21,9 @@ namespace WELRADEX
 		{
 			m_LastError = "";
 			//Create a new subkey under the childKey
-			RegistryKey child = childKey.CreateSubKey(newKeyName);
-			//Kick off the recursive copy!
-			RecurseCopyKey(parentKey, child);
+			using (RegistryKey child = childKey.CreateSubKey(newKeyName))
+				//Kick off the recursive copy!
+				RecurseCopyKey(parentKey, child);
 			return true;
 		}
 
@@ -33,7 +33,7 @@ namespace WELRADEX
 			//Copy all the values
 			foreach (var valueName in sourceKey.GetValueNames())
 			{
-				object objValue = sourceKey.GetValue(valueName);
+				object objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
 				RegistryValueKind valKind = sourceKey.GetValueKind(valueName);
 				// The value kind is copied with the data, so a DWord stays a DWord.
 				destinationKey.SetValue(valueName, objValue, valKind);
@@ -45,10 +45,10 @@ namespace WELRADEX
 			foreach (var sourceSubkeyName in sourceKey.GetSubKeyNames())
 			{
 				// The source is opened read-only; only destination keys need write access.
-				RegistryKey sourceSubkey = sourceKey.OpenSubKey(sourceSubkeyName);
-				RegistryKey destSubkey = destinationKey.CreateSubKey(sourceSubkeyName);
-				//Call myself
-				RecurseCopyKey(sourceSubkey, destSubkey);
+				using (RegistryKey sourceSubkey = sourceKey.OpenSubKey(sourceSubkeyName))
+				using (RegistryKey destSubkey = destinationKey.CreateSubKey(sourceSubkeyName))
+					//Call myself
+					RecurseCopyKey(sourceSubkey, destSubkey);
 			}
 		}
 
@@ -63,7 +63,8 @@ namespace WELRADEX
 			rk = Registry.LocalMachine.OpenSubKey(key);
 
 			if (rk != null)
-				return rk.GetValue(entry, defaultValue).ToString();
+				using (rk)
+					return rk.GetValue(entry, defaultValue)?.ToString();
 			return defaultValue;
 		}
 
@@ -85,11 +86,13 @@ namespace WELRADEX
 				}
 				else
 				{
-					rk = Registry.LocalMachine.CreateSubKey(key);
+					Registry.LocalMachine.CreateSubKey(key).Close();
 					rk = Registry.LocalMachine.OpenSubKey(key, true);
 					if (rk != null)
 						rk.SetValue(entry, value);
 				}
+				if (rk != null)
+					rk.Close();
 				return true;
 			}
 			catch (Exception e)
@@ -106,7 +109,8 @@ namespace WELRADEX
 			rk = Registry.CurrentUser.OpenSubKey(key);
 
 			if (rk != null)
-				return rk.GetValue(entry, defaultValue).ToString();
+				using (rk)
+					return rk.GetValue(entry, defaultValue)?.ToString();
 			return defaultValue;
 		}
 		public bool SetCurrentUserValue(string key, string entry, string value)
@@ -123,11 +127,13 @@ namespace WELRADEX
 				}
 				else
 				{
-					rk = Registry.CurrentUser.CreateSubKey(key);
+					Registry.CurrentUser.CreateSubKey(key).Close();
 					rk = Registry.CurrentUser.OpenSubKey(key, true);
 					if (rk != null)
 						rk.SetValue(entry, value);
 				}
+				if (rk != null)
+					rk.Close();
 				return true;
 			}
 			catch (Exception e)
@@ -152,11 +158,13 @@ namespace WELRADEX
 				}
 				else
 				{
-					rk = Registry.CurrentUser.CreateSubKey(key);
+					Registry.CurrentUser.CreateSubKey(key).Close();
 					rk = Registry.CurrentUser.OpenSubKey(key, true);
 					if (rk != null)
 						rk.SetValue(entry, value);
 				}
+				if (rk != null)
+					rk.Close();
 				return true;
 			}
 			catch (Exception e)

@@ -35,10 +35,9 @@ namespace PELNEREN
             m_LastError = "";
 
             // Create new key
-            RegistryKey DestinationKey = childKey.CreateSubKey(newKeyName);
-
-            // Copy
-            RecurseCopyKey(parentKey, DestinationKey);
+            using (RegistryKey DestinationKey = childKey.CreateSubKey(newKeyName))
+                // Copy
+                RecurseCopyKey(parentKey, DestinationKey);
 
             return true;
         }
@@ -54,7 +53,7 @@ namespace PELNEREN
             // copy value keys first 
             foreach (string valueKeyName in sourceKey.GetValueNames())
             {
-                object objValue = sourceKey.GetValue(valueKeyName);
+                object objValue = sourceKey.GetValue(valueKeyName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 RegistryValueKind valKind = sourceKey.GetValueKind(valueKeyName);
                 destinationKey.SetValue(valueKeyName, objValue, valKind);
             }
@@ -64,9 +63,9 @@ namespace PELNEREN
             // call myself 
             foreach (string sourceSubKeyName in sourceKey.GetSubKeyNames())
             {
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
-                RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
-                RecurseCopyKey(sourceSubKey, destSubKey);
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName))
+                using (RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName))
+                    RecurseCopyKey(sourceSubKey, destSubKey);
             }
         }
         /// <summary>
@@ -85,7 +84,8 @@ namespace PELNEREN
             // The default is used only when the entry is missing. An existing value of any kind
             // comes back through ToString, e.g. a DWORD 5 is returned as "5".
             if (rkey != null)
-                return rkey.GetValue(entry, defaultValue).ToString();
+                using (rkey)
+                    return rkey.GetValue(entry, defaultValue)?.ToString();
             else
                 return defaultValue;
         }
@@ -113,12 +113,14 @@ namespace PELNEREN
                 else
                 {
                     // create and open new key
-                    rkey = Registry.LocalMachine.CreateSubKey(key);
+                    Registry.LocalMachine.CreateSubKey(key).Close();
                     rkey = Registry.LocalMachine.OpenSubKey(key, true);
                     if (rkey != null)
                         rkey.SetValue(entry, value);
 
                 }
+                if (rkey != null)
+                    rkey.Close();
                 return true;
             }
             catch (Exception ex)
@@ -142,7 +144,8 @@ namespace PELNEREN
 
             rkey = Registry.CurrentUser.OpenSubKey(key);
             if (rkey != null)
-                return rkey.GetValue(entry, defaultValue).ToString();
+                using (rkey)
+                    return rkey.GetValue(entry, defaultValue)?.ToString();
             else
                 return defaultValue;
         }
@@ -168,12 +171,14 @@ namespace PELNEREN
                 else
                 {
                     // create and open new key
-                    rkey = Registry.CurrentUser.CreateSubKey(key);
+                    Registry.CurrentUser.CreateSubKey(key).Close();
                     rkey = Registry.CurrentUser.OpenSubKey(key, true);
                     if (rkey != null)
                         rkey.SetValue(entry, value);
 
                 }
+                if (rkey != null)
+                    rkey.Close();
                 return true;
             }
             catch (Exception ex)
@@ -204,12 +209,14 @@ namespace PELNEREN
                 else
                 {
                     // create and open new key
-                    rkey = Registry.CurrentUser.CreateSubKey(key);
+                    Registry.CurrentUser.CreateSubKey(key).Close();
                     rkey = Registry.CurrentUser.OpenSubKey(key, true);
                     if (rkey != null)
                         rkey.SetValue(entry, value);
 
                 }
+                if (rkey != null)
+                    rkey.Close();
                 return true;
             }
             catch (Exception ex)

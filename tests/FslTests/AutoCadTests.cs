@@ -123,7 +123,10 @@ namespace FslTests
             string prefix = Start(plugin);
             Sample.SetMachineValue("UserSIDAtInstall", "S-1-5-21-42");
             using (RegistryKey key = Registry.Users.CreateSubKey(@"S-1-5-21-42\Software\Fenvalor\Elribex"))
+            {
                 key.SetValue("Scale", "2.5");
+                key.SetValue("Library", @"%HOME%\fsl", RegistryValueKind.ExpandString);
+            }
             string cuix = prefix + "/public/FenvalorFSL/Acad/R18_1/elribex.cuix";
 
             Run("FSL\nRALMEFEN_FSLMENULOAD\n");
@@ -131,7 +134,8 @@ namespace FslTests
             Autodesk.Windows.RibbonTab tab = Autodesk.Windows.ComponentManager.Ribbon.Tabs.Single();
             Assert.True(tab.Title == "Fenvalor FSL" && tab.IsActive);
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Fenvalor\Elribex"))
-                Assert.Equal(new[] { "False", "2.5" }, new[] { key.GetValue("UserUnloadedMenu"), key.GetValue("Scale") });
+                Assert.Equal(new[] { "False", "2.5", @"%HOME%\fsl" }, new[] { key.GetValue("UserUnloadedMenu"), key.GetValue("Scale"),
+                    key.GetValue("Library", null, RegistryValueOptions.DoNotExpandEnvironmentNames) });
 
             Run("RALMEFEN_FSLMENUUNLOAD\n");
             Assert.Empty(File.ReadAllLines(MainCui));
