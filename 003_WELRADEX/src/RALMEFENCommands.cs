@@ -184,6 +184,7 @@ namespace WELRADEX
 			}
 			ELRIBEXOptions options = new ELRIBEXOptions(ref m_Config);
 			options.ShowDialog();
+			options.Dispose();
 			if (fslmain != null)
 			{
 				fslmain.saveSettings();
@@ -213,6 +214,7 @@ namespace WELRADEX
 			m_Interface.CheckForFirstRun();
 			VALDEVIOSupport support = new VALDEVIOSupport(ref m_Config);
 			support.ShowDialog();
+			support.Dispose();
 		}
 
 		[CommandMethod("RALMEFEN_FSLABOUT", CommandFlags.Transparent | CommandFlags.UsePickSet)]
@@ -222,6 +224,7 @@ namespace WELRADEX
 			m_Interface.CheckForFirstRun();
 			AboutForm about = new AboutForm(ref m_Config);
 			about.ShowDialog();
+			about.Dispose();
 		}
 
 		[CommandMethod("FSL")]

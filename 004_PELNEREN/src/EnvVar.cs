@@ -43,10 +43,9 @@ namespace PELNEREN
 		{
 			try
 			{
-				acedSetEnv(strEnvironmentName, strNewValue);
-                // The int returned by acedSetEnv is ignored, so "OK" only means the call did not
-                // throw.
-                return "OK";
+				int status = acedSetEnv(strEnvironmentName, strNewValue);
+                // acedSetEnv answers RTNORM (5100) when the variable was set.
+                return status == 5100 ? "OK" : "Error " + status;
 			}
 			catch(Exception ex)
 			{

@@ -213,6 +213,7 @@ namespace PELNEREN
             ELRIBEXOptions opt = new ELRIBEXOptions(ref m_Config);
 
             opt.ShowDialog();
+            opt.Dispose();
 
             // The cached form saves its settings and is replaced, so the next RALMEFEN_FSLAPP uses the
             // updated config.
@@ -251,6 +252,7 @@ namespace PELNEREN
             VALDEVIOSupport sup = new VALDEVIOSupport(ref m_Config);
 
             sup.ShowDialog();
+            sup.Dispose();
         }
 
         [CommandMethod("RALMEFEN_FSLABOUT", CommandFlags.NoUndoMarker | CommandFlags.Transparent)]
@@ -261,6 +263,7 @@ namespace PELNEREN
             AboutForm about = new AboutForm(ref m_Config);
 
             about.ShowDialog();
+            about.Dispose();
         }
 
         /// <summary>
