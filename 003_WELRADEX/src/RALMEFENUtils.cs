@@ -815,11 +815,11 @@ namespace WELRADEX
                 acadApp.SetSystemVariable("3DOSMODE", 1);
             }
 
-            // The position is passed as an "x,y,z" string, so it must not contain a comma as the
-            // decimal separator.
-            string point = attrMap["XPOSITION"] + "," +
-                attrMap["YPOSITION"] + "," +
-                attrMap["ZPOSITION"];
+            // The position is passed as an "x,y,z" string, so it is written with a decimal point
+            // whatever the culture.
+            string point = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}",
+                Convert.ToDouble(attrMap["XPOSITION"]), Convert.ToDouble(attrMap["YPOSITION"]),
+                Convert.ToDouble(attrMap["ZPOSITION"]));
             double dXScale = Convert.ToDouble(attrMap["XSCALE"]);
             double dYScale = Convert.ToDouble(attrMap["YSCALE"]);
             double dRotation = GetRotation(attrMap);

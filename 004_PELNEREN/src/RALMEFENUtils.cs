@@ -939,8 +939,8 @@ namespace PELNEREN
             Application.SetSystemVariable("OSNAPZ", 1);
             Application.SetSystemVariable("3DOSMODE", 1);
 
-            //_insert as per AutoCAD command instruction
-            string position = attrMap["XPOSITION"] + "," + attrMap["YPOSITION"] + "," + attrMap["ZPOSITION"];
+            //_insert as per AutoCAD command instruction, which reads a decimal point whatever the culture
+            string position = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", Convert.ToDouble(attrMap["XPOSITION"]), Convert.ToDouble(attrMap["YPOSITION"]), Convert.ToDouble(attrMap["ZPOSITION"]));
 
             double xScale = Convert.ToDouble(attrMap["XSCALE"]);
             double yScale = Convert.ToDouble(attrMap["YSCALE"]);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -54,7 +55,7 @@ namespace FslTests
         [InlineData("WELRADEX")]
         public void ConvertSwapsSymbolsBetween2DAnd3DInPlace(string plugin)
         {
-            Start(plugin);
+            string prefix = Start(plugin);
             Acad.Variables["ELEVATION"] = 12.5;
             string output = Run("RALMEFEN_FSL2D3D\n2A 2C 2F\nLIST\nRALMEFEN_FSL3D2D\nALL\nLIST\n");
             Assert.Equal(12.5, Convert.ToDouble(Acad.Variables["ELEVATION"]));
@@ -71,6 +72,20 @@ namespace FslTests
             Assert.Contains("CHAIR100_2D layer=0 at 60,20,0 rotation=180 scale=2 " + Chair, twoD);
             Assert.Contains("2E DESK6030_3D layer=FURN-3D", twoD);
             Assert.Equal(1, twoD.Split('\n').Count(l => l.Contains("_3D ")));
+
+            // Under a culture with a decimal comma a symbol off the whole units keeps its point.
+            File.WriteAllText(prefix + "/frac.dwg", File.ReadAllText(Path.Combine(Sample.Dir, "drawing.dwg")).Replace("x=\"10\"", "x=\"10.5\""));
+            Acad.Open(prefix + "/frac.dwg");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains("DESK6030_3D layer=0 at 10.5,20,0 ", Run("RALMEFEN_FSL2D3D\n2A\nLIST\n"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]
