@@ -718,8 +718,8 @@ namespace WELRADEX
                     ZipFileLocator zip_loc = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
                     string trueZipFile = zip_loc.ZipFile;
                     ELRIBEXZip c = new ELRIBEXZip(m_Config);
-                    // If GetSymbol returns false, no alert is shown here and the method falls
-                    // through to return true.
+                    // If GetSymbol returns false, it has shown its own error and no alert is shown
+                    // here.
                     if (c.GetSymbol(trueZipFile, symbol + ".dwg", targetdir, targetfile))
                     {
                         if (File.Exists(target))
@@ -732,6 +732,7 @@ namespace WELRADEX
                             return false;
                         }
                     }
+                    return false;
                 }
                 else
                 {

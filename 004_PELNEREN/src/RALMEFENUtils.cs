@@ -844,8 +844,8 @@ namespace PELNEREN
                     ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
                     String zipFileName = zipFileLocator.ZipFile;
                     ELRIBEXZip cfSlzip = new ELRIBEXZip(m_Config);
-                    // If GetSymbol returns false, the method falls through to the final return and
-                    // reports true without an alert.
+                    // If GetSymbol returns false, it has shown its own error and false is returned
+                    // without an alert.
                     if (cfSlzip.GetSymbol(zipFileName, symbol + ".dwg", symbolPath, symbolFilename))
                     {
                         if (File.Exists(symbolAndPath))
@@ -858,6 +858,7 @@ namespace PELNEREN
                             return false;
                         }
                     }
+                    return false;
                 }
                 else
                 {
