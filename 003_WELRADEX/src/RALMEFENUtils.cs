@@ -874,8 +874,10 @@ namespace WELRADEX
                 using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
                 {
                 // SelectLast gives the last object added to the drawing, which after the insert is
-                // the new block reference.
+                // the new block reference. An empty drawing gives nothing to update.
                 PromptSelectionResult acSSPrompt = ed.SelectLast();
+                if (acSSPrompt.Status != PromptStatus.OK)
+                    return;
                 SelectionSet acSSet = acSSPrompt.Value;
                 // Step through the objects in the selection set
                         foreach (SelectedObject acSSObj in acSSet)
@@ -883,8 +885,10 @@ namespace WELRADEX
                             if (acSSObj != null)
                             {
                                 // The "as" cast gives null if the last object is not a block
-                                // reference.
+                                // reference, which is then skipped.
                                 BlockReference acBlkRef = acTrans.GetObject(acSSObj.ObjectId, OpenMode.ForWrite) as BlockReference;
+                                if (acBlkRef == null)
+                                    continue;
                                 foreach (ObjectId objId in acBlkRef.AttributeCollection)
                                 {
                                     AttributeReference attRef = (AttributeReference)acTrans.GetObject(objId, OpenMode.ForWrite);

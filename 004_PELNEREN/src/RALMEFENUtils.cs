@@ -992,13 +992,17 @@ namespace PELNEREN
 
 
             //open the dwg for transaction
-            DocumentLock l = doc.LockDocument();
-
+            using (DocumentLock l = doc.LockDocument())
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 // SelectLast picks the most recently created object. This must run right after
-                // ConvertSymbol, or another entity would be updated.
+                // ConvertSymbol, or another entity would be updated. An empty drawing gives
+                // nothing to update.
                 PromptSelectionResult res = ed.SelectLast();
+                if (res.Status != PromptStatus.OK)
+                {
+                    return;
+                }
 
                 //Only update attributes on the block just placed. Do not try to update 
                 //other attributes on SLBs, because that would include all the symbols just placed
@@ -1008,9 +1012,13 @@ namespace PELNEREN
                 {
                     if (!(sel == null))
                     {
-                        // If the last object is not a block reference, this is null and the loop
-                        // below throws.
+                        // If the last object is not a block reference, this is null and it is
+                        // skipped.
                         BlockReference blockRes = tr.GetObject(sel.ObjectId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as BlockReference;
+                        if (blockRes == null)
+                        {
+                            continue;
+                        }
 
                         foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attId in blockRes.AttributeCollection)
                         {
@@ -1059,7 +1067,6 @@ namespace PELNEREN
                 }
                 tr.Commit();
             }
-            l.Dispose();
 
         }
 
