@@ -544,7 +544,7 @@ namespace WELRADEX
             XmlNode xmlRoot;        // <FSLSymbols>
             xmlRoot = xmlData.CreateElement(@"FSLSymbols");
             xmlData.AppendChild(xmlRoot);
-            DocumentLock acLckDoc = acDoc.LockDocument();
+            using (DocumentLock acLckDoc = acDoc.LockDocument())
             using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
             {
                 // Request for objects to be selected in the drawing area
@@ -655,8 +655,6 @@ namespace WELRADEX
                     }  // end object collection loop
                 }
             }
-            // The document lock is released only after the transaction block has ended.
-            acLckDoc.Dispose();
             // Graba el symbols.xml...
             if (isValid)
             {

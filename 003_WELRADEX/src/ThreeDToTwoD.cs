@@ -82,8 +82,7 @@ namespace WELRADEX
 			Document acDoc = MgdAcApplication.DocumentManager.MdiActiveDocument;
 			Database acCurDb = acDoc.Database;
 
-			DocumentLock docLock = acDoc.LockDocument();
-
+			using (DocumentLock docLock = acDoc.LockDocument())
 			using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
 			{
 				// ID holds the entity handle in hexadecimal, e.g. "2A3" is handle 675.
@@ -125,7 +124,6 @@ namespace WELRADEX
 				// Commits even when nothing was converted.
 				acTrans.Commit();
 			}
-			docLock.Dispose();
 		}
 	}
 }

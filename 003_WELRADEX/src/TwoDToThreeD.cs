@@ -78,10 +78,9 @@ namespace WELRADEX
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
 
-            // The document is locked for the whole conversion of this symbol and released only
-            // after the transaction ends; an exception before the final line skips the release.
-            DocumentLock docLock = acDoc.LockDocument();
-
+            // The document is locked for the whole conversion of this symbol and released after
+            // the transaction ends, also when the conversion throws.
+            using (DocumentLock docLock = acDoc.LockDocument())
             using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
             {
                 // The ID element holds the entity handle as hexadecimal text, e.g. "1A3" becomes
@@ -131,7 +130,6 @@ namespace WELRADEX
                 acTrans.Commit();
 
             }
-            docLock.Dispose();
         }
         #endregion
     }

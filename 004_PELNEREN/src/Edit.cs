@@ -104,10 +104,7 @@ namespace PELNEREN
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
 
-            // The lock is not released by a using block, so an exception before the final Dispose
-            // leaves it held.
-            DocumentLock docLock = doc.LockDocument();
-
+            using (DocumentLock docLock = doc.LockDocument())
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 // ID holds the entity handle as hex text, for example "2A3F" becomes 0x2A3F. An
@@ -161,7 +158,6 @@ namespace PELNEREN
 
                 tr.Commit();
             }
-            docLock.Dispose();
         }
     }
 }

@@ -622,7 +622,7 @@ namespace PELNEREN
             xmlDoc.AppendChild(symbols);
 
             //open the dwg for transaction
-            DocumentLock l = doc.LockDocument();
+            using (DocumentLock l = doc.LockDocument())
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 PromptSelectionOptions opts = new PromptSelectionOptions();
@@ -779,8 +779,6 @@ namespace PELNEREN
                 }
                
             }
-            // The lock is released only here, so an exception above leaves the document locked.
-            l.Dispose();
 
             if (itemsWritten)
             {

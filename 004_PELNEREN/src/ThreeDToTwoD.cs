@@ -102,8 +102,7 @@ namespace PELNEREN
 
             Database db = doc.Database;
 
-            docLock = doc.LockDocument();
-
+            using (docLock = doc.LockDocument())
             // Start a transaction
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -158,8 +157,6 @@ namespace PELNEREN
 
                 tr.Commit();
             }
-            // The document lock is released only after the transaction has been disposed.
-            docLock.Dispose();
 
         }
 

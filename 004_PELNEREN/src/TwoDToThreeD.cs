@@ -111,8 +111,7 @@ namespace PELNEREN
 
             Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;
 
-            Autodesk.AutoCAD.ApplicationServices.DocumentLock docCurrent = doc.LockDocument();
-
+            using (Autodesk.AutoCAD.ApplicationServices.DocumentLock docCurrent = doc.LockDocument())
             // Create the transaction
             using (Autodesk.AutoCAD.DatabaseServices.Transaction trans = db.TransactionManager.StartTransaction())
             {
@@ -167,8 +166,6 @@ namespace PELNEREN
                 // transaction.
                 trans.Commit();
             }
-                // The lock spans the whole transaction and is released only after it ends.
-                docCurrent.Dispose();
         }
 
     } // class TwoDToThreeD
