@@ -22,31 +22,36 @@ namespace PELNEREN
             m_Config = config;
 
             // Object snap is turned off while symbols are replaced, and the user's OSMODE value is
-            // put back at the end.
+            // put back at the end, also when a conversion throws.
             int osm = Convert.ToInt32(Application.GetSystemVariable("OSMODE"));
             Application.SetSystemVariable("OSMODE", 0);
 
-            // An empty string means nothing valid was picked. Otherwise this is the path of an XML
-            // file whose root is FSLSymbols, with one Symbol node per selected reference.
-            string filePath = m_Utils.SelectEntities("Select FSL symbols to Convert...", "3d22d.xml");
-            if (!filePath.Equals(""))
+            try
             {
-                XmlDocument doc = new XmlDocument();
-                doc.Load(filePath);
-                XmlNode nodeRoot = doc.SelectSingleNode("FSLSymbols");
-                XmlNodeList nodes = nodeRoot.SelectNodes("Symbol");
-                foreach (XmlNode node in nodes)
+                // An empty string means nothing valid was picked. Otherwise this is the path of an
+                // XML file whose root is FSLSymbols, with one Symbol node per selected reference.
+                string filePath = m_Utils.SelectEntities("Select FSL symbols to Convert...", "3d22d.xml");
+                if (!filePath.Equals(""))
                 {
-                    ConvertSymbolsTo3D(node);
+                    XmlDocument doc = new XmlDocument();
+                    doc.Load(filePath);
+                    XmlNode nodeRoot = doc.SelectSingleNode("FSLSymbols");
+                    XmlNodeList nodes = nodeRoot.SelectNodes("Symbol");
+                    foreach (XmlNode node in nodes)
+                    {
+                        ConvertSymbolsTo3D(node);
+                    }
+                }
+                else
+                {
+                    Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+                    doc.Editor.WriteMessage("\nNo valid FSL symbols selected.\n");
                 }
             }
-            else
+            finally
             {
-                Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-                doc.Editor.WriteMessage("\nNo valid FSL symbols selected.\n");
+                Application.SetSystemVariable("OSMODE", osm);
             }
-
-            Application.SetSystemVariable("OSMODE", osm);
         }
 
         /// <summary>

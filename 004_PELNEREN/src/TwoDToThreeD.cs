@@ -31,36 +31,40 @@ namespace PELNEREN
             // restored at the end.
             autoc.SetSystemVariable("OSMODE", 0);
 
-            // Make the selection
-            string strFile = m_Utils.SelectEntities("Select FSL symbols to Convert...", "2d23d.xml");
-
-            // Only if a selection file was produced
-            if (!strFile.Equals(""))
+            try
             {
-                XmlDocument xDoc = new XmlDocument();
+                // Make the selection
+                string strFile = m_Utils.SelectEntities("Select FSL symbols to Convert...", "2d23d.xml");
 
-                // Load the xml document 
-                xDoc.Load(strFile);
-
-                // The selection file has a root FSLSymbols element, and each Symbol child is
-                // converted in its own transaction.
-                XmlNode tempNode = xDoc.SelectSingleNode("FSLSymbols");
-
-                // Work through each of the nodes
-                foreach (XmlNode nodeSymbol in tempNode.SelectNodes("Symbol"))
+                // Only if a selection file was produced
+                if (!strFile.Equals(""))
                 {
-                    ConvertSymbolsTo3D(nodeSymbol);
+                    XmlDocument xDoc = new XmlDocument();
+
+                    // Load the xml document 
+                    xDoc.Load(strFile);
+
+                    // The selection file has a root FSLSymbols element, and each Symbol child is
+                    // converted in its own transaction.
+                    XmlNode tempNode = xDoc.SelectSingleNode("FSLSymbols");
+
+                    // Work through each of the nodes
+                    foreach (XmlNode nodeSymbol in tempNode.SelectNodes("Symbol"))
+                    {
+                        ConvertSymbolsTo3D(nodeSymbol);
+                    }
+                }
+                else
+                {
+                    Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+                    doc.Editor.WriteMessage("\nNo valid FSL symbols selected.\n");
                 }
             }
-            else
+            finally
             {
-                Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-                doc.Editor.WriteMessage("\nNo valid FSL symbols selected.\n");
+                // Reset OSMODE, also when a conversion throws
+                autoc.SetSystemVariable("OSMODE", iOldOsmode);
             }
-
- 
-            // Reset OSMODE
-            autoc.SetSystemVariable("OSMODE", iOldOsmode);
 
         } // DoTwoDToThreeD()
 
