@@ -1042,8 +1042,8 @@ namespace WELRADEX
         }
 
         /// <summary>
-        /// Scans the block table for an exact, case-sensitive name match; erased records are opened
-        /// too, so an erased block still counts as found. blockId is never assigned here.
+        /// Scans the block table for an exact, case-sensitive name match and returns the matching
+        /// record in blockId. The table's enumeration leaves erased records out.
         /// </summary>
         public bool IsBlockAlreadyDefined(Database acCurDb, string symbolName, ref ObjectId blockId)
         {
@@ -1065,6 +1065,7 @@ namespace WELRADEX
                     if (btr.Name.Equals(symbolName))
                     {
                         foundBlock = true;
+                        blockId = btrId;
                     }
                 }
                 acTrans.Commit();

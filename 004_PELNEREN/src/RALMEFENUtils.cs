@@ -1231,10 +1231,11 @@ namespace PELNEREN
                     BlockTableRecord blkTblRcd =
                         trans.GetObject(blkID, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead, true, true) as BlockTableRecord;
                     // The name match is exact and case-sensitive. The loop does not stop at the
-                    // first match. The blockId parameter is never assigned.
+                    // first match. The blockId parameter is set to the matching record.
                     if (blkTblRcd.Name.Equals(symbolName))
                     {
                         blockExists = true;
+                        blockId = blkID;
                     }
 
                 }
