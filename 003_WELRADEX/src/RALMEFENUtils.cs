@@ -584,10 +584,9 @@ namespace WELRADEX
                                     int has_dot = symName.LastIndexOf('(');
                                     if (has_dot > 1)
                                         symName = symName.Substring(0, has_dot);
-                                    // Assumes at least three characters remain; the check above
-                                    // guarantees an underscore, so a shorter name cannot reach
-                                    // this point without one.
-                                    symSuffix = symName.Substring(symName.Length - 3);
+                                    // A name cut to fewer than three characters, such as "A_"
+                                    // from "A_(1)", is compared whole.
+                                    symSuffix = symName.Length >= 3 ? symName.Substring(symName.Length - 3) : symName;
                                 }
                                 if (symSuffix.ToLower().Equals(@"_2d") || symSuffix.ToLower().Equals(@"_3d"))
                                 {
