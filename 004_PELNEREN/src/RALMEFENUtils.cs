@@ -201,7 +201,7 @@ namespace PELNEREN
             {
                 acadMenuGroup = acadApp.MenuGroups.Item(Path.GetFileNameWithoutExtension(aCuiFile));
             }
-            catch (Autodesk.AutoCAD.Runtime.Exception ex)
+            catch (System.Exception ex)
             {
                 m_LastError = ex.Message;
                 acadApp.MenuGroups.Load(aCuiFile, Type.Missing);
