@@ -53,6 +53,8 @@ namespace PELNEREN
             int insUnitsVariable = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("INSUNITS"));
             int insUnitsDefSource = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("INSUNITSDEFSOURCE"));
             int insUnitsDefTarget = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("INSUNITSDEFTARGET"));
+            int dragp1 = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("dragp1"));
+            int dragp2 = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("dragp2"));
 
             WriteTraceLog("SetSystemVariable ATTREQ = 0");
             // ATTREQ 0 stops attribute prompts during insertion. The INSUNITS variables at 0 keep
@@ -295,7 +297,7 @@ namespace PELNEREN
                     }
 
                     // These are large drag thresholds for the jig's dragging. The previous values
-                    // are not saved or restored.
+                    // are restored with the other variables at the end.
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp1", 2000);
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp2", 2000);
                     WriteTraceLog("Jig Symbol");
@@ -408,6 +410,8 @@ namespace PELNEREN
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("INSUNITSDEFSOURCE", insUnitsDefSource);
             WriteTraceLog(string.Format("SetSystemVariable INSUNITSDEFTARGET = {0}", insUnitsDefTarget));
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("INSUNITSDEFTARGET", insUnitsDefTarget);
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp1", dragp1);
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp2", dragp2);
             WriteTraceLog("Exiting InsertNewSymbol");
             return inserted;
         }
