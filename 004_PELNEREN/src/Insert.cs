@@ -68,18 +68,9 @@ namespace PELNEREN
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("INSUNITSDEFTARGET", 0);
 
             // The block name is the XML file's base name. The symbol DWG is assumed to sit beside
-            // the XML with the same base name.
+            // the XML with the same base name, unless a PATH element names it.
             string path = Path.GetFileNameWithoutExtension(xmlFile);
             string fileName = Path.GetDirectoryName(xmlFile) + "\\" + path + ".dwg";
-
-            // This check runs before the XML is read, so it tests the sibling DWG even when a PATH
-            // element later replaces fileName.
-            if (!File.Exists(fileName))
-            {
-                WriteTraceLog(String.Format("File {0} does not exist", fileName));
-                doc.Editor.WriteMessage(String.Format("\nFile {0} does not exist\n", fileName));
-                goto restoreVariables;
-            }
 
 			string zCoord = "0.0";
 			string refTag = "";
@@ -106,6 +97,13 @@ namespace PELNEREN
             if (node != null)
             {
                 fileName = node.InnerText;
+            }
+
+            if (!File.Exists(fileName))
+            {
+                WriteTraceLog(String.Format("File {0} does not exist", fileName));
+                doc.Editor.WriteMessage(String.Format("\nFile {0} does not exist\n", fileName));
+                goto restoreVariables;
             }
 
             node = symbol.SelectSingleNode("REFTAG");
