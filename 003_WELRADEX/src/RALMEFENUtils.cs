@@ -364,6 +364,13 @@ namespace WELRADEX
                     // RetrieveConcurrentUserData logs and returns in that case.
                     RetrieveConcurrentUserData(ralmefen_Key);
                 }
+                finally
+                {
+                    if (cu_Key != null)
+                        cu_Key.Close();
+                    if (ralmefen_Key != null)
+                        ralmefen_Key.Close();
+                }
             }
 
         }
@@ -454,6 +461,7 @@ namespace WELRADEX
                     XmlNode tmp = xmlDoc.CreateElement(sk.Name.Split(new char[] { '\\' })[sk.Name.Split(new char[] { '\\' }).GetLength(0) - 1]);
                     parentNode.AppendChild(tmp);
                     RecurseSaveKeyTofile(sk, ref xmlDoc, ref tmp);
+                    sk.Close();
                 }
             }
             catch (Autodesk.AutoCAD.Runtime.Exception e)

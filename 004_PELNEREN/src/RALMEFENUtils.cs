@@ -436,6 +436,17 @@ namespace PELNEREN
                 {                    
                     RetrieveConcurrentUserData(k2);
                 }
+                finally
+                {
+                    if (k1 != null)
+                    {
+                        k1.Close();
+                    }
+                    if (k2 != null)
+                    {
+                        k2.Close();
+                    }
+                }
 
 
 
@@ -530,6 +541,7 @@ namespace PELNEREN
                     parentNode.AppendChild(newParent);
 
                     RecurseSaveKeyTofile(rkss, ref xmlDoc, ref newParent);
+                    rkss.Close();
                 }
             }
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
