@@ -364,6 +364,13 @@ namespace WELRADEX
                     // RetrieveConcurrentUserData logs and returns in that case.
                     RetrieveConcurrentUserData(ralmefen_Key);
                 }
+                finally
+                {
+                    if (cu_Key != null)
+                        cu_Key.Close();
+                    if (ralmefen_Key != null)
+                        ralmefen_Key.Close();
+                }
             }
 
         }
@@ -454,6 +461,7 @@ namespace WELRADEX
                     XmlNode tmp = xmlDoc.CreateElement(sk.Name.Split(new char[] { '\\' })[sk.Name.Split(new char[] { '\\' }).GetLength(0) - 1]);
                     parentNode.AppendChild(tmp);
                     RecurseSaveKeyTofile(sk, ref xmlDoc, ref tmp);
+                    sk.Close();
                 }
             }
             catch (Autodesk.AutoCAD.Runtime.Exception e)
@@ -544,7 +552,7 @@ namespace WELRADEX
             XmlNode xmlRoot;        // <FSLSymbols>
             xmlRoot = xmlData.CreateElement(@"FSLSymbols");
             xmlData.AppendChild(xmlRoot);
-            DocumentLock acLckDoc = acDoc.LockDocument();
+            using (DocumentLock acLckDoc = acDoc.LockDocument())
             using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
             {
                 // Request for objects to be selected in the drawing area
@@ -584,10 +592,9 @@ namespace WELRADEX
                                     int has_dot = symName.LastIndexOf('(');
                                     if (has_dot > 1)
                                         symName = symName.Substring(0, has_dot);
-                                    // Assumes at least three characters remain; the check above
-                                    // guarantees an underscore, so a shorter name cannot reach
-                                    // this point without one.
-                                    symSuffix = symName.Substring(symName.Length - 3);
+                                    // A name cut to fewer than three characters, such as "A_"
+                                    // from "A_(1)", is compared whole.
+                                    symSuffix = symName.Length >= 3 ? symName.Substring(symName.Length - 3) : symName;
                                 }
                                 if (symSuffix.ToLower().Equals(@"_2d") || symSuffix.ToLower().Equals(@"_3d"))
                                 {
@@ -655,8 +662,6 @@ namespace WELRADEX
                     }  // end object collection loop
                 }
             }
-            // The document lock is released only after the transaction block has ended.
-            acLckDoc.Dispose();
             // Graba el symbols.xml...
             if (isValid)
             {
@@ -718,8 +723,8 @@ namespace WELRADEX
                     ZipFileLocator zip_loc = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
                     string trueZipFile = zip_loc.ZipFile;
                     ELRIBEXZip c = new ELRIBEXZip(m_Config);
-                    // If GetSymbol returns false, no alert is shown here and the method falls
-                    // through to return true.
+                    // If GetSymbol returns false, it has shown its own error and no alert is shown
+                    // here.
                     if (c.GetSymbol(trueZipFile, symbol + ".dwg", targetdir, targetfile))
                     {
                         if (File.Exists(target))
@@ -732,6 +737,7 @@ namespace WELRADEX
                             return false;
                         }
                     }
+                    return false;
                 }
                 else
                 {
@@ -815,11 +821,11 @@ namespace WELRADEX
                 acadApp.SetSystemVariable("3DOSMODE", 1);
             }
 
-            // The position is passed as an "x,y,z" string, so it must not contain a comma as the
-            // decimal separator.
-            string point = attrMap["XPOSITION"] + "," +
-                attrMap["YPOSITION"] + "," +
-                attrMap["ZPOSITION"];
+            // The position is passed as an "x,y,z" string, so it is written with a decimal point
+            // whatever the culture.
+            string point = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}",
+                Convert.ToDouble(attrMap["XPOSITION"]), Convert.ToDouble(attrMap["YPOSITION"]),
+                Convert.ToDouble(attrMap["ZPOSITION"]));
             double dXScale = Convert.ToDouble(attrMap["XSCALE"]);
             double dYScale = Convert.ToDouble(attrMap["YSCALE"]);
             double dRotation = GetRotation(attrMap);
@@ -873,8 +879,10 @@ namespace WELRADEX
                 using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
                 {
                 // SelectLast gives the last object added to the drawing, which after the insert is
-                // the new block reference.
+                // the new block reference. An empty drawing gives nothing to update.
                 PromptSelectionResult acSSPrompt = ed.SelectLast();
+                if (acSSPrompt.Status != PromptStatus.OK)
+                    return;
                 SelectionSet acSSet = acSSPrompt.Value;
                 // Step through the objects in the selection set
                         foreach (SelectedObject acSSObj in acSSet)
@@ -882,8 +890,10 @@ namespace WELRADEX
                             if (acSSObj != null)
                             {
                                 // The "as" cast gives null if the last object is not a block
-                                // reference.
+                                // reference, which is then skipped.
                                 BlockReference acBlkRef = acTrans.GetObject(acSSObj.ObjectId, OpenMode.ForWrite) as BlockReference;
+                                if (acBlkRef == null)
+                                    continue;
                                 foreach (ObjectId objId in acBlkRef.AttributeCollection)
                                 {
                                     AttributeReference attRef = (AttributeReference)acTrans.GetObject(objId, OpenMode.ForWrite);
@@ -1039,8 +1049,8 @@ namespace WELRADEX
         }
 
         /// <summary>
-        /// Scans the block table for an exact, case-sensitive name match; erased records are opened
-        /// too, so an erased block still counts as found. blockId is never assigned here.
+        /// Scans the block table for an exact, case-sensitive name match and returns the matching
+        /// record in blockId. The table's enumeration leaves erased records out.
         /// </summary>
         public bool IsBlockAlreadyDefined(Database acCurDb, string symbolName, ref ObjectId blockId)
         {
@@ -1062,6 +1072,7 @@ namespace WELRADEX
                     if (btr.Name.Equals(symbolName))
                     {
                         foundBlock = true;
+                        blockId = btrId;
                     }
                 }
                 acTrans.Commit();

@@ -53,6 +53,8 @@ namespace PELNEREN
             int insUnitsVariable = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("INSUNITS"));
             int insUnitsDefSource = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("INSUNITSDEFSOURCE"));
             int insUnitsDefTarget = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("INSUNITSDEFTARGET"));
+            int dragp1 = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("dragp1"));
+            int dragp2 = Convert.ToInt32(Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("dragp2"));
 
             WriteTraceLog("SetSystemVariable ATTREQ = 0");
             // ATTREQ 0 stops attribute prompts during insertion. The INSUNITS variables at 0 keep
@@ -66,18 +68,9 @@ namespace PELNEREN
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("INSUNITSDEFTARGET", 0);
 
             // The block name is the XML file's base name. The symbol DWG is assumed to sit beside
-            // the XML with the same base name.
+            // the XML with the same base name, unless a PATH element names it.
             string path = Path.GetFileNameWithoutExtension(xmlFile);
             string fileName = Path.GetDirectoryName(xmlFile) + "\\" + path + ".dwg";
-
-            // This check runs before the XML is read, so it tests the sibling DWG even when a PATH
-            // element later replaces fileName.
-            if (!File.Exists(fileName))
-            {
-                WriteTraceLog(String.Format("File {0} does not exist", fileName));
-                doc.Editor.WriteMessage(String.Format("\nFile {0} does not exist\n", fileName));
-                goto restoreVariables;
-            }
 
 			string zCoord = "0.0";
 			string refTag = "";
@@ -104,6 +97,13 @@ namespace PELNEREN
             if (node != null)
             {
                 fileName = node.InnerText;
+            }
+
+            if (!File.Exists(fileName))
+            {
+                WriteTraceLog(String.Format("File {0} does not exist", fileName));
+                doc.Editor.WriteMessage(String.Format("\nFile {0} does not exist\n", fileName));
+                goto restoreVariables;
             }
 
             node = symbol.SelectSingleNode("REFTAG");
@@ -295,7 +295,7 @@ namespace PELNEREN
                     }
 
                     // These are large drag thresholds for the jig's dragging. The previous values
-                    // are not saved or restored.
+                    // are restored with the other variables at the end.
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp1", 2000);
                     Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp2", 2000);
                     WriteTraceLog("Jig Symbol");
@@ -408,6 +408,8 @@ namespace PELNEREN
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("INSUNITSDEFSOURCE", insUnitsDefSource);
             WriteTraceLog(string.Format("SetSystemVariable INSUNITSDEFTARGET = {0}", insUnitsDefTarget));
             Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("INSUNITSDEFTARGET", insUnitsDefTarget);
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp1", dragp1);
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("dragp2", dragp2);
             WriteTraceLog("Exiting InsertNewSymbol");
             return inserted;
         }

@@ -201,7 +201,7 @@ namespace PELNEREN
             {
                 acadMenuGroup = acadApp.MenuGroups.Item(Path.GetFileNameWithoutExtension(aCuiFile));
             }
-            catch (Autodesk.AutoCAD.Runtime.Exception ex)
+            catch (System.Exception ex)
             {
                 m_LastError = ex.Message;
                 acadApp.MenuGroups.Load(aCuiFile, Type.Missing);
@@ -436,6 +436,17 @@ namespace PELNEREN
                 {                    
                     RetrieveConcurrentUserData(k2);
                 }
+                finally
+                {
+                    if (k1 != null)
+                    {
+                        k1.Close();
+                    }
+                    if (k2 != null)
+                    {
+                        k2.Close();
+                    }
+                }
 
 
 
@@ -530,6 +541,7 @@ namespace PELNEREN
                     parentNode.AppendChild(newParent);
 
                     RecurseSaveKeyTofile(rkss, ref xmlDoc, ref newParent);
+                    rkss.Close();
                 }
             }
             catch (Autodesk.AutoCAD.Runtime.Exception ex)
@@ -622,7 +634,7 @@ namespace PELNEREN
             xmlDoc.AppendChild(symbols);
 
             //open the dwg for transaction
-            DocumentLock l = doc.LockDocument();
+            using (DocumentLock l = doc.LockDocument())
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 PromptSelectionOptions opts = new PromptSelectionOptions();
@@ -779,8 +791,6 @@ namespace PELNEREN
                 }
                
             }
-            // The lock is released only here, so an exception above leaves the document locked.
-            l.Dispose();
 
             if (itemsWritten)
             {
@@ -844,8 +854,8 @@ namespace PELNEREN
                     ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
                     String zipFileName = zipFileLocator.ZipFile;
                     ELRIBEXZip cfSlzip = new ELRIBEXZip(m_Config);
-                    // If GetSymbol returns false, the method falls through to the final return and
-                    // reports true without an alert.
+                    // If GetSymbol returns false, it has shown its own error and false is returned
+                    // without an alert.
                     if (cfSlzip.GetSymbol(zipFileName, symbol + ".dwg", symbolPath, symbolFilename))
                     {
                         if (File.Exists(symbolAndPath))
@@ -858,6 +868,7 @@ namespace PELNEREN
                             return false;
                         }
                     }
+                    return false;
                 }
                 else
                 {
@@ -939,8 +950,8 @@ namespace PELNEREN
             Application.SetSystemVariable("OSNAPZ", 1);
             Application.SetSystemVariable("3DOSMODE", 1);
 
-            //_insert as per AutoCAD command instruction
-            string position = attrMap["XPOSITION"] + "," + attrMap["YPOSITION"] + "," + attrMap["ZPOSITION"];
+            //_insert as per AutoCAD command instruction, which reads a decimal point whatever the culture
+            string position = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}", Convert.ToDouble(attrMap["XPOSITION"]), Convert.ToDouble(attrMap["YPOSITION"]), Convert.ToDouble(attrMap["ZPOSITION"]));
 
             double xScale = Convert.ToDouble(attrMap["XSCALE"]);
             double yScale = Convert.ToDouble(attrMap["YSCALE"]);
@@ -991,13 +1002,17 @@ namespace PELNEREN
 
 
             //open the dwg for transaction
-            DocumentLock l = doc.LockDocument();
-
+            using (DocumentLock l = doc.LockDocument())
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
                 // SelectLast picks the most recently created object. This must run right after
-                // ConvertSymbol, or another entity would be updated.
+                // ConvertSymbol, or another entity would be updated. An empty drawing gives
+                // nothing to update.
                 PromptSelectionResult res = ed.SelectLast();
+                if (res.Status != PromptStatus.OK)
+                {
+                    return;
+                }
 
                 //Only update attributes on the block just placed. Do not try to update 
                 //other attributes on SLBs, because that would include all the symbols just placed
@@ -1007,9 +1022,13 @@ namespace PELNEREN
                 {
                     if (!(sel == null))
                     {
-                        // If the last object is not a block reference, this is null and the loop
-                        // below throws.
+                        // If the last object is not a block reference, this is null and it is
+                        // skipped.
                         BlockReference blockRes = tr.GetObject(sel.ObjectId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as BlockReference;
+                        if (blockRes == null)
+                        {
+                            continue;
+                        }
 
                         foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId attId in blockRes.AttributeCollection)
                         {
@@ -1058,7 +1077,6 @@ namespace PELNEREN
                 }
                 tr.Commit();
             }
-            l.Dispose();
 
         }
 
@@ -1225,10 +1243,11 @@ namespace PELNEREN
                     BlockTableRecord blkTblRcd =
                         trans.GetObject(blkID, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead, true, true) as BlockTableRecord;
                     // The name match is exact and case-sensitive. The loop does not stop at the
-                    // first match. The blockId parameter is never assigned.
+                    // first match. The blockId parameter is set to the matching record.
                     if (blkTblRcd.Name.Equals(symbolName))
                     {
                         blockExists = true;
+                        blockId = blkID;
                     }
 
                 }
