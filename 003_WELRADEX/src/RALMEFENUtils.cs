@@ -1104,8 +1104,9 @@ namespace WELRADEX
         {
             try
             {
-                acedSetEnv(strEnvironmentName, strNewValue);
-                return "OK";
+                int status = acedSetEnv(strEnvironmentName, strNewValue);
+                // acedSetEnv answers RTNORM (5100) when the variable was set.
+                return status == 5100 ? "OK" : "Error " + status;
             }
             catch (System.Exception ex)
             {
@@ -1121,7 +1122,7 @@ namespace WELRADEX
         {
             Document acDoc = acadApp.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
-            DocumentLock acLckDoc = acDoc.LockDocument();
+            using (DocumentLock acLckDoc = acDoc.LockDocument())
             using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
             {
                 LayerTable acLyrTbl = acTrans.GetObject(acCurDb.LayerTableId, OpenMode.ForWrite, true, true) as LayerTable;
@@ -1142,7 +1143,6 @@ namespace WELRADEX
 
                 acTrans.Commit();
             }
-            acLckDoc.Dispose();
         }
     }
 }

@@ -1281,10 +1281,9 @@ namespace PELNEREN
 
             try
             {
-                acedSetEnv(strEnvironmentName, strNewValue);
-                // "OK" means only that the call did not throw. The int result of acedSetEnv is not
-                // checked.
-                return "OK";
+                int status = acedSetEnv(strEnvironmentName, strNewValue);
+                // acedSetEnv answers RTNORM (5100) when the variable was set.
+                return status == 5100 ? "OK" : "Error " + status;
             }
             catch (System.Exception e)
             {
@@ -1299,7 +1298,7 @@ namespace PELNEREN
             Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;
 
             //open the dwg for transaction
-            DocumentLock l = doc.LockDocument();
+            using (DocumentLock l = doc.LockDocument())
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
 
@@ -1323,7 +1322,6 @@ namespace PELNEREN
                 }
                 tr.Commit();
             }
-            l.Dispose();
 
         }
     }
