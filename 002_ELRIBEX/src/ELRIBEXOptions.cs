@@ -87,8 +87,9 @@ namespace ELRIBEX
 			btnCatalogManager.Enabled = m_internetAccessPresent;
 			updatesGb.Enabled = m_internetAccessPresent;
 
-			// Setting Checked raises autoUpdateCk_CheckedChanged when the value changes, which
-			// keeps the frequency controls in step.
+			// Setting Checked raises autoUpdateCk_CheckedChanged only when the value changes, so
+			// the handler is run once more to put the frequency controls in step when it stays
+			// false.
 			if( m_config.CheckForUpdates )
 			{
 				autoUpdateCk.Checked = true;
@@ -97,6 +98,7 @@ namespace ELRIBEX
 			{
 				autoUpdateCk.Checked = false;
 			}
+			autoUpdateCk_CheckedChanged( autoUpdateCk, EventArgs.Empty );
 
 			if( m_config.ShowPreview )
 			{
@@ -336,7 +338,8 @@ namespace ELRIBEX
 			this.frequencyCb.Items.AddRange(new object[] {
 				"Daily",
 				"Weekly",
-				"Monthly"});
+				"Monthly",
+				"Yearly"});
 			this.frequencyCb.Location = new System.Drawing.Point(112, 79);
 			this.frequencyCb.MaxDropDownItems = 4;
 			this.frequencyCb.Name = "frequencyCb";
@@ -639,6 +642,10 @@ namespace ELRIBEX
 				else if( string.Compare( freq, "monthly", true ) == 0 )
 				{
 					m_config.UpdateDaysToWait = 30;
+				}
+				else if( string.Compare( freq, "yearly", true ) == 0 )
+				{
+					m_config.UpdateDaysToWait = 365;
 				}
 
 				// For example, choosing Weekly on the 3rd of a month sets the next update to the

@@ -157,10 +157,14 @@ namespace FslTests
             Assert.True(config.CheckForUpdates);
             Assert.Equal(7, config.UpdateDaysToWait);
 
+            // A yearly check, stored by hand, is shown and kept.
+            Registry.CurrentUser.CreateSubKey(@"Software\Fenvalor\ELRIBEX").SetValue("UpdateDaysToWait", 365);
+            string frequency = null;
             using (Ui ui = new Ui())
             {
                 ui.On<ELRIBEXOptions>(f =>
                   {
+                      frequency = Ui.Find<ComboBox>(f, "frequencyCb").Text;
                       Ui.Find<TextBox>(f, "txtScale").Text = "one";
                       Ui.Click(f, "OK");
                   })
@@ -169,6 +173,8 @@ namespace FslTests
                 Assert.Empty(ui.Unexpected);
             }
             Assert.Equal(1.0, new ELRIBEXInterface().GetConfig().Scale);
+            Assert.Equal("Yearly", frequency);
+            Assert.Equal(365, new ELRIBEXInterface().GetConfig().UpdateDaysToWait);
         }
 
         [Fact]
