@@ -41,15 +41,15 @@ namespace ELRIBEX
 		/// <summary>
 		/// Two-step selection. While m_firstTime is set, the call only records the index and clears
 		/// the flag. The next call ignores its argument and selects the recorded index, which is
-		/// how the restored item gets selected by the closing select(0) call.
+		/// how the restored item, or else the first one, gets selected by the closing select(0)
+		/// call.
 		/// </summary>
 		private void selectItem(int index)
 		{
 			try
 			{
-				// On a first load with no matching row, the closing call lands here with 0,
-				// records it and selects nothing. On a later load, the index kept from the
-				// previous load is selected again if it is still in range.
+				// Each load starts from index 0 and clears m_firstTime before its closing call, so
+				// that call selects the restored row, or the first row when none was recorded.
 				if (m_firstTime)
 				{
 					m_firstTime = false; 
@@ -80,6 +80,7 @@ namespace ELRIBEX
 		{
 			m_config = config;
 			m_firstTime = firstTime;
+			m_selectedIndex = 0;
 			m_lastSelected = m_config.LastSelection;
 			
 			System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(buildSymbolList));
@@ -112,7 +113,7 @@ namespace ELRIBEX
 				System.Data.DataTable dtSym = 
 					csData.GetSymbolData(	sql, //from string.Format
 											"CATALOG=" + "'" + catalogCode + "'", //above criteria
-											"SYMBOLNAME, DEFAULT DESC",
+											"SYMBOLNAME, STYLEQUAL, DEFAULT DESC",
 											m_config);
 					
 				int iIndex = 0;
@@ -126,8 +127,9 @@ namespace ELRIBEX
 					// restore check below to match.
 					compD = objRW["SYMBOLNAME"].ToString().Trim() + objRW["STYLEQUAL"].ToString().Trim();
 					// Only consecutive rows are compared, so duplicates are skipped only because
-					// the ORDER BY puts equal keys next to each other. With DEFAULT DESC, the kept
-					// row of each group is the one with the highest DEFAULT value.
+					// the sort (SYMBOLNAME, STYLEQUAL) puts equal keys next to each other. With
+					// DEFAULT DESC, the kept row of each group is the one with the highest DEFAULT
+					// value.
 					if (!compS.Equals(compD))
 					{
 						compS = compD;
@@ -193,6 +195,7 @@ namespace ELRIBEX
 				//selections.
 				try
 				{
+					m_firstTime = false;
 					SelectItemDelegate del2 = new SelectItemDelegate(selectItem);
 					object[] oParms2 = {0};
 					this.Invoke(del2, oParms2);
@@ -215,6 +218,7 @@ namespace ELRIBEX
 		{
 			m_config = config;
 			m_firstTime = firstTime;
+			m_selectedIndex = 0;
 			m_lastSelected = m_config.LastSelection;
 			
 			System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(buildList));
@@ -239,7 +243,7 @@ namespace ELRIBEX
 				System.Data.DataTable dtSym = 
 					csData.GetSymbolData(	sql,//from string.Format
 											"CATALOG = " + "'" + catalogCode + "'",//above criteria
-											"STYLENO, DEFAULT DESC",
+											"STYLENO, STYLEQUAL, DEFAULT DESC",
 											m_config);
 				
 				int iIndex = 0;
@@ -249,7 +253,7 @@ namespace ELRIBEX
 				foreach(DataRow objRW in dtSym.Rows)
 				{
 					// Same rule as in buildSymbolList, but the key is the style number joined to
-					// the qualifier, so the ORDER BY must start with STYLENO.
+					// the qualifier, so the sort is STYLENO, STYLEQUAL.
 					compD = objRW["STYLENO"].ToString().Trim() + objRW["STYLEQUAL"].ToString().Trim();
 					if (!compS.Equals(compD))
 					{
@@ -317,6 +321,7 @@ namespace ELRIBEX
 				//selections.
 				try
 				{
+					m_firstTime = false;
 					SelectItemDelegate del2 = new SelectItemDelegate(selectItem);
 					object[] oParms2 = {0};
 					this.Invoke(del2, oParms2);

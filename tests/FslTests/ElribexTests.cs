@@ -34,17 +34,24 @@ namespace FslTests
         [Fact]
         public void InsertGivesTheChosenSymbolFromEachTabAndRemembersIt()
         {
-            string working = Sample.Install() + "/public/FenvalorFSL/Working/";
+            string prefix = Sample.Install();
+            string working = prefix + "/public/FenvalorFSL/Working/";
+            // A second gray chair row, the default one: each list shows the gray chair once, from this row.
+            File.WriteAllText(prefix + "/data/Symbols2.4.xml", File.ReadAllText(prefix + "/data/Symbols2.4.xml").Replace("</Symbols>",
+                "<Symbol vc=\"TSA\" sn=\"TSA-C100\" sd=\"Task chair\" sq=\"GY\" ca=\"TSA\" syn=\"CHAIR100\" syd=\"Task chair\" qd=\"Gray mesh\" d=\"2\" Zip2d=\"tsa2d.zip\" Zip3d=\"tsa3d.zip\" /></Symbols>"));
             ELRIBEXInterface fsl = new ELRIBEXInterface();
-            string styleXml, symbolXml, productXml;
+            string styleXml, symbolXml, productXml, shownFirst = null;
             using (Ui ui = new Ui())
             {
                 ui.On<mainForm>(f =>
                 {
+                    // With no last selection each list starts on its first row.
+                    shownFirst = string.Join("|", new[] { "stylesLv", "symbolsLv" }.SelectMany(l => Ui.Find<ListView>(f, l).Items.Cast<ListViewItem>())
+                        .Where(i => i.Selected || i.SubItems[2].Text == "GY").Select(i => i.Text + ":" + i.SubItems[2].Text + ":" + i.SubItems[3].Text));
                     Row(f, "stylesLv", "TSA-C100", "GY").Selected = true;
                     Ui.Find<RadioButton>(f, "rb3D").Checked = true;
                     Ui.Click(f, "Insert");
-                }, Filled);
+                }, f => Filled(f) && new[] { "stylesLv", "symbolsLv" }.All(l => Ui.Find<ListView>(f, l).Items.Cast<ListViewItem>().Any(i => i.Selected)));
                 styleXml = Program.Run(fsl, "Insert");
 
                 ui.On<mainForm>(f =>
@@ -67,6 +74,7 @@ namespace FslTests
                 Assert.Empty(ui.Unexpected);
             }
 
+            Assert.Equal("TSA-C100:BK:Black fabric|TSA-C100:GY:Gray mesh|CHAIR100:BK:Black fabric|CHAIR100:GY:Gray mesh", shownFirst);
             Assert.Equal(working + "CHAIR100_3D.xml", styleXml.Replace('\\', '/'));
             Assert.True(File.Exists(working + "CHAIR100_3D.dwg"));
             Assert.Equal(new[] { "CHAIR100", "TSA-C100", "GY", "Task chair", "Task chair", "TSA" },
@@ -99,7 +107,12 @@ namespace FslTests
             string result;
             using (Ui ui = new Ui())
             {
-                ui.On<mainForm>(f => Ui.Click(f, "Insert"), Filled)
+                // The list starts on its first row: that choice is undone first.
+                ui.On<mainForm>(f =>
+                  {
+                      Ui.Find<ListView>(f, "stylesLv").SelectedItems.Clear();
+                      Ui.Click(f, "Insert");
+                  }, f => Filled(f) && Ui.Find<ListView>(f, "stylesLv").SelectedItems.Count > 0)
                   .Message("Fenvalor")
                   .On<mainForm>(f => Ui.Find<ComboBox>(f, "catalogCb").SelectedItem = "Panel and Case System")
                   .On<mainForm>(f =>
