@@ -180,11 +180,11 @@ namespace ELRIBEX
             else if (string.Compare(childNode.Name, "catlg", true) == 0)
               catlg = childNode.InnerText;
           }
-          // Symbols whose fields are all equal share one key, so they become one row and their IDs
-          // are collected in it. The key is the fields joined with '\0', which no XML text holds,
-          // so only equal fields give equal keys. The id and the n attribute are not part of the
-          // key, so a merged row keeps the first symbol's n.
-          string key = string.Join("\0", new string[] { refTag, style, startingQual, desc1, desc2, tag1, tag2, special, catlg });
+          // Symbols whose n attribute and fields are all equal share one key, so they become one
+          // row and their IDs are collected in it. The key is n and the fields joined with '\0',
+          // which no XML text holds, so only equal values give equal keys. The id is not part of
+          // the key.
+          string key = string.Join("\0", new string[] { str1, refTag, style, startingQual, desc1, desc2, tag1, tag2, special, catlg });
           if (this.m_symbolTable.ContainsKey(key))
           {
             ((MEDataStruct) this.m_symbolTable[key]).IDs.Add(symbol);

@@ -208,9 +208,10 @@ namespace FslTests
         public void EditGroupsSymbolsAndWritesBackOnlyTheAppliedGroups()
         {
             string prefix = Sample.Install();
-            // Two chairs that differ only in which tag holds "12" stay two rows.
+            // Two chairs that differ only in which tag holds "12" stay two rows, as does a chair of another name.
             string xml = Symbols(prefix, new[] { "CHAIR100_2D", "7A", "CHAIR100", "TSA-C100", "BK", "Task chair", "Task chair", "TSA", "12", "" },
-                new[] { "CHAIR100_2D", "7B", "CHAIR100", "TSA-C100", "BK", "Task chair", "Task chair", "TSA", "", "12" });
+                new[] { "CHAIR100_2D", "7B", "CHAIR100", "TSA-C100", "BK", "Task chair", "Task chair", "TSA", "", "12" },
+                new[] { "CHAIR100_3D", "7C", "CHAIR100", "TSA-C100", "BK", "Task chair", "Task chair", "TSA", "", "" });
             ELRIBEXInterface fsl = new ELRIBEXInterface();
             string[] groups = null, flagged = null, chairStyles = null, applied = null;
             string result;
@@ -235,7 +236,7 @@ namespace FslTests
                       Ui.Click(f, "Apply");
                       applied = new[] { text(table), table.ForeColor.Name };
                       Ui.Click(f, "OK");
-                  }, f => Ui.Find<ListView>(f, "selectedSymbolsListView").Items.Count == 9);
+                  }, f => Ui.Find<ListView>(f, "selectedSymbolsListView").Items.Count == 10);
                 result = Program.Run(fsl, "Edit " + xml);
 
                 ui.Message("non-cross referenced")
@@ -248,7 +249,7 @@ namespace FslTests
             Assert.Equal(new[]
             {
                 "1|PCS|PCS-P48|Panel 48 wide|", "1|PCS|PCS-S36|Storage 36|", "1|TSA|TSA-C100|Task chair|BK", "1|TSA|TSA-C100|Task chair|BK",
-                "1|TSA|TSA-C100|Task chair|GY", "1|TSA|TSA-D6030|Desk 60x30|LR",
+                "1|TSA|TSA-C100|Task chair|BK", "1|TSA|TSA-C100|Task chair|GY", "1|TSA|TSA-D6030|Desk 60x30|LR",
                 "2|TSA|TSA-D6030|Desk 60x30|", "2||@T42|Round table|", "3|TSA|TSA-C100|Task chair|BK"
             }, groups);
             Assert.Equal(new[] { "2||@T42|Round table|" }, flagged);
