@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Xml;
 using System.Windows.Forms;
 using System.Diagnostics;
@@ -118,8 +119,9 @@ namespace ELRIBEX
                 sw = File.CreateText(m_fileName);
                 
                 // Header cells are emitted in this order (quantity, style, description, symbol
-                // name, SQ, SQ description, catalog, tag 1, tag 2). The data cells below must
-                // follow the same order, or values land under the wrong headers.
+                // name, SQ, SQ description, catalog, tag 1, tag 2, special). The data cells below
+                // must follow the same order, or values land under the wrong headers. Values are
+                // HTML-encoded, so markup characters in them show as text.
                 sw.WriteLine("<HTML>\r\n<HEADER><style type=\"text/css\">body { font-family: arial, Helvetica, sans-serif; }</style></HEADER><BODY BGCOLOR=FFFFFF>");
                 sw.WriteLine("<STYLE> TR { page-break-before: auto }</STYLE>\r\n");
                 sw.WriteLine("<FONT size=6><B>Fenvalor Furniture Symbol Library Summary Report</B></FONT><BR>");
@@ -162,6 +164,10 @@ namespace ELRIBEX
                 {
                     sw.WriteLine("<TH align=center valign=top style=\"border:1px solid gray\"><B> Tag 2 </B></TH>");
                 }
+                if (m_config.ReportSpecial)
+                {
+                    sw.WriteLine("<TH align=center valign=top style=\"border:1px solid gray\"><B> Special </B></TH>");
+                }
 
                 sw.WriteLine("</TR>");
 
@@ -200,7 +206,7 @@ namespace ELRIBEX
                     if (m_config.ReportStyle)
                     {
                         sw.WriteLine("<TD ALIGN=left style=\"border:1px solid gray\">");
-                        sw.WriteLine(styleNumber + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(styleNumber) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportDescription)
@@ -215,7 +221,7 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportSymbolName)
@@ -230,7 +236,7 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportStyleQualifier)
@@ -247,7 +253,7 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportStyleQualifierDescription)
@@ -264,7 +270,7 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportCatalog)
@@ -279,7 +285,7 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportTag1)
@@ -294,7 +300,7 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
                     if (m_config.ReportTag2)
@@ -309,12 +315,10 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
 
-                    // No header cell is written for this column, so enabling it adds a data cell
-                    // with no heading at the end of each row.
                     if (m_config.ReportSpecial)
                     {
                         strData = "";
@@ -327,7 +331,7 @@ namespace ELRIBEX
                                 break;
                             }
                         }
-                        sw.WriteLine(strData + "&nbsp;");
+                        sw.WriteLine(WebUtility.HtmlEncode(strData) + "&nbsp;");
                         sw.WriteLine("</TD>");
                     }
 
