@@ -51,7 +51,8 @@ namespace ELRIBEX
 						if (directoryName != "" && IsRelativeEntryName(theEntry.Name))
 						{
 							// outputDirectory is joined without a separator, so it must end with
-							// one; subfolders named in the entry are not created.
+							// one; subfolders named in the entry are created first.
+							Directory.CreateDirectory(Path.GetDirectoryName(outputDirectory + theEntry.Name));
 							using (FileStream streamWriter = File.Create(outputDirectory + theEntry.Name))
 							{
 								int size = 2048;
@@ -79,8 +80,9 @@ namespace ELRIBEX
 				ELRIBEXErrorLog el = new ELRIBEXErrorLog(m_config);
 				el.WriteErrorToLog("(ExtractAllFiles) - " + e.Message);
 				new VALDEVIOExceptionMessage(e, m_messageCaption);
+				// Failures are logged and shown, and reported as false.
+				return false;
 			}
-			// Returns true even after an exception; failures are only logged and shown.
 			return true;
 		}
 
@@ -209,9 +211,9 @@ namespace ELRIBEX
 				return bRtn;
 
 			string zFile	= zipFile;
-			// "2d" at index 0 is not counted; the path must contain a backslash or Substring
-			// throws.
-			bool bIs2D		= zFile.IndexOf("2d") > 0;
+			// Only the file name after the last backslash is looked at; the path must contain a
+			// backslash or Substring throws.
+			bool bIs2D		= zFile.Substring(zFile.LastIndexOf(@"\")).IndexOf("2d") > 0;
 
 			string path		= zFile.Substring(0, zFile.LastIndexOf(@"\"));
 			zFile			= path + @"\";
@@ -236,8 +238,8 @@ namespace ELRIBEX
 							if (zFile.IndexOf("3d") > 0)
 							{
 								// Example: cached "x3d.zip" requested as 2D becomes "x2d.zip";
-								// every "3d" in the path is replaced.
-								zipFile = zFile.Replace("3d","2d");
+								// every "3d" in the file name, not in the folders, is replaced.
+								zipFile = path + @"\" + fileName.InnerText.ToLower().Replace("3d","2d");
 							}
 							else
 							{
@@ -248,7 +250,7 @@ namespace ELRIBEX
 						{
 							if (zFile.IndexOf("2d") > 0)
 							{
-								zipFile = zFile.Replace("2d","3d");
+								zipFile = path + @"\" + fileName.InnerText.ToLower().Replace("2d","3d");
 							}
 							else
 							{
