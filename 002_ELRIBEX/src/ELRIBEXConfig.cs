@@ -179,7 +179,7 @@ namespace ELRIBEX
 
                     // Matches any FSLType that contains "64-bit", in any case.
                     m_Is64Bit = (rkElribex.GetValue("FSLType", "").ToString().ToLower().Contains("64-bit")) ? true : false;
-
+					rkElribex.Close();
 				}
 				else
 				{
@@ -198,6 +198,7 @@ namespace ELRIBEX
 					m_left 		= (int)rkMainFrame.GetValue("Left",0);
 					m_height 	= (int)rkMainFrame.GetValue("Height",200);
 					m_width 	= (int)rkMainFrame.GetValue("Width",400);
+					rkMainFrame.Close();
 				}
 				else
 				{
@@ -292,6 +293,7 @@ namespace ELRIBEX
                     m_reportTag2 = rkSettings.GetValue("ReportTag2", "False").Equals("True");
                     m_reportSpecial = rkSettings.GetValue("ReportSpecial", "False").Equals("True");
                     m_reportStyleQualifierDescription = rkSettings.GetValue("ReportStyleQualifierDescription", "False").Equals("True");
+                    rkSettings.Close();
 				}
 				else
 				{
@@ -325,6 +327,7 @@ namespace ELRIBEX
 					m_enablePreview		= (int)rkFSLSettings.GetValue("EnablePreview", 1) == 1;
 					m_autoReload 		= (int)rkFSLSettings.GetValue("AutoReload", 0) == 1;
 					m_Developer			= Convert.ToBoolean(rkFSLSettings.GetValue("Developer", m_Developer));
+					rkFSLSettings.Close();
 				}
 				else
 				{
@@ -336,6 +339,7 @@ namespace ELRIBEX
 				if (rkECATSettings != null)
 				{
 					m_threeDSymbolsInstall = rkECATSettings.GetValue("All_3d", "0").ToString().Equals("1");
+					rkECATSettings.Close();
 				}
 				else
 				{
@@ -619,7 +623,7 @@ namespace ELRIBEX
 			{
 				SaveHKCUSharedValues();
 
-				RegistryKey rkFSLSettings = Registry.CurrentUser.OpenSubKey(m_elribexKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+				using (RegistryKey rkFSLSettings = Registry.CurrentUser.OpenSubKey(m_elribexKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl))
 				{
 					if (m_checkForUpdates)
 					{
@@ -660,7 +664,7 @@ namespace ELRIBEX
 					rkFSLSettings.SetValue("Scale", m_Scale.ToString());
 				}
 
-				RegistryKey rkMainFrame = Registry.CurrentUser.OpenSubKey(m_mainFrameKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+				using (RegistryKey rkMainFrame = Registry.CurrentUser.OpenSubKey(m_mainFrameKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl))
 				{
 					rkMainFrame.SetValue("Top", m_top);
 					rkMainFrame.SetValue("Left", m_left);
@@ -668,7 +672,7 @@ namespace ELRIBEX
 					rkMainFrame.SetValue("Width", m_width);
 				}
 
-				RegistryKey rkSettings = Registry.CurrentUser.OpenSubKey(m_settingsKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+				using (RegistryKey rkSettings = Registry.CurrentUser.OpenSubKey(m_settingsKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl))
 				{
 					rkSettings.SetValue("LastCatalog", m_lastCatalog);
 					rkSettings.SetValue("LastCatalogCode", m_lastCatalogCode);
@@ -801,7 +805,7 @@ namespace ELRIBEX
 		{
 			try
 			{
-				RegistryKey rkSettings = Registry.CurrentUser.OpenSubKey(m_settingsKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl);
+				using (RegistryKey rkSettings = Registry.CurrentUser.OpenSubKey(m_settingsKey, RegistryKeyPermissionCheck.ReadWriteSubTree, RegistryRights.FullControl))
 				{
 					rkSettings.SetValue("editColA1Width", m_editColA1Width);
 					rkSettings.SetValue("editColA2Width", m_editColA2Width);
