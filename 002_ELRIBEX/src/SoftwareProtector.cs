@@ -454,9 +454,8 @@ namespace ELRIBEX
         {
             if ( m_config.FirstRun )
             {
-                // The case-insensitive test here and the exact "Web" test below differ. An
-                // InstallType of "web" or "WEB" can move old data files, yet it then takes the
-                // non-web branch and gets InstalledCatalogs = "*".
+                // InstallType is compared without regard to case, here and in the test below, so
+                // "web" or "WEB" is a web install too.
                 if ( m_config.InstallType.ToLower().Equals( "web" ) &&
                     m_config.IsMaster &&
                     !m_config.IsClient)
@@ -467,7 +466,7 @@ namespace ELRIBEX
                 }
                 // Only the web install downloads catalogs on first run. Every other install type
                 // is treated as having all catalogs ("*").
-                if ( m_config.InstallType == "Web" )
+                if ( m_config.InstallType.ToLower().Equals( "web" ) )
                 {
                     // Cleared first, so for a master or standalone install the list comes only
                     // from what the catalog manager installs next.
