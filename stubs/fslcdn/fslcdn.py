@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the vendor's CDN (fslcdn.fenvalor.example), serving FSL data updates.
 
-Builds a folder laid out like the CDN from the sample install (002_ELRIBEX/sample: its
+Builds a folder laid out like the CDN from the sample install (ELRIBEX/sample: its
 install.sh lays out the data and the symbol zips) into a temporary directory and serves it
 over HTTP on 127.0.0.1, both as a proxy (GET http://host/path) and directly (GET /path):
   updatesv2/update.txt                      first line: newest application version
@@ -16,7 +16,7 @@ Usage: fslcdn.py --port N [--version X]   (--port 0: a free port < 32768)
 import argparse, glob, random, http.server, os, shutil, signal, subprocess, sys, tempfile, threading, time, zipfile
 import urllib.parse, xml.etree.ElementTree as ET
 
-SAMPLE = os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', '..', '002_ELRIBEX', 'sample')
+SAMPLE = os.path.join(os.path.dirname(os.path.abspath(__file__)), '..', '..', 'ELRIBEX', 'sample')
 # 1x1 white GIF
 BLANK_GIF = (b'GIF89a\x01\x00\x01\x00\x80\x00\x00\xff\xff\xff\x00\x00\x00!\xf9\x04\x01\x00\x00\x00\x00'
              b',\x00\x00\x00\x00\x01\x00\x01\x00\x00\x02\x02D\x01\x00;')

@@ -6,12 +6,12 @@ using Microsoft.Win32;
 namespace FslTests
 {
     /// <summary>
-    /// A fresh sample install (002_ELRIBEX/sample/install.sh) in a temporary folder, with its HKLM
+    /// A fresh sample install (ELRIBEX/sample/install.sh) in a temporary folder, with its HKLM
     /// values written through this process's registry and the user's FSL settings removed.
     /// </summary>
     public static class Sample
     {
-        public static readonly string Dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_ELRIBEX/sample"));
+        public static readonly string Dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../ELRIBEX/sample"));
 
         public static string Install()
         {
