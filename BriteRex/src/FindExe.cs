@@ -22,9 +22,7 @@ namespace BriteRex
         public static string FindExecutable(string pv_strFilename)
         {
             StringBuilder sb = new StringBuilder(1024);
-            Int64 result = 0;
- 
-            result = FindExe.FindExecutableA(
+            Int64 result = FindExe.FindExecutableA(
                 pv_strFilename,
                 "",
                 sb).ToInt64();

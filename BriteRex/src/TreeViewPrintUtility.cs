@@ -28,7 +28,7 @@ namespace BriteRex
         private string m_header3 = "";
         private int m_pageNumber;
         private DateTime m_date;
-        //used for interating through the nodes when printing
+        //used for iterating through the nodes when printing
         private enum PrintDirection
         {
             Horizontal,
@@ -61,9 +61,9 @@ namespace BriteRex
             this.m_lastPrintPosition = new Point(0, 0);
             this.m_printDoc = new PrintDocument();
             this.m_printDoc.BeginPrint +=
-                new PrintEventHandler(this.printDocm_BeginPrint);
+                new PrintEventHandler(this.printDoc_BeginPrint);
             this.m_printDoc.PrintPage +=
-                new PrintPageEventHandler(this.printDocm_PrintPage);
+                new PrintPageEventHandler(this.printDoc_PrintPage);
         }
 
         /// <summary>
@@ -201,27 +201,27 @@ namespace BriteRex
             IntPtr desktophDC = GetDC(IntPtr.Zero);
 
             // Create a Bitmap compatible with the desktop's hDC.
-            IntPtr bitmaphDC = CreateCompatibleBitmap(
+            IntPtr hBitmap = CreateCompatibleBitmap(
                 desktophDC,
                 width,
                 height);
 
             // Create a .NET Image object from the bitmap handle.
-            Bitmap controlBmp = (Bitmap)Image.FromHbitmap(bitmaphDC);
+            Bitmap controlBmp = Image.FromHbitmap(hBitmap);
             // The Image holds its own copy, so the bitmap handle is freed.
-            DeleteObject(bitmaphDC);
+            DeleteObject(hBitmap);
 
             // Get a graphics context for the Bitmap.
             Graphics bitmapGraphics = Graphics.FromImage(controlBmp);
 
             //Get the handle of the bitmap HDC
-            IntPtr thePtr = bitmapGraphics.GetHdc();
+            IntPtr bitmapHdc = bitmapGraphics.GetHdc();
 
             //Ask the control to draw itself into our bitmap.
-            SendMessage(handle, 0x0318, thePtr, (IntPtr)0x00000016);
+            SendMessage(handle, 0x0318, bitmapHdc, (IntPtr)0x00000016);
 
             //Release the device context
-            bitmapGraphics.ReleaseHdc(thePtr);
+            bitmapGraphics.ReleaseHdc(bitmapHdc);
             bitmapGraphics.Dispose();
 
             //Release the hdc of the desktop since we're done with it.
@@ -234,7 +234,7 @@ namespace BriteRex
         /// Runs at the start of every print or preview pass, so each pass starts at the top-left on
         /// page one.
         /// </summary>
-        private void printDocm_BeginPrint(
+        private void printDoc_BeginPrint(
             object sender,
             PrintEventArgs e)
         {
@@ -247,7 +247,7 @@ namespace BriteRex
             this.m_date = DateTime.Now;
         }
 
-        private void printDocm_PrintPage(
+        private void printDoc_PrintPage(
             object sender,
             PrintPageEventArgs e)
         {
