@@ -297,7 +297,7 @@ namespace PELNEREN
         public static void RALMEFEN_CONVERTLAYERSDOD()
         {
             RALMEFENUtils u = new RALMEFENUtils();
-            u.CovertLayersForDOD();
+            u.ConvertLayersForDOD();
         }
 
         /// <summary>

@@ -662,34 +662,33 @@ namespace PELNEREN
                             {
                                 string blockName = blockRes.Name;
                                 int underscoreIdx = blockName.LastIndexOf('_');
-                                // The symbol id is the block name from its last underscore onward,
+                                // The suffix is the block name from its last underscore onward,
                                 // so "DESK_2D" gives "_2D". A name with no underscore is kept
                                 // whole and then goes through the parenthesis check below.
-                                string symbolId = underscoreIdx >= 0 ? blockName.Substring(underscoreIdx) : blockName;
-                                if (!(symbolId.ToLower().Equals("_2d") || symbolId.ToLower().Equals("_3d")))
+                                string symbolSuffix = underscoreIdx >= 0 ? blockName.Substring(underscoreIdx) : blockName;
+                                if (!(symbolSuffix.ToLower().Equals("_2d") || symbolSuffix.ToLower().Equals("_3d")))
                                 {
-                                    // Despite its name, this index points at the last opening
-                                    // parenthesis. The text from there on is cut away, so
+                                    // The text from the last opening parenthesis on is cut away, so
                                     // "DESK_2D(1)" becomes "DESK_2D" and its last three characters
                                     // can be checked for _2d or _3d.
-                                    int closeParenIdx = blockName.LastIndexOf('(');
+                                    int openParenIdx = blockName.LastIndexOf('(');
 
                                     // An index of 0 or 1 leaves the name alone, so a name that
                                     // starts with "(" is never reduced to nothing.
-                                    if (closeParenIdx > 1)
+                                    if (openParenIdx > 1)
                                     {
-                                        blockName = blockName.Substring(0, closeParenIdx);
+                                        blockName = blockName.Substring(0, openParenIdx);
                                     }
 
                                     // Names shorter than three characters are compared whole. This
                                     // avoids a Substring range error.
-                                    symbolId = blockName.Length >= 3 ? blockName.Substring(blockName.Length - 3) : blockName;
+                                    symbolSuffix = blockName.Length >= 3 ? blockName.Substring(blockName.Length - 3) : blockName;
                                 }
 
                                 // Only blocks whose names end in _2d or _3d, compared without
                                 // regard to case, are written out. Other block references in the
                                 // selection are skipped without notice.
-                                if (symbolId.ToLower().Equals("_2d") || symbolId.ToLower().Equals("_3d"))
+                                if (symbolSuffix.ToLower().Equals("_2d") || symbolSuffix.ToLower().Equals("_3d"))
                                 {
 
                                     // The file is written only when this flag is set. An empty
@@ -853,10 +852,10 @@ namespace PELNEREN
                 {
                     ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
                     String zipFileName = zipFileLocator.ZipFile;
-                    ELRIBEXZip cfSlzip = new ELRIBEXZip(m_Config);
+                    ELRIBEXZip symbolZip = new ELRIBEXZip(m_Config);
                     // If GetSymbol returns false, it has shown its own error and false is returned
                     // without an alert.
-                    if (cfSlzip.GetSymbol(zipFileName, symbol + ".dwg", symbolPath, symbolFilename))
+                    if (symbolZip.GetSymbol(zipFileName, symbol + ".dwg", symbolPath, symbolFilename))
                     {
                         if (File.Exists(symbolAndPath))
                         {
@@ -935,10 +934,10 @@ namespace PELNEREN
             int insUnitsSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITS"));
             int insUnitDefSourceSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITSDEFSOURCE"));
             int insUnitsDefTargetSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITSDEFTARGET"));
-            int osmodSVar = Convert.ToInt32(Application.GetSystemVariable("OSMODE"));
+            int osmodeSVar = Convert.ToInt32(Application.GetSystemVariable("OSMODE"));
             double elevationSVar = Convert.ToDouble(Application.GetSystemVariable("ELEVATION"));
             int osnapzSVar = Convert.ToInt32(Application.GetSystemVariable("OSNAPZ"));
-            int ze3DOsModeSVar = Convert.ToInt32(Application.GetSystemVariable("3DOSMODE"));
+            int osmode3DSVar = Convert.ToInt32(Application.GetSystemVariable("3DOSMODE"));
 
             //Set to Autocad system variables as required for placing the symbols
             Application.SetSystemVariable("ATTREQ", 0);
@@ -966,10 +965,10 @@ namespace PELNEREN
             Application.SetSystemVariable("INSUNITS", insUnitsSVar);
             Application.SetSystemVariable("INSUNITSDEFSOURCE", insUnitDefSourceSVar);
             Application.SetSystemVariable("INSUNITSDEFTARGET", insUnitsDefTargetSVar);
-            Application.SetSystemVariable("OSMODE", osmodSVar);
+            Application.SetSystemVariable("OSMODE", osmodeSVar);
             Application.SetSystemVariable("ELEVATION", elevationSVar);
             Application.SetSystemVariable("OSNAPZ", osnapzSVar);
-            Application.SetSystemVariable("3DOSMODE", ze3DOsModeSVar);      
+            Application.SetSystemVariable("3DOSMODE", osmode3DSVar);      
             
 
             return true;
@@ -1082,19 +1081,19 @@ namespace PELNEREN
 
         public void CheckForUpdates()
         {
-            ELRIBEXInterface m_ELRIBEXInteface = new ELRIBEXInterface();          
+            ELRIBEXInterface elribexInterface = new ELRIBEXInterface();          
 
-            m_ELRIBEXInteface.LoadData(false);
-            m_ELRIBEXInteface.CheckForUpdates();
+            elribexInterface.LoadData(false);
+            elribexInterface.CheckForUpdates();
 
         }
 
         public void CheckFirstRun()
         {
-            ELRIBEXInterface m_ELRIBEXInterface = new ELRIBEXInterface();
+            ELRIBEXInterface elribexInterface = new ELRIBEXInterface();
 
-            m_ELRIBEXInterface.LoadData(false);
-            m_ELRIBEXInterface.CheckForFirstRun();
+            elribexInterface.LoadData(false);
+            elribexInterface.CheckForFirstRun();
 
 
         }
@@ -1292,7 +1291,7 @@ namespace PELNEREN
         }
 
 
-        public void CovertLayersForDOD()
+        public void ConvertLayersForDOD()
         {
             Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;

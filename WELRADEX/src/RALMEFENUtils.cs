@@ -589,9 +589,9 @@ namespace WELRADEX
                                 if (!symSuffix.ToLower().Equals(@"_2d") && !symSuffix.ToLower().Equals(@"_3d"))
                                 {
                                     // see if the symbol has a parenthesis, it might have a (1) or similar
-                                    int has_dot = symName.LastIndexOf('(');
-                                    if (has_dot > 1)
-                                        symName = symName.Substring(0, has_dot);
+                                    int openParenIdx = symName.LastIndexOf('(');
+                                    if (openParenIdx > 1)
+                                        symName = symName.Substring(0, openParenIdx);
                                     // A name cut to fewer than three characters, such as "A_"
                                     // from "A_(1)", is compared whole.
                                     symSuffix = symName.Length >= 3 ? symName.Substring(symName.Length - 3) : symName;
@@ -709,8 +709,7 @@ namespace WELRADEX
         public bool GetNewSymbol(ref string dimension, ref string workingDir, Dictionary<string,string> attrMap, string symbol, ELRIBEXConfig m_Config)
         {
             string dataDir = base.DataDir + @"Symbols";
-            string zipfile = attrMap["CATLG"];
-            string src = dataDir.ToUpper() + @"\" + zipfile.ToUpper() + dimension.ToUpper() + ".dwg";
+            string catlg = attrMap["CATLG"];
             string targetdir = WorkingDir;
             string targetfile = symbol.ToUpper() + "_" + dimension.ToUpper() + ".dwg";
             string target = targetdir + @"\" + targetfile;
@@ -720,12 +719,12 @@ namespace WELRADEX
                 if (!SymbolOnDemand)
                 {
                     // Need to query the remote database
-                    ZipFileLocator zip_loc = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
-                    string trueZipFile = zip_loc.ZipFile;
-                    ELRIBEXZip c = new ELRIBEXZip(m_Config);
+                    ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
+                    string zipFileName = zipFileLocator.ZipFile;
+                    ELRIBEXZip symbolZip = new ELRIBEXZip(m_Config);
                     // If GetSymbol returns false, it has shown its own error and no alert is shown
                     // here.
-                    if (c.GetSymbol(trueZipFile, symbol + ".dwg", targetdir, targetfile))
+                    if (symbolZip.GetSymbol(zipFileName, symbol + ".dwg", targetdir, targetfile))
                     {
                         if (File.Exists(target))
                             return true;
@@ -742,7 +741,7 @@ namespace WELRADEX
                 else
                 {
                     string symbolUrl = "";
-                    mainForm m_frmMain = new mainForm(true,ref m_Config);
+                    mainForm frm = new mainForm(true,ref m_Config);
                     try
                     {
                         if (dimension.ToUpper().Equals("2D"))
@@ -763,7 +762,7 @@ namespace WELRADEX
                         }
                         // Only AutoCAD exceptions from the download are swallowed; the file check
                         // below decides success.
-                        m_frmMain.GetSymbolOnDemand(symbolUrl, target);
+                        frm.GetSymbolOnDemand(symbolUrl, target);
                     }
                     catch (Autodesk.AutoCAD.Runtime.Exception)
                     {
@@ -925,16 +924,16 @@ namespace WELRADEX
 
         public void CheckForUpdates()
         {
-            ELRIBEXInterface m_elribex = new ELRIBEXInterface();
-            m_elribex.LoadData(false);
-            m_elribex.CheckForUpdates();
+            ELRIBEXInterface elribexInterface = new ELRIBEXInterface();
+            elribexInterface.LoadData(false);
+            elribexInterface.CheckForUpdates();
         }
 
         public void CheckFirstRun()
         {
-            ELRIBEXInterface m_elribex = new ELRIBEXInterface();
-            m_elribex.LoadData(false);
-            m_elribex.CheckForFirstRun();
+            ELRIBEXInterface elribexInterface = new ELRIBEXInterface();
+            elribexInterface.LoadData(false);
+            elribexInterface.CheckForFirstRun();
         }
 
         /// <summary>
