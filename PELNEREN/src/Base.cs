@@ -213,9 +213,9 @@ namespace PELNEREN
                 // If the file has no FSL_HKCU_SharedValues element, nodeList[0] is null and the
                 // next line throws.
                 XmlNode keyNode = nodeList[0];
-                XmlNodeList node = keyNode.ChildNodes;
+                XmlNodeList childNodes = keyNode.ChildNodes;
 
-                foreach (XmlNode eachNode in node)
+                foreach (XmlNode eachNode in childNodes)
                 {
                     // Matches the element name ignoring case. If it appears more than once, the
                     // last occurrence wins.

@@ -27,14 +27,14 @@ namespace PELNEREN
         public void DoEdit(ELRIBEXConfig m_Config)
         {
             Document doc;
-            RALMEFENUtils stcutils = new RALMEFENUtils();
+            RALMEFENUtils utils = new RALMEFENUtils();
             // An empty string means nothing valid was picked. Otherwise the dialog receives the
             // string unchanged.
-            string files = stcutils.SelectEntities("Select FSL symbols to Edit...", "elribexedit.xml");
+            string filePath = utils.SelectEntities("Select FSL symbols to Edit...", "elribexedit.xml");
 
-            if (!(files.Equals("")))
+            if (!(filePath.Equals("")))
             {
-                ELRIBEXMultiEdit chooseEdit = new ELRIBEXMultiEdit(files, ref m_Config);
+                ELRIBEXMultiEdit chooseEdit = new ELRIBEXMultiEdit(filePath, ref m_Config);
                 if (chooseEdit.ShowDialog() == DialogResult.OK)
                 {
                     // m_XmlFileName keeps its earlier value, so a cancelled dialog on a reused

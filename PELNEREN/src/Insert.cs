@@ -38,13 +38,13 @@ namespace PELNEREN
 
             m_Config = config;
             
-            string Scale = this.Scale;
+            string scaleText = this.Scale;
             double scale = 1.0;
             bool inserted = false;
 
-            if (Scale != "")
+            if (scaleText != "")
             {
-                scale = Convert.ToDouble(Scale);
+                scale = Convert.ToDouble(scaleText);
             }
 
             // The current values are saved first so they can be restored once insertion is
@@ -69,8 +69,8 @@ namespace PELNEREN
 
             // The block name is the XML file's base name. The symbol DWG is assumed to sit beside
             // the XML with the same base name, unless a PATH element names it.
-            string path = Path.GetFileNameWithoutExtension(xmlFile);
-            string fileName = Path.GetDirectoryName(xmlFile) + "\\" + path + ".dwg";
+            string blockName = Path.GetFileNameWithoutExtension(xmlFile);
+            string fileName = Path.GetDirectoryName(xmlFile) + "\\" + blockName + ".dwg";
 
 			string zCoord = "0.0";
 			string refTag = "";
@@ -83,11 +83,11 @@ namespace PELNEREN
 			string tag2 = "";
 
             WriteTraceLog(String.Format("Reading Symbol XML ({0})", xmlFile));
-            XmlDocument doc1 = new XmlDocument();
-            doc1.XmlResolver = null;
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.XmlResolver = null;
 
-            doc1.Load(xmlFile);
-            XmlNode FSLSymbols = doc1.SelectSingleNode("FSLSymbols");
+            xmlDoc.Load(xmlFile);
+            XmlNode FSLSymbols = xmlDoc.SelectSingleNode("FSLSymbols");
             // A file without an FSLSymbols root or a SYMBOL child makes these lookups return null,
             // and the next access throws.
             XmlNode symbol = FSLSymbols.SelectSingleNode("SYMBOL");
@@ -187,7 +187,7 @@ namespace PELNEREN
 
             // The DWG is only imported when the drawing has no block by this name yet. Otherwise
             // the existing definition is reused as it stands.
-            if (!m_Utils.IsBlockAlreadyDefined(db, path, ref symbolTableRecId))
+            if (!m_Utils.IsBlockAlreadyDefined(db, blockName, ref symbolTableRecId))
             {
                 using (DocumentLock docLock = doc.LockDocument())
                 {
@@ -204,7 +204,7 @@ namespace PELNEREN
                             // If the symbol file itself defines a block with the same name,
                             // db.Insert is skipped. The BlockTable check that follows then reports
                             // the block as not found.
-                            symbolAlreadyInDB = m_Utils.IsBlockAlreadyDefined(newBlock, path, ref symbolTableRecId);
+                            symbolAlreadyInDB = m_Utils.IsBlockAlreadyDefined(newBlock, blockName, ref symbolTableRecId);
 
 
                             if (!symbolAlreadyInDB)
@@ -212,7 +212,7 @@ namespace PELNEREN
                                 WriteTraceLog("Insert Symbol");
                                 // Passing true preserves the source drawing's own blocks, so its
                                 // nested blocks keep their names instead of being merged.
-                                symbolTableRecId = db.Insert(path, newBlock, true);
+                                symbolTableRecId = db.Insert(blockName, newBlock, true);
                             }
                         }
                         WriteTraceLog("Commit Transaction");
@@ -231,16 +231,16 @@ namespace PELNEREN
                 {
                     WriteTraceLog("Get Object");
                     BlockTable bt = tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable;
-                    if (!bt.Has(path))
+                    if (!bt.Has(blockName))
                     {
-                        doc.Editor.WriteMessage(String.Format("\nBlock {0} not found!", path));
+                        doc.Editor.WriteMessage(String.Format("\nBlock {0} not found!", blockName));
                         goto restoreLayers;
                     }
 
                     WriteTraceLog("Get Work Space");
                     BlockTableRecord space = tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
                     WriteTraceLog("Get Block Table record");
-                    BlockTableRecord blockDef = tr.GetObject(bt[path], OpenMode.ForRead) as BlockTableRecord;
+                    BlockTableRecord blockDef = tr.GetObject(bt[blockName], OpenMode.ForRead) as BlockTableRecord;
 
                     WriteTraceLog("New BlockReference");
                     // The reference starts at the origin. The jig moves it to the picked point.
@@ -286,10 +286,10 @@ namespace PELNEREN
                                 ar.TextString = ad.TextString;
 
                                 // Add the attribute and tell transaction about it
-                                ObjectId attRef = blk.AttributeCollection.AppendAttribute(ar);
+                                ObjectId attId = blk.AttributeCollection.AppendAttribute(ar);
                                 tr.AddNewlyCreatedDBObject(ar, true);
                                 // Keep the definition's position and alignment for the jig
-                                attributes.Add(attRef, new AttInfo(ad.Position, ad.AlignmentPoint, ad.Justify != AttachmentPoint.BaseLeft));
+                                attributes.Add(attId, new AttInfo(ad.Position, ad.AlignmentPoint, ad.Justify != AttachmentPoint.BaseLeft));
                             }
                         }
                     }
@@ -346,7 +346,7 @@ namespace PELNEREN
                         Autodesk.AutoCAD.DatabaseServices.Entity ent = obj as Autodesk.AutoCAD.DatabaseServices.Entity;
 
                         WriteTraceLog("InsertionPoint");
-                        Point3d bs = jig.InsertionPoint;
+                        Point3d basePoint = jig.InsertionPoint;
 
                         WriteTraceLog("baseAngle = 0.0");
                         double baseAngle = 0.0;
@@ -355,7 +355,7 @@ namespace PELNEREN
                         {
                             Matrix3d ucs = doc.Editor.CurrentUserCoordinateSystem;
                             WriteTraceLog("Create BlockRotateJig");
-                            BlockRotateJig rotJig = new BlockRotateJig(ent, bs, baseAngle, ucs);
+                            BlockRotateJig rotJig = new BlockRotateJig(ent, basePoint, baseAngle, ucs);
 
                             PromptResult pr = doc.Editor.Drag(rotJig);
                             if (pr.Status == PromptStatus.OK)
@@ -369,7 +369,7 @@ namespace PELNEREN
                                 // With a base angle of 0, a drag to 1.5708 radians rotates the
                                 // block a quarter turn about the UCS Z axis through the insertion
                                 // point.
-                                Matrix3d mat = Matrix3d.Rotation(angle - baseAngle, ucs.CoordinateSystem3d.Zaxis, bs);
+                                Matrix3d mat = Matrix3d.Rotation(angle - baseAngle, ucs.CoordinateSystem3d.Zaxis, basePoint);
                                 WriteTraceLog("ent.UpgradeOpen");
                                 ent.UpgradeOpen();
                                 WriteTraceLog("ent.TransformBy");

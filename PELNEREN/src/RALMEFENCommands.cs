@@ -90,8 +90,8 @@ namespace PELNEREN
                 LoadXMLData();
                 m_XMLLoaded = true;
             }
-            Edit ed = new Edit();
-            ed.DoEdit(m_Config);
+            Edit edit = new Edit();
+            edit.DoEdit(m_Config);
         }
 
 
@@ -112,8 +112,8 @@ namespace PELNEREN
                 return;
             }
 
-            TwoDToThreeD threeDSym = new TwoDToThreeD();
-            threeDSym.DoTwoDToThreeD(m_Config);
+            TwoDToThreeD twoDTo3D = new TwoDToThreeD();
+            twoDTo3D.DoTwoDToThreeD(m_Config);
         }
 
         [CommandMethod("RALMEFEN_FSL3D2D", CommandFlags.Modal)]
@@ -125,8 +125,8 @@ namespace PELNEREN
                 m_XMLLoaded = true;
             }
 
-            ThreeDToTwoD dTod = new ThreeDToTwoD();
-            dTod.DoThreeDToTwoD(m_Config);
+            ThreeDToTwoD threeDTo2D = new ThreeDToTwoD();
+            threeDTo2D.DoThreeDToTwoD(m_Config);
         }
 
 
@@ -305,7 +305,7 @@ namespace PELNEREN
         /// instance per document to run it.
         /// </summary>
         [CommandMethod("RALMEFEN_RCUI")]
-        public void RemovePartcialCUI()
+        public void RemovePartialCUI()
         {
             RALMEFENUtils u = new RALMEFENUtils();
             u.RemoveFSLPartialCUI();

@@ -110,11 +110,11 @@ namespace WELRADEX
 
 		public Base()
 		{
-			char[] val = { '\\' };
+			char[] charsToTrim = { '\\' };
 			m_DataDir = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "DataDir", "");
 			// Leading and trailing backslashes are trimmed so the "\FenvalorFSL" suffixes below
 			// join with a single separator.
-			m_CommonAppDataDir = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "PublicDocuments", "").Trim(val);
+			m_CommonAppDataDir = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "PublicDocuments", "").Trim(charsToTrim);
 			m_SymbolDir = m_DataDir + "\\Symbols";
 			m_UtilsDir = m_DataDir + "\\Utils";
 			m_WorkingDir = m_CommonAppDataDir + "\\FenvalorFSL\\Working";
@@ -123,9 +123,9 @@ namespace WELRADEX
 			m_Scale = RegUtils.GetCurrentUserValue("Software\\Fenvalor\\Elribex", "Scale", "1");
 			// After trimming, the value needs at least three characters or Substring throws; e.g.
 			// "4.5.50709" keeps "4.5". The default of four spaces gives three spaces.
-			m_FrameWorkVersionAtInstall = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "FrameWorkVersionAtInstall", "    ").Trim(val).Substring(0, 3);
-			m_R17Path = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "ACAD17_0_PATH", "").Trim(val);
-			m_R18Path = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "ACAD18_0_PATH", "").Trim(val);
+			m_FrameWorkVersionAtInstall = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "FrameWorkVersionAtInstall", "    ").Trim(charsToTrim).Substring(0, 3);
+			m_R17Path = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "ACAD17_0_PATH", "").Trim(charsToTrim);
+			m_R18Path = RegUtils.GetLocalMachineValue("Software\\Fenvalor\\Elribex", "ACAD18_0_PATH", "").Trim(charsToTrim);
 			// Comparison ignores case; any value other than "true" leaves the flag off.
 			m_UserUnloadedMenu = RegUtils.GetCurrentUserValue("Software\\Fenvalor\\Elribex", "UserUnloadedMenu", "False").ToLower() == "true";
 			// Only the exact string "1" turns tracing on.

@@ -256,7 +256,7 @@ namespace WELRADEX
 		}
 
 		[CommandMethod("RALMEFEN_RCUI")]
-		public void RemovePartcialCUI()
+		public void RemovePartialCUI()
 		{
 			RALMEFENUtils utils = new RALMEFENUtils();
 			utils.RemoveFSLPartialCUI();
