@@ -39,7 +39,7 @@ namespace PELNEREN
                     XmlNodeList nodes = nodeRoot.SelectNodes("Symbol");
                     foreach (XmlNode node in nodes)
                     {
-                        ConvertSymbolsTo3D(node);
+                        ConvertSymbolsTo2D(node);
                     }
                 }
                 else
@@ -58,21 +58,21 @@ namespace PELNEREN
         /// Each Symbol node must carry attribute "n" and the child elements ID through TAG2. A
         /// missing element makes SelectSingleNode return null, and the InnerText read then throws.
         /// </summary>
-        private void ConvertSymbolsTo3D(XmlNode node)
+        private void ConvertSymbolsTo2D(XmlNode node)
         {
             string handle = "";
-            string className;
+            string name;
             string refTag;
-            string zEST;
+            string style;
             string sq;
-            string d1;
-            string d2;
-            string cat;
-            string tg;
-            string tg2;
+            string desc1;
+            string desc2;
+            string catlg;
+            string tag1;
+            string tag2;
 
             XmlAttribute attr = node.Attributes["n"];
-            className = attr.Value;
+            name = attr.Value;
 
             XmlNode childNode = node.SelectSingleNode("ID");
             handle = childNode.InnerText;
@@ -81,25 +81,25 @@ namespace PELNEREN
             refTag = childNode.InnerText;
 
             childNode = node.SelectSingleNode("STYLE");
-            zEST = childNode.InnerText;
+            style = childNode.InnerText;
 
             childNode = node.SelectSingleNode("SQ");
             sq = childNode.InnerText;
 
             childNode = node.SelectSingleNode("DESC1");
-            d1 = childNode.InnerText;
+            desc1 = childNode.InnerText;
 
             childNode = node.SelectSingleNode("DESC2");
-            d2 = childNode.InnerText;
+            desc2 = childNode.InnerText;
 
             childNode = node.SelectSingleNode("CATLG");
-            cat = childNode.InnerText;
+            catlg = childNode.InnerText;
 
             childNode = node.SelectSingleNode("TAG1");
-            tg = childNode.InnerText;
+            tag1 = childNode.InnerText;
 
             childNode = node.SelectSingleNode("TAG2");
-            tg2 = childNode.InnerText;
+            tag2 = childNode.InnerText;
 
             Autodesk.AutoCAD.ApplicationServices.DocumentLock docLock;
 
@@ -120,35 +120,35 @@ namespace PELNEREN
                 // Block names are expected as base_suffix, e.g. "VALVE_3D" gives "_3D" and base
                 // "VALVE". Anything after a second underscore is ignored, and a name with no
                 // underscore throws here.
-                string twoDBlock = "_" + blockName.Split('_')[1].ToString();
+                string blockSuffix = "_" + blockName.Split('_')[1];
 
-                string newSymbolName;
-                string style;
+                string dimension;
+                string workingDir;
 
                 // Only references whose suffix is 3D, in any case, are replaced. Others are left
                 // as they are, and the transaction still commits.
-                if (twoDBlock.ToLower().Equals("_3d"))
+                if (blockSuffix.ToLower().Equals("_3d"))
                 {
-                    style = "";
-                    newSymbolName = "2D";
+                    workingDir = "";
+                    dimension = "2D";
 
-                    string tmpName = blockName.Split('_')[0].ToString();
+                    string symbolName = blockName.Split('_')[0];
 
                     // get the associated FSL blocks attributes
                     Dictionary<string, string> attribs = m_Utils.GetAttributeData(bRef);
 
                     if (attribs.ContainsKey("REFTAG"))
                     {
-                        // GetNewSymbol may change newSymbolName and style. With the "2D" default,
+                        // GetNewSymbol may change dimension and workingDir. With the "2D" default,
                         // the file loaded is WorkingDir\base_2D.dwg.
-                        if (m_Utils.GetNewSymbol(ref newSymbolName, ref style, attribs, tmpName, m_Config))
+                        if (m_Utils.GetNewSymbol(ref dimension, ref workingDir, attribs, symbolName, m_Config))
                         {
                             // The reference stays read-only while ConvertSymbol runs. It is
                             // reopened for write only to erase it after the replacement succeeds,
                             // so a failed conversion keeps the original.
                             bRef.DowngradeOpen();
 
-                            if (m_Utils.ConvertSymbol(WorkingDir + "\\" + tmpName + "_" + newSymbolName + ".dwg", attribs))
+                            if (m_Utils.ConvertSymbol(WorkingDir + "\\" + symbolName + "_" + dimension + ".dwg", attribs))
                             {
                                 bRef.UpgradeOpen();
                                 bRef.Erase();

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using AcEditor = Autodesk.AutoCAD.EditorInput;
-using Aglst = Autodesk.AutoCAD.DatabaseServices;
 using System.Windows.Forms;
-using autoc = Autodesk.AutoCAD.ApplicationServices.Application;
+using acadApp = Autodesk.AutoCAD.ApplicationServices.Application;
 
 using ELRIBEX;
 
@@ -26,10 +24,10 @@ namespace PELNEREN
             m_Config = config;
 
             // Turn off OSMODE
-            int iOldOsmode = Convert.ToInt32(autoc.GetSystemVariable("OSMODE"));
+            int iOldOsmode = Convert.ToInt32(acadApp.GetSystemVariable("OSMODE"));
             // Snapping is off while symbols are swapped; the old value is kept so it can be
             // restored at the end.
-            autoc.SetSystemVariable("OSMODE", 0);
+            acadApp.SetSystemVariable("OSMODE", 0);
 
             try
             {
@@ -63,19 +61,19 @@ namespace PELNEREN
             finally
             {
                 // Reset OSMODE, also when a conversion throws
-                autoc.SetSystemVariable("OSMODE", iOldOsmode);
+                acadApp.SetSystemVariable("OSMODE", iOldOsmode);
             }
 
         } // DoTwoDToThreeD()
 
         /// <summary>
-        /// This function finds the 2d symbols, and converst them to their 3d symbols
+        /// This function finds the 2d symbols, and converts them to their 3d symbols
         /// </summary>
         /// <param name="node"></param>
         private void ConvertSymbolsTo3D(XmlNode node)
         {
             // Get the 3d symbol for this node
-            string strST = "";
+            string strHandle = "";
 
             // Every Symbol node must carry an "n" attribute and the child elements read below, or
             // the lookup fails.
@@ -84,19 +82,19 @@ namespace PELNEREN
 
             // The attributes
             XmlNode XMLTempNode = node.SelectSingleNode("ID");
-            strST = XMLTempNode.InnerText;
+            strHandle = XMLTempNode.InnerText;
 
             XMLTempNode = node.SelectSingleNode("REFTAG");
-            string strRT = XMLTempNode.InnerText;
+            string strRefTag = XMLTempNode.InnerText;
 
             XMLTempNode = node.SelectSingleNode("STYLE");
-            string strST1 = XMLTempNode.InnerText;
+            string strStyle = XMLTempNode.InnerText;
 
             XMLTempNode = node.SelectSingleNode("SQ");
             string strSQ = XMLTempNode.InnerText;
 
             XMLTempNode = node.SelectSingleNode("DESC1");
-            string strDC1 = XMLTempNode.InnerText;
+            string strDesc1 = XMLTempNode.InnerText;
 
             XMLTempNode = node.SelectSingleNode("DESC2");
             string strDESC2 = XMLTempNode.InnerText;
@@ -122,7 +120,7 @@ namespace PELNEREN
                 // ID holds the reference's handle in hexadecimal, e.g. "2A3F" gives 10815, and it
                 // must name a block reference in this drawing.
                 Autodesk.AutoCAD.DatabaseServices.ObjectId objId = db.GetObjectId(false,
-                    new Autodesk.AutoCAD.DatabaseServices.Handle(Convert.ToInt64(strST, 16)), 0);
+                    new Autodesk.AutoCAD.DatabaseServices.Handle(Convert.ToInt64(strHandle, 16)), 0);
 
                 Autodesk.AutoCAD.DatabaseServices.BlockReference br = trans.GetObject(objId,
                     Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.BlockReference;
@@ -131,31 +129,31 @@ namespace PELNEREN
 
                 // Block names must contain an underscore; "VALVE_2D" gives "_2D", compared
                 // case-insensitively, while a name without one throws.
-                string strTempName = "_" + strCurrentName.Split('_')[1].ToString();
+                string strSuffix = "_" + strCurrentName.Split('_')[1];
 
                 // Only if the block in question is a 2d symbol
-                if (strTempName.ToLower().Equals("_2d"))
+                if (strSuffix.ToLower().Equals("_2d"))
                 {
-                    string strDash = "";
+                    string strWorkingDir = "";
                     // Default suffix for the 3D drawing; GetNewSymbol may replace it.
-                    string strOutFull = "3D";
+                    string strDimension = "3D";
 
                     // The text before the first underscore becomes the base of the 3D file name,
                     // e.g. "VALVE".
-                    string strNewName = strCurrentName.Split('_')[0].ToString();
+                    string strSymbolName = strCurrentName.Split('_')[0];
 
                     // Set the attribute names
                     Dictionary<string, string> newAttributes = m_Utils.GetAttributeData(br);
 
                     // Does the REFTAG exist
-                    if (newAttributes.ContainsKey("REFTAG") && m_Utils.GetNewSymbol(ref strOutFull, ref strDash, newAttributes, strNewName, m_Config))
+                    if (newAttributes.ContainsKey("REFTAG") && m_Utils.GetNewSymbol(ref strDimension, ref strWorkingDir, newAttributes, strSymbolName, m_Config))
                     {
                         // Downgrade to be quicker.
                         br.DowngradeOpen();
 
                         // With the default suffix, "VALVE" loads WorkingDir\VALVE_3D.dwg. The 2D
                         // reference stays if conversion fails.
-                        if (m_Utils.ConvertSymbol(WorkingDir + "\\" + strNewName + "_" + strOutFull + ".dwg", newAttributes))
+                        if (m_Utils.ConvertSymbol(WorkingDir + "\\" + strSymbolName + "_" + strDimension + ".dwg", newAttributes))
                         {
                             // Erasing needs write access, so the reference is reopened for write
                             // first.

@@ -56,12 +56,12 @@ namespace WELRADEX
 		/// </summary>
 		private void ConvertSymbolsTo2D(XmlNode node)
 		{
-			string IdString = "";
+			string handle = "";
 
 			XmlAttribute attrib = node.Attributes["n"];
-			string curFSLPath = attrib.Value;
+			string name = attrib.Value;
 			XmlNode curNode = node.SelectSingleNode("ID");
-			IdString = curNode.InnerText;
+			handle = curNode.InnerText;
 			curNode = node.SelectSingleNode("REFTAG");
 			string refTag = curNode.InnerText;
 			curNode = node.SelectSingleNode("STYLE");
@@ -86,25 +86,25 @@ namespace WELRADEX
 			using (Transaction acTrans = acCurDb.TransactionManager.StartTransaction())
 			{
 				// ID holds the entity handle in hexadecimal, e.g. "2A3" is handle 675.
-				ObjectId objectId = acCurDb.GetObjectId(false, new Handle(Convert.ToInt64(IdString, 16)), 0);
+				ObjectId objectId = acCurDb.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0);
 				BlockReference acCurEntity = acTrans.GetObject(objectId, OpenMode.ForWrite) as BlockReference;
 				string blkName = acCurEntity.Name;
 				// The block name needs an underscore or index 1 throws. Only the part after the
 				// first underscore is tested, so both "DESK_3D" and "DESK_3D_A" qualify.
-				string keyPart2 = "_" + blkName.Split('_')[1];
-				if (keyPart2.ToLower().Equals("_3d"))
+				string blockSuffix = "_" + blkName.Split('_')[1];
+				if (blockSuffix.ToLower().Equals("_3d"))
 				{
-					string scaleCh = "";
-					string geometry = "2D";
+					string workingDir = "";
+					string dimension = "2D";
 					string symbolName = blkName.Split('_')[0];
 
 					Dictionary<string, string> attribData = m_Utils.GetAttributeData(acCurEntity);
 
 					if (attribData.ContainsKey("REFTAG"))
 					{
-						// GetNewSymbol may rewrite geometry and scaleCh through ref, and the file
-						// name below uses the updated geometry.
-						if (m_Utils.GetNewSymbol(ref geometry, ref scaleCh, attribData,
+						// GetNewSymbol may rewrite dimension and workingDir through ref, and the file
+						// name below uses the updated dimension.
+						if (m_Utils.GetNewSymbol(ref dimension, ref workingDir, attribData,
 																	symbolName, m_Config))
 						{
 							// The reference stays open only for read while ConvertSymbol runs. It
@@ -112,7 +112,7 @@ namespace WELRADEX
 							// 3D block stays.
 							acCurEntity.DowngradeOpen();
 
-							if (m_Utils.ConvertSymbol(WorkingDir + "\\" + symbolName + "_" + geometry + ".dwg", attribData))
+							if (m_Utils.ConvertSymbol(WorkingDir + "\\" + symbolName + "_" + dimension + ".dwg", attribData))
 							{
 								acCurEntity.UpgradeOpen();
 								acCurEntity.Erase();

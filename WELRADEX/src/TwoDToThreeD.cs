@@ -54,12 +54,12 @@ namespace WELRADEX
         {
             string strHandle = "";
 
-            XmlAttribute xaType = node.Attributes["n"];
-            string n = xaType.Value;
+            XmlAttribute xaName = node.Attributes["n"];
+            string name = xaName.Value;
             XmlNode xNode = node.SelectSingleNode("ID");
             strHandle = xNode.InnerText;
             xNode = node.SelectSingleNode("REFTAG");
-            string rt = xNode.InnerText;
+            string refTag = xNode.InnerText;
             xNode = node.SelectSingleNode("STYLE");
             string style = xNode.InnerText;
             xNode = node.SelectSingleNode("SQ");
@@ -69,11 +69,11 @@ namespace WELRADEX
             xNode = node.SelectSingleNode("DESC2");
             string d2 = xNode.InnerText;
             xNode = node.SelectSingleNode("CATLG");
-            string ct = xNode.InnerText;
+            string catlg = xNode.InnerText;
             xNode = node.SelectSingleNode("TAG1");
-            string t1 = xNode.InnerText;
+            string tag1 = xNode.InnerText;
             xNode = node.SelectSingleNode("TAG2");
-            string t2 = xNode.InnerText;
+            string tag2 = xNode.InnerText;
 
             Document acDoc = Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
@@ -90,22 +90,22 @@ namespace WELRADEX
 
                 string blkName = acBlkRef.Name;
 
-                // Character code 95 is '_', so a name like "ABC_2D" yields "_2D"; a name with no
-                // underscore throws IndexOutOfRangeException here.
-                string blkType = "_" + blkName.Split((char)95)[1].ToString();
+                // A name like "ABC_2D" yields "_2D"; a name with no underscore throws
+                // IndexOutOfRangeException here.
+                string blockSuffix = "_" + blkName.Split('_')[1];
 
-                if (blkType.ToLower().Equals("_2d"))
-                { //convert to 3D symbol recycling any attibute values...
+                if (blockSuffix.ToLower().Equals("_2d"))
+                { //convert to 3D symbol recycling any attribute values...
 
-                    string result = "";
-                    string convertTo = "3D";
-                    string configBlockTag = blkName.Split((char)95)[0].ToString();
+                    string workingDir = "";
+                    string dimension = "3D";
+                    string symbolName = blkName.Split('_')[0];
                     //get attribute name/value pairs...
 
                     Dictionary<string, string> attDict = m_Utils.GetAttributeData(acBlkRef);
                     if (attDict.ContainsKey("REFTAG"))
                     { // don't do anything unless reftag present
-                        if (m_Utils.GetNewSymbol(ref convertTo, ref result, attDict, configBlockTag,m_Config))  // only convert if reftag was not found in the non-current structure types list
+                        if (m_Utils.GetNewSymbol(ref dimension, ref workingDir, attDict, symbolName,m_Config))  // only convert if reftag was not found in the non-current structure types list
                         { // need to find symbol in 3D ?tools?
 
                             // The reference is taken down to read mode while the replacement
@@ -114,7 +114,7 @@ namespace WELRADEX
                             // symbol in place.
                             acBlkRef.DowngradeOpen();
 
-                            if (m_Utils.ConvertSymbol(this.WorkingDir + "\\" + configBlockTag + "_" + convertTo + ".dwg", attDict))
+                            if (m_Utils.ConvertSymbol(this.WorkingDir + "\\" + symbolName + "_" + dimension + ".dwg", attDict))
                             { // no errors!
 
                                 acBlkRef.UpgradeOpen();
