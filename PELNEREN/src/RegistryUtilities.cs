@@ -24,20 +24,20 @@ namespace PELNEREN
         /// <summary>
         /// Copies a key and all its subkeys and value entries to a new subkey of another key
         /// </summary>
-        /// <param name="parentKey">Starting Key</param>
-        /// <param name="childKey">Root key to copy parent key to.</param>
+        /// <param name="sourceKey">Starting Key</param>
+        /// <param name="destinationParentKey">Root key to copy the source key to.</param>
         /// <param name="newKeyName">The name of the new subkey</param>
         /// <returns><code>true</code> if successful</returns>
-        public bool CopyKey(RegistryKey parentKey, RegistryKey childKey, string newKeyName)
+        public bool CopyKey(RegistryKey sourceKey, RegistryKey destinationParentKey, string newKeyName)
         {
             // Nothing is caught here, so CopyKey either returns true or throws. CreateSubKey opens
             // the subkey if it already exists, and values with the same name are overwritten.
             m_LastError = "";
 
             // Create new key
-            using (RegistryKey DestinationKey = childKey.CreateSubKey(newKeyName))
+            using (RegistryKey DestinationKey = destinationParentKey.CreateSubKey(newKeyName))
                 // Copy
-                RecurseCopyKey(parentKey, DestinationKey);
+                RecurseCopyKey(sourceKey, DestinationKey);
 
             return true;
         }
@@ -78,9 +78,7 @@ namespace PELNEREN
         public string GetLocalMachineValue(string key, string entry, string defaultValue)
         {
             m_LastError = "";
-            RegistryKey rkey = null;
-
-            rkey = Registry.LocalMachine.OpenSubKey(key);
+            RegistryKey rkey = Registry.LocalMachine.OpenSubKey(key);
             // The default is used only when the entry is missing. An existing value of any kind
             // comes back through ToString, e.g. a DWORD 5 is returned as "5".
             if (rkey != null)
@@ -101,10 +99,8 @@ namespace PELNEREN
             m_LastError = "";
             try
             {
-                RegistryKey rkey = null;
-
                 // try opening key to set value
-                rkey = Registry.LocalMachine.OpenSubKey(key, true);
+                RegistryKey rkey = Registry.LocalMachine.OpenSubKey(key, true);
                 // The key is first opened for writing. If it is missing it is created and opened
                 // again, so the value is written in both cases. Any exception, such as lacking
                 // rights under HKLM, becomes a false return with LastError set.
@@ -140,9 +136,7 @@ namespace PELNEREN
         public string GetCurrentUserValue(string key, string entry, string defaultValue)
         {
             m_LastError = "";
-            RegistryKey rkey = null;
-
-            rkey = Registry.CurrentUser.OpenSubKey(key);
+            RegistryKey rkey = Registry.CurrentUser.OpenSubKey(key);
             if (rkey != null)
                 using (rkey)
                     return rkey.GetValue(entry, defaultValue)?.ToString();
@@ -161,10 +155,8 @@ namespace PELNEREN
             m_LastError = "";
             try
             {
-                RegistryKey rkey = null;
-
                 // try opening key to set value
-                rkey = Registry.CurrentUser.OpenSubKey(key, true);
+                RegistryKey rkey = Registry.CurrentUser.OpenSubKey(key, true);
                 // Same pattern as the machine-wide setter, applied to the current user's hive.
                 if (rkey != null)
                     rkey.SetValue(entry, value);
@@ -188,7 +180,7 @@ namespace PELNEREN
             }
         }
         /// <summary>
-        /// Sets a ineteger value for a key entry in the CurrentUser Registry part.
+        /// Sets an integer value for a key entry in the CurrentUser Registry part.
         /// </summary>
         /// <param name="key">The key to set</param>
         /// <param name="entry">The entry to set</param>
@@ -199,10 +191,8 @@ namespace PELNEREN
             m_LastError = "";
             try
             {
-                RegistryKey rkey = null;
-
                 // try opening key to set value
-                rkey = Registry.CurrentUser.OpenSubKey(key, true);
+                RegistryKey rkey = Registry.CurrentUser.OpenSubKey(key, true);
                 // An Int32 passed to SetValue is stored as a DWORD.
                 if (rkey != null)
                     rkey.SetValue(entry, value);

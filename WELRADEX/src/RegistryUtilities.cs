@@ -14,16 +14,16 @@ namespace WELRADEX
 		}
 
 		/// <summary>
-		/// Copies every value and subkey of parentKey under a new subkey of childKey. Always
+		/// Copies every value and subkey of sourceKey under a new subkey of destinationParentKey. Always
 		/// returns true; registry exceptions propagate instead of setting LastError.
 		/// </summary>
-		public bool CopyKey(RegistryKey parentKey, RegistryKey childKey, string newKeyName)
+		public bool CopyKey(RegistryKey sourceKey, RegistryKey destinationParentKey, string newKeyName)
 		{
 			m_LastError = "";
-			//Create a new subkey under the childKey
-			using (RegistryKey child = childKey.CreateSubKey(newKeyName))
+			//Create a new subkey under the destinationParentKey
+			using (RegistryKey child = destinationParentKey.CreateSubKey(newKeyName))
 				//Kick off the recursive copy!
-				RecurseCopyKey(parentKey, child);
+				RecurseCopyKey(sourceKey, child);
 			return true;
 		}
 
@@ -59,8 +59,7 @@ namespace WELRADEX
 		public string GetLocalMachineValue(string key, string entry, string defaultValue)
 		{
 			m_LastError = "";
-			RegistryKey rk = null;
-			rk = Registry.LocalMachine.OpenSubKey(key);
+			RegistryKey rk = Registry.LocalMachine.OpenSubKey(key);
 
 			if (rk != null)
 				using (rk)
@@ -77,8 +76,7 @@ namespace WELRADEX
 			m_LastError = "";
 			try
 			{
-				RegistryKey rk = null;
-				rk = Registry.LocalMachine.OpenSubKey(key, true);
+				RegistryKey rk = Registry.LocalMachine.OpenSubKey(key, true);
 
 				if (rk != null)
 				{
@@ -105,8 +103,7 @@ namespace WELRADEX
 		public string GetCurrentUserValue(string key, string entry, string defaultValue)
 		{
 			m_LastError = "";
-			RegistryKey rk = null;
-			rk = Registry.CurrentUser.OpenSubKey(key);
+			RegistryKey rk = Registry.CurrentUser.OpenSubKey(key);
 
 			if (rk != null)
 				using (rk)
@@ -118,8 +115,7 @@ namespace WELRADEX
 			m_LastError = "";
 			try
 			{
-				RegistryKey rk = null;
-				rk = Registry.CurrentUser.OpenSubKey(key, true);
+				RegistryKey rk = Registry.CurrentUser.OpenSubKey(key, true);
 
 				if (rk != null)
 				{
@@ -150,8 +146,7 @@ namespace WELRADEX
 			m_LastError = "";
 			try
 			{
-				RegistryKey rk = null;
-				rk = Registry.CurrentUser.OpenSubKey(key, true);
+				RegistryKey rk = Registry.CurrentUser.OpenSubKey(key, true);
 				if (rk != null)
 				{
 					rk.SetValue(entry, value);
