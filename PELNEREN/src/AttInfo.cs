@@ -1,5 +1,3 @@
-using AcDb = Autodesk.AutoCAD.DatabaseServices;
-using DW = Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 
 namespace PELNEREN

@@ -2,7 +2,6 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using DW = Autodesk.AutoCAD.DatabaseServices;
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("WELRADEX")]
 namespace PELNEREN
 {

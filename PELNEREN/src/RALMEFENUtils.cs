@@ -15,9 +15,6 @@ using System.Windows.Forms;
 
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using AcAp = Autodesk.AutoCAD.Interop;
-using COMAP =Autodesk.AutoCAD.Interop.Common;
-using AcCui = Autodesk.AutoCAD.Interop.Common;
-using AcColor = Autodesk.AutoCAD.Colors;
 
 using ELRIBEX;
 
@@ -64,8 +61,7 @@ namespace PELNEREN
         {
             string menuName = Application.GetSystemVariable("MENUNAME").ToString() + ".cuix";
             CustomizationSection cs = new CustomizationSection(menuName);
-            StringCollection myList = default(StringCollection);
-            myList = cs.PartialCuiFiles;
+            StringCollection myList = cs.PartialCuiFiles;
             foreach (string partialCUIFile in myList)
             {
                 // A stale entry is one whose file is gone but whose path still contains "elribex".
@@ -92,11 +88,9 @@ namespace PELNEREN
         public bool IsFSLCUILoaded()
         {
 
-            string menuName;
-            menuName = Application.GetSystemVariable("MENUNAME").ToString() + ".cuix";
+            string menuName = Application.GetSystemVariable("MENUNAME").ToString() + ".cuix";
             CustomizationSection cs = new CustomizationSection(menuName);
-            StringCollection myList = default(StringCollection);
-            myList = cs.PartialCuiFiles;
+            StringCollection myList = cs.PartialCuiFiles;
             foreach (string partialCUIFile in myList)
             {
                 if (partialCUIFile.ToLower().Contains("elribex"))
@@ -133,16 +127,13 @@ namespace PELNEREN
             Application.SetSystemVariable("WSCURRENT", ws);
             Application.SetSystemVariable("FILEDIA", 1);
 
-            string menuName = Application.GetSystemVariable("MENUNAME").ToString();
-            menuName = menuName + ".cuix";
-
             Autodesk.Windows.RibbonControl uiRibbonControl = Autodesk.Windows.ComponentManager.Ribbon;
             Autodesk.Windows.RibbonTabCollection rtc = uiRibbonControl.Tabs;
 
             //Make the Fenvalor Ribbon tab active
             for (int t = 0; t < rtc.Count; t++)
             {
-                Autodesk.Windows.RibbonTab rt = (Autodesk.Windows.RibbonTab)rtc[t];
+                Autodesk.Windows.RibbonTab rt = rtc[t];
                 // The tab title is compared in lower case. Every tab with that title is made
                 // active, and when none exists the ribbon stays as it is.
                 if (rt.Title.ToLower().Equals("fenvalor fsl"))
@@ -413,38 +404,38 @@ namespace PELNEREN
             // An empty SID means there is no other user profile to copy from, so nothing is done.
             if (!UserSID.Equals(""))
             {
-                RegistryKey k1 = null;
-                RegistryKey k2 = null;
+                RegistryKey cu_Key = null;
+                RegistryKey ralmefen_Key = null;
 
                 try
                 {                
                     // The per-user hive of the given SID is read through HKEY_USERS and copied
                     // under the current user's key. This copies the settings made by the
                     // installing user to whoever is running AutoCAD.
-                    k1 = Registry.Users.OpenSubKey(UserSID + @"\Software\Fenvalor\Elribex");
-                    k2 = Registry.CurrentUser.CreateSubKey("Software\\Fenvalor");
+                    cu_Key = Registry.Users.OpenSubKey(UserSID + @"\Software\Fenvalor\Elribex");
+                    ralmefen_Key = Registry.CurrentUser.CreateSubKey("Software\\Fenvalor");
                     
-                    if (k1 != null && k2 != null)
+                    if (cu_Key != null && ralmefen_Key != null)
                     {
-                        RegUtils.CopyKey(k1, k2, "Elribex");
+                        RegUtils.CopyKey(cu_Key, ralmefen_Key, "Elribex");
                         // The values are copied into the registry first and then saved to
                         // FSLUpdate.xml, so the XML reflects what was copied.
-                        StoreConcurrentUserData(k1);                        
+                        StoreConcurrentUserData(cu_Key);                        
                     }                    
                 }
                 catch (System.Exception)
                 {                    
-                    RetrieveConcurrentUserData(k2);
+                    RetrieveConcurrentUserData(ralmefen_Key);
                 }
                 finally
                 {
-                    if (k1 != null)
+                    if (cu_Key != null)
                     {
-                        k1.Close();
+                        cu_Key.Close();
                     }
-                    if (k2 != null)
+                    if (ralmefen_Key != null)
                     {
-                        k2.Close();
+                        ralmefen_Key.Close();
                     }
                 }
 

@@ -442,8 +442,8 @@ namespace WELRADEX
             {
                 foreach (string value in sourceKey.GetValueNames())
                 {
-                    object val = (object)sourceKey.GetValue(value);
-                    RegistryValueKind kind = (RegistryValueKind)sourceKey.GetValueKind(value);
+                    object val = sourceKey.GetValue(value);
+                    RegistryValueKind kind = sourceKey.GetValueKind(value);
                     XmlNode tmp = xmlDoc.CreateElement(value);
                     XmlAttribute attr = xmlDoc.CreateAttribute("type");
                     attr.Value = kind.ToString();
