@@ -24,7 +24,7 @@ namespace PELNEREN
            
         }
 
-        public void DoEdit(ELRIBEXConfig m_Config)
+        public void DoEdit(ELRIBEXConfig config)
         {
             Document doc;
             RALMEFENUtils utils = new RALMEFENUtils();
@@ -34,7 +34,7 @@ namespace PELNEREN
 
             if (!(filePath.Equals("")))
             {
-                ELRIBEXMultiEdit chooseEdit = new ELRIBEXMultiEdit(filePath, ref m_Config);
+                ELRIBEXMultiEdit chooseEdit = new ELRIBEXMultiEdit(filePath, ref config);
                 if (chooseEdit.ShowDialog() == DialogResult.OK)
                 {
                     // m_XmlFileName keeps its earlier value, so a cancelled dialog on a reused
@@ -78,10 +78,10 @@ namespace PELNEREN
             // and reading InnerText then throws.
             string id = "", refTag = "", style = "", sq = "", desc1 = "", desc2 = "", catalog = "",tag1 = "", tag2 = "";
 
-            XmlAttribute index;
+            XmlAttribute name;
             XmlNode ChildNode;
 
-            index = node.Attributes["n"]; 
+            name = node.Attributes["n"]; 
             ChildNode = node.SelectSingleNode("ID");
             id = ChildNode.InnerText;
             ChildNode = node.SelectSingleNode("REFTAG");

@@ -826,7 +826,7 @@ namespace PELNEREN
 
         }
 
-        public bool GetNewSymbol(ref string dimension, ref string workingDir, Dictionary<string, string> attrMap, string symbol, ELRIBEXConfig m_Config)
+        public bool GetNewSymbol(ref string dimension, ref string workingDir, Dictionary<string, string> attrMap, string symbol, ELRIBEXConfig config)
         {
             string dataDir = DataDir + "Symbols";
             string catlg = attrMap["CATLG"];
@@ -841,9 +841,9 @@ namespace PELNEREN
             {
                 if (!SymbolOnDemand)
                 {
-                    ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
+                    ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, config.ConnectStr, dataDir, ref config);
                     String zipFileName = zipFileLocator.ZipFile;
-                    ELRIBEXZip symbolZip = new ELRIBEXZip(m_Config);
+                    ELRIBEXZip symbolZip = new ELRIBEXZip(config);
                     // If GetSymbol returns false, it has shown its own error and false is returned
                     // without an alert.
                     if (symbolZip.GetSymbol(zipFileName, symbol + ".dwg", symbolPath, symbolFilename))
@@ -863,7 +863,7 @@ namespace PELNEREN
                 else
                 {
                     string file = "";
-                    mainForm frm = new mainForm(true,ref m_Config);
+                    mainForm frm = new mainForm(true,ref config);
 
                     try
                     {
@@ -872,24 +872,24 @@ namespace PELNEREN
                             // A local symbols-on-demand folder takes precedence over the download
                             // URL. The local path uses backslashes, while the URL uses forward
                             // slashes.
-                            if (!m_Config.SODLocalFolder.Equals(""))
+                            if (!config.SODLocalFolder.Equals(""))
                             {
-                                file = string.Format(@"{0}2d\{1}.dwg", m_Config.SODLocalFolder, symbol);
+                                file = string.Format(@"{0}2d\{1}.dwg", config.SODLocalFolder, symbol);
                             }
                             else
                             {
-                                file = string.Format(@"{0}2d/{1}.dwg", m_Config.CloudFrontSymbolsOnDemandUrl, symbol);
+                                file = string.Format(@"{0}2d/{1}.dwg", config.CloudFrontSymbolsOnDemandUrl, symbol);
                             }
                         }
                         else
                         {
-                            if (!m_Config.SODLocalFolder.Equals(""))
+                            if (!config.SODLocalFolder.Equals(""))
                             {
-                                file = string.Format(@"{0}3d\{1}.dwg", m_Config.SODLocalFolder, symbol);
+                                file = string.Format(@"{0}3d\{1}.dwg", config.SODLocalFolder, symbol);
                             }
                             else
                             {
-                                file = string.Format(@"{0}3d/{1}.dwg", m_Config.CloudFrontSymbolsOnDemandUrl, symbol);
+                                file = string.Format(@"{0}3d/{1}.dwg", config.CloudFrontSymbolsOnDemandUrl, symbol);
                             }
                         }
 

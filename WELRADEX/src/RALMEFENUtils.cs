@@ -706,7 +706,7 @@ namespace WELRADEX
         /// on-demand mode, from a local folder or URL. Returns true if the file already exists or
         /// was obtained.
         /// </summary>
-        public bool GetNewSymbol(ref string dimension, ref string workingDir, Dictionary<string,string> attrMap, string symbol, ELRIBEXConfig m_Config)
+        public bool GetNewSymbol(ref string dimension, ref string workingDir, Dictionary<string,string> attrMap, string symbol, ELRIBEXConfig config)
         {
             string dataDir = base.DataDir + @"Symbols";
             string catlg = attrMap["CATLG"];
@@ -719,9 +719,9 @@ namespace WELRADEX
                 if (!SymbolOnDemand)
                 {
                     // Need to query the remote database
-                    ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
+                    ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, config.ConnectStr, dataDir, ref config);
                     string zipFileName = zipFileLocator.ZipFile;
-                    ELRIBEXZip symbolZip = new ELRIBEXZip(m_Config);
+                    ELRIBEXZip symbolZip = new ELRIBEXZip(config);
                     // If GetSymbol returns false, it has shown its own error and no alert is shown
                     // here.
                     if (symbolZip.GetSymbol(zipFileName, symbol + ".dwg", targetdir, targetfile))
@@ -741,24 +741,24 @@ namespace WELRADEX
                 else
                 {
                     string symbolUrl = "";
-                    mainForm frm = new mainForm(true,ref m_Config);
+                    mainForm frm = new mainForm(true,ref config);
                     try
                     {
                         if (dimension.ToUpper().Equals("2D"))
                         {
                             // A configured local folder takes priority over the download URL;
                             // local paths use backslashes, URLs use forward slashes.
-                            if (!m_Config.SODLocalFolder.Equals(""))
-                                symbolUrl = string.Format("{0}2d\\{1}.dwg", m_Config.SODLocalFolder, symbol);
+                            if (!config.SODLocalFolder.Equals(""))
+                                symbolUrl = string.Format("{0}2d\\{1}.dwg", config.SODLocalFolder, symbol);
                             else
-                                symbolUrl = string.Format("{0}2d/{1}.dwg", m_Config.CloudFrontSymbolsOnDemandUrl, symbol);
+                                symbolUrl = string.Format("{0}2d/{1}.dwg", config.CloudFrontSymbolsOnDemandUrl, symbol);
                         }
                         else
                         {
-                            if (!m_Config.SODLocalFolder.Equals(""))
-                                symbolUrl = string.Format("{0}3d\\{1}.dwg", m_Config.SODLocalFolder, symbol);
+                            if (!config.SODLocalFolder.Equals(""))
+                                symbolUrl = string.Format("{0}3d\\{1}.dwg", config.SODLocalFolder, symbol);
                             else
-                                symbolUrl = string.Format("{0}3d/{1}.dwg", m_Config.CloudFrontSymbolsOnDemandUrl, symbol);
+                                symbolUrl = string.Format("{0}3d/{1}.dwg", config.CloudFrontSymbolsOnDemandUrl, symbol);
                         }
                         // Only AutoCAD exceptions from the download are swallowed; the file check
                         // below decides success.

@@ -105,7 +105,7 @@ namespace WELRADEX
                     Dictionary<string, string> attDict = m_Utils.GetAttributeData(acBlkRef);
                     if (attDict.ContainsKey("REFTAG"))
                     { // don't do anything unless reftag present
-                        if (m_Utils.GetNewSymbol(ref dimension, ref workingDir, attDict, symbolName,m_Config))  // only convert if reftag was not found in the non-current structure types list
+                        if (m_Utils.GetNewSymbol(ref dimension, ref workingDir, attDict, symbolName,m_Config))  // only convert if the 3D symbol file is at hand
                         { // need to find symbol in 3D ?tools?
 
                             // The reference is taken down to read mode while the replacement
