@@ -255,9 +255,9 @@ namespace PELNEREN
 
         private bool CheckFordotNETFramework()
         {
-            bool isNetfx10Instaled = IsNetfx10Installed();
-            bool isNetfx11Instaled = IsNetfx11Installed();
-            bool isNetfx20Instaled = IsNetfx20Installed();
+            bool isNetfx10Installed = IsNetfx10Installed();
+            bool isNetfx11Installed = IsNetfx11Installed();
+            bool isNetfx20Installed = IsNetfx20Installed();
             string readFrameworkVersion = "";
             string path;
             XmlDocument confDoc;
@@ -273,15 +273,15 @@ namespace PELNEREN
             // the current version of the .NET Framework and compare it to the version indicated in the acad.exe.config file
             // If the two do not match, advise the user to contact Fenvalor with this problem so we can determine if the
             // acad.exe.config file for the version of AutoCAD we are trying to load needs to be updated
-            if (isNetfx20Instaled)
+            if (isNetfx20Installed)
             {
                 readFrameworkVersion = "2.0.50727";
             }
-            else if (isNetfx11Instaled)
+            else if (isNetfx11Installed)
             {
                 readFrameworkVersion = "1.1.4322";
             }
-            else if (isNetfx10Instaled)
+            else if (isNetfx10Installed)
             {
                 readFrameworkVersion = "1.0.3705";
             }
@@ -331,12 +331,12 @@ namespace PELNEREN
                                 // Substring(1) removes the leading "v" from the attribute, so
                                 // "v2.0.50727" compares as "2.0.50727". An empty attribute value
                                 // would throw here.
-                                string configFramwork = attrVersion.Value.Substring(1);
+                                string configFramework = attrVersion.Value.Substring(1);
 
                                 // The version from acad.exe.config takes precedence over the
                                 // registry. The registry value is used only when the startup
                                 // element or the whole file is missing.
-                                if (!currentFramework.Equals(configFramwork))
+                                if (!currentFramework.Equals(configFramework))
                                 {
                                     Application.ShowAlertDialog("The Fenvalor FSL application was installed to a different version of the .NET framework than AutoCAD is currently configured to use.\nYou may need to modify the acad.exe.config file for the Fenvalor FSL application to work properly.\nPlease contact support@vendor.example for assistance");
                                     return false;
