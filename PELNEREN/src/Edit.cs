@@ -24,17 +24,17 @@ namespace PELNEREN
            
         }
 
-        public void DoEdit(ELRIBEXConfig m_Config)
+        public void DoEdit(ELRIBEXConfig config)
         {
             Document doc;
-            RALMEFENUtils stcutils = new RALMEFENUtils();
+            RALMEFENUtils utils = new RALMEFENUtils();
             // An empty string means nothing valid was picked. Otherwise the dialog receives the
             // string unchanged.
-            string files = stcutils.SelectEntities("Select FSL symbols to Edit...", "elribexedit.xml");
+            string filePath = utils.SelectEntities("Select FSL symbols to Edit...", "elribexedit.xml");
 
-            if (!(files.Equals("")))
+            if (!(filePath.Equals("")))
             {
-                ELRIBEXMultiEdit chooseEdit = new ELRIBEXMultiEdit(files, ref m_Config);
+                ELRIBEXMultiEdit chooseEdit = new ELRIBEXMultiEdit(filePath, ref config);
                 if (chooseEdit.ShowDialog() == DialogResult.OK)
                 {
                     // m_XmlFileName keeps its earlier value, so a cancelled dialog on a reused
@@ -78,10 +78,10 @@ namespace PELNEREN
             // and reading InnerText then throws.
             string id = "", refTag = "", style = "", sq = "", desc1 = "", desc2 = "", catalog = "",tag1 = "", tag2 = "";
 
-            XmlAttribute index;
+            XmlAttribute name;
             XmlNode ChildNode;
 
-            index = node.Attributes["n"]; 
+            name = node.Attributes["n"]; 
             ChildNode = node.SelectSingleNode("ID");
             id = ChildNode.InnerText;
             ChildNode = node.SelectSingleNode("REFTAG");

@@ -15,9 +15,6 @@ using System.Windows.Forms;
 
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 using AcAp = Autodesk.AutoCAD.Interop;
-using COMAP =Autodesk.AutoCAD.Interop.Common;
-using AcCui = Autodesk.AutoCAD.Interop.Common;
-using AcColor = Autodesk.AutoCAD.Colors;
 
 using ELRIBEX;
 
@@ -64,8 +61,7 @@ namespace PELNEREN
         {
             string menuName = Application.GetSystemVariable("MENUNAME").ToString() + ".cuix";
             CustomizationSection cs = new CustomizationSection(menuName);
-            StringCollection myList = default(StringCollection);
-            myList = cs.PartialCuiFiles;
+            StringCollection myList = cs.PartialCuiFiles;
             foreach (string partialCUIFile in myList)
             {
                 // A stale entry is one whose file is gone but whose path still contains "elribex".
@@ -92,11 +88,9 @@ namespace PELNEREN
         public bool IsFSLCUILoaded()
         {
 
-            string menuName;
-            menuName = Application.GetSystemVariable("MENUNAME").ToString() + ".cuix";
+            string menuName = Application.GetSystemVariable("MENUNAME").ToString() + ".cuix";
             CustomizationSection cs = new CustomizationSection(menuName);
-            StringCollection myList = default(StringCollection);
-            myList = cs.PartialCuiFiles;
+            StringCollection myList = cs.PartialCuiFiles;
             foreach (string partialCUIFile in myList)
             {
                 if (partialCUIFile.ToLower().Contains("elribex"))
@@ -133,16 +127,13 @@ namespace PELNEREN
             Application.SetSystemVariable("WSCURRENT", ws);
             Application.SetSystemVariable("FILEDIA", 1);
 
-            string menuName = Application.GetSystemVariable("MENUNAME").ToString();
-            menuName = menuName + ".cuix";
-
             Autodesk.Windows.RibbonControl uiRibbonControl = Autodesk.Windows.ComponentManager.Ribbon;
             Autodesk.Windows.RibbonTabCollection rtc = uiRibbonControl.Tabs;
 
             //Make the Fenvalor Ribbon tab active
             for (int t = 0; t < rtc.Count; t++)
             {
-                Autodesk.Windows.RibbonTab rt = (Autodesk.Windows.RibbonTab)rtc[t];
+                Autodesk.Windows.RibbonTab rt = rtc[t];
                 // The tab title is compared in lower case. Every tab with that title is made
                 // active, and when none exists the ribbon stays as it is.
                 if (rt.Title.ToLower().Equals("fenvalor fsl"))
@@ -264,9 +255,9 @@ namespace PELNEREN
 
         private bool CheckFordotNETFramework()
         {
-            bool isNetfx10Instaled = IsNetfx10Installed();
-            bool isNetfx11Instaled = IsNetfx11Installed();
-            bool isNetfx20Instaled = IsNetfx20Installed();
+            bool isNetfx10Installed = IsNetfx10Installed();
+            bool isNetfx11Installed = IsNetfx11Installed();
+            bool isNetfx20Installed = IsNetfx20Installed();
             string readFrameworkVersion = "";
             string path;
             XmlDocument confDoc;
@@ -282,15 +273,15 @@ namespace PELNEREN
             // the current version of the .NET Framework and compare it to the version indicated in the acad.exe.config file
             // If the two do not match, advise the user to contact Fenvalor with this problem so we can determine if the
             // acad.exe.config file for the version of AutoCAD we are trying to load needs to be updated
-            if (isNetfx20Instaled)
+            if (isNetfx20Installed)
             {
                 readFrameworkVersion = "2.0.50727";
             }
-            else if (isNetfx11Instaled)
+            else if (isNetfx11Installed)
             {
                 readFrameworkVersion = "1.1.4322";
             }
-            else if (isNetfx10Instaled)
+            else if (isNetfx10Installed)
             {
                 readFrameworkVersion = "1.0.3705";
             }
@@ -340,12 +331,12 @@ namespace PELNEREN
                                 // Substring(1) removes the leading "v" from the attribute, so
                                 // "v2.0.50727" compares as "2.0.50727". An empty attribute value
                                 // would throw here.
-                                string configFramwork = attrVersion.Value.Substring(1);
+                                string configFramework = attrVersion.Value.Substring(1);
 
                                 // The version from acad.exe.config takes precedence over the
                                 // registry. The registry value is used only when the startup
                                 // element or the whole file is missing.
-                                if (!currentFramework.Equals(configFramwork))
+                                if (!currentFramework.Equals(configFramework))
                                 {
                                     Application.ShowAlertDialog("The Fenvalor FSL application was installed to a different version of the .NET framework than AutoCAD is currently configured to use.\nYou may need to modify the acad.exe.config file for the Fenvalor FSL application to work properly.\nPlease contact support@vendor.example for assistance");
                                     return false;
@@ -413,38 +404,38 @@ namespace PELNEREN
             // An empty SID means there is no other user profile to copy from, so nothing is done.
             if (!UserSID.Equals(""))
             {
-                RegistryKey k1 = null;
-                RegistryKey k2 = null;
+                RegistryKey cu_Key = null;
+                RegistryKey ralmefen_Key = null;
 
                 try
                 {                
                     // The per-user hive of the given SID is read through HKEY_USERS and copied
                     // under the current user's key. This copies the settings made by the
                     // installing user to whoever is running AutoCAD.
-                    k1 = Registry.Users.OpenSubKey(UserSID + @"\Software\Fenvalor\Elribex");
-                    k2 = Registry.CurrentUser.CreateSubKey("Software\\Fenvalor");
+                    cu_Key = Registry.Users.OpenSubKey(UserSID + @"\Software\Fenvalor\Elribex");
+                    ralmefen_Key = Registry.CurrentUser.CreateSubKey("Software\\Fenvalor");
                     
-                    if (k1 != null && k2 != null)
+                    if (cu_Key != null && ralmefen_Key != null)
                     {
-                        RegUtils.CopyKey(k1, k2, "Elribex");
+                        RegUtils.CopyKey(cu_Key, ralmefen_Key, "Elribex");
                         // The values are copied into the registry first and then saved to
                         // FSLUpdate.xml, so the XML reflects what was copied.
-                        StoreConcurrentUserData(k1);                        
+                        StoreConcurrentUserData(cu_Key);                        
                     }                    
                 }
                 catch (System.Exception)
                 {                    
-                    RetrieveConcurrentUserData(k2);
+                    RetrieveConcurrentUserData(ralmefen_Key);
                 }
                 finally
                 {
-                    if (k1 != null)
+                    if (cu_Key != null)
                     {
-                        k1.Close();
+                        cu_Key.Close();
                     }
-                    if (k2 != null)
+                    if (ralmefen_Key != null)
                     {
-                        k2.Close();
+                        ralmefen_Key.Close();
                     }
                 }
 
@@ -662,34 +653,33 @@ namespace PELNEREN
                             {
                                 string blockName = blockRes.Name;
                                 int underscoreIdx = blockName.LastIndexOf('_');
-                                // The symbol id is the block name from its last underscore onward,
+                                // The suffix is the block name from its last underscore onward,
                                 // so "DESK_2D" gives "_2D". A name with no underscore is kept
                                 // whole and then goes through the parenthesis check below.
-                                string symbolId = underscoreIdx >= 0 ? blockName.Substring(underscoreIdx) : blockName;
-                                if (!(symbolId.ToLower().Equals("_2d") || symbolId.ToLower().Equals("_3d")))
+                                string symbolSuffix = underscoreIdx >= 0 ? blockName.Substring(underscoreIdx) : blockName;
+                                if (!(symbolSuffix.ToLower().Equals("_2d") || symbolSuffix.ToLower().Equals("_3d")))
                                 {
-                                    // Despite its name, this index points at the last opening
-                                    // parenthesis. The text from there on is cut away, so
+                                    // The text from the last opening parenthesis on is cut away, so
                                     // "DESK_2D(1)" becomes "DESK_2D" and its last three characters
                                     // can be checked for _2d or _3d.
-                                    int closeParenIdx = blockName.LastIndexOf('(');
+                                    int openParenIdx = blockName.LastIndexOf('(');
 
                                     // An index of 0 or 1 leaves the name alone, so a name that
                                     // starts with "(" is never reduced to nothing.
-                                    if (closeParenIdx > 1)
+                                    if (openParenIdx > 1)
                                     {
-                                        blockName = blockName.Substring(0, closeParenIdx);
+                                        blockName = blockName.Substring(0, openParenIdx);
                                     }
 
                                     // Names shorter than three characters are compared whole. This
                                     // avoids a Substring range error.
-                                    symbolId = blockName.Length >= 3 ? blockName.Substring(blockName.Length - 3) : blockName;
+                                    symbolSuffix = blockName.Length >= 3 ? blockName.Substring(blockName.Length - 3) : blockName;
                                 }
 
                                 // Only blocks whose names end in _2d or _3d, compared without
                                 // regard to case, are written out. Other block references in the
                                 // selection are skipped without notice.
-                                if (symbolId.ToLower().Equals("_2d") || symbolId.ToLower().Equals("_3d"))
+                                if (symbolSuffix.ToLower().Equals("_2d") || symbolSuffix.ToLower().Equals("_3d"))
                                 {
 
                                     // The file is written only when this flag is set. An empty
@@ -836,7 +826,7 @@ namespace PELNEREN
 
         }
 
-        public bool GetNewSymbol(ref string dimension, ref string workingDir, Dictionary<string, string> attrMap, string symbol, ELRIBEXConfig m_Config)
+        public bool GetNewSymbol(ref string dimension, ref string workingDir, Dictionary<string, string> attrMap, string symbol, ELRIBEXConfig config)
         {
             string dataDir = DataDir + "Symbols";
             string catlg = attrMap["CATLG"];
@@ -851,12 +841,12 @@ namespace PELNEREN
             {
                 if (!SymbolOnDemand)
                 {
-                    ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, m_Config.ConnectStr, dataDir, ref m_Config);
+                    ZipFileLocator zipFileLocator = new ZipFileLocator(symbol, dimension, config.ConnectStr, dataDir, ref config);
                     String zipFileName = zipFileLocator.ZipFile;
-                    ELRIBEXZip cfSlzip = new ELRIBEXZip(m_Config);
+                    ELRIBEXZip symbolZip = new ELRIBEXZip(config);
                     // If GetSymbol returns false, it has shown its own error and false is returned
                     // without an alert.
-                    if (cfSlzip.GetSymbol(zipFileName, symbol + ".dwg", symbolPath, symbolFilename))
+                    if (symbolZip.GetSymbol(zipFileName, symbol + ".dwg", symbolPath, symbolFilename))
                     {
                         if (File.Exists(symbolAndPath))
                         {
@@ -873,7 +863,7 @@ namespace PELNEREN
                 else
                 {
                     string file = "";
-                    mainForm frm = new mainForm(true,ref m_Config);
+                    mainForm frm = new mainForm(true,ref config);
 
                     try
                     {
@@ -882,24 +872,24 @@ namespace PELNEREN
                             // A local symbols-on-demand folder takes precedence over the download
                             // URL. The local path uses backslashes, while the URL uses forward
                             // slashes.
-                            if (!m_Config.SODLocalFolder.Equals(""))
+                            if (!config.SODLocalFolder.Equals(""))
                             {
-                                file = string.Format(@"{0}2d\{1}.dwg", m_Config.SODLocalFolder, symbol);
+                                file = string.Format(@"{0}2d\{1}.dwg", config.SODLocalFolder, symbol);
                             }
                             else
                             {
-                                file = string.Format(@"{0}2d/{1}.dwg", m_Config.CloudFrontSymbolsOnDemandUrl, symbol);
+                                file = string.Format(@"{0}2d/{1}.dwg", config.CloudFrontSymbolsOnDemandUrl, symbol);
                             }
                         }
                         else
                         {
-                            if (!m_Config.SODLocalFolder.Equals(""))
+                            if (!config.SODLocalFolder.Equals(""))
                             {
-                                file = string.Format(@"{0}3d\{1}.dwg", m_Config.SODLocalFolder, symbol);
+                                file = string.Format(@"{0}3d\{1}.dwg", config.SODLocalFolder, symbol);
                             }
                             else
                             {
-                                file = string.Format(@"{0}3d/{1}.dwg", m_Config.CloudFrontSymbolsOnDemandUrl, symbol);
+                                file = string.Format(@"{0}3d/{1}.dwg", config.CloudFrontSymbolsOnDemandUrl, symbol);
                             }
                         }
 
@@ -935,10 +925,10 @@ namespace PELNEREN
             int insUnitsSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITS"));
             int insUnitDefSourceSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITSDEFSOURCE"));
             int insUnitsDefTargetSVar = Convert.ToInt32(Application.GetSystemVariable("INSUNITSDEFTARGET"));
-            int osmodSVar = Convert.ToInt32(Application.GetSystemVariable("OSMODE"));
+            int osmodeSVar = Convert.ToInt32(Application.GetSystemVariable("OSMODE"));
             double elevationSVar = Convert.ToDouble(Application.GetSystemVariable("ELEVATION"));
             int osnapzSVar = Convert.ToInt32(Application.GetSystemVariable("OSNAPZ"));
-            int ze3DOsModeSVar = Convert.ToInt32(Application.GetSystemVariable("3DOSMODE"));
+            int osmode3DSVar = Convert.ToInt32(Application.GetSystemVariable("3DOSMODE"));
 
             //Set to Autocad system variables as required for placing the symbols
             Application.SetSystemVariable("ATTREQ", 0);
@@ -966,10 +956,10 @@ namespace PELNEREN
             Application.SetSystemVariable("INSUNITS", insUnitsSVar);
             Application.SetSystemVariable("INSUNITSDEFSOURCE", insUnitDefSourceSVar);
             Application.SetSystemVariable("INSUNITSDEFTARGET", insUnitsDefTargetSVar);
-            Application.SetSystemVariable("OSMODE", osmodSVar);
+            Application.SetSystemVariable("OSMODE", osmodeSVar);
             Application.SetSystemVariable("ELEVATION", elevationSVar);
             Application.SetSystemVariable("OSNAPZ", osnapzSVar);
-            Application.SetSystemVariable("3DOSMODE", ze3DOsModeSVar);      
+            Application.SetSystemVariable("3DOSMODE", osmode3DSVar);      
             
 
             return true;
@@ -1082,19 +1072,19 @@ namespace PELNEREN
 
         public void CheckForUpdates()
         {
-            ELRIBEXInterface m_ELRIBEXInteface = new ELRIBEXInterface();          
+            ELRIBEXInterface elribexInterface = new ELRIBEXInterface();          
 
-            m_ELRIBEXInteface.LoadData(false);
-            m_ELRIBEXInteface.CheckForUpdates();
+            elribexInterface.LoadData(false);
+            elribexInterface.CheckForUpdates();
 
         }
 
         public void CheckFirstRun()
         {
-            ELRIBEXInterface m_ELRIBEXInterface = new ELRIBEXInterface();
+            ELRIBEXInterface elribexInterface = new ELRIBEXInterface();
 
-            m_ELRIBEXInterface.LoadData(false);
-            m_ELRIBEXInterface.CheckForFirstRun();
+            elribexInterface.LoadData(false);
+            elribexInterface.CheckForFirstRun();
 
 
         }
@@ -1292,7 +1282,7 @@ namespace PELNEREN
         }
 
 
-        public void CovertLayersForDOD()
+        public void ConvertLayersForDOD()
         {
             Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;
