@@ -351,9 +351,6 @@ namespace ELRIBEX
             // Check to see if this is the firstrun.
             CheckForFirstRun();
 
-            String retVal = "";
-            ZipFileLocator zipFileLoc = null;
-
             if ( m_mainDlg == null )
             {
                 m_mainDlg = new mainForm( true, ref m_config );
@@ -365,10 +362,8 @@ namespace ELRIBEX
             // The zip lookup needs the database connection string and the symbol directory from
             // the current configuration, so SetCADPlatform/LoadData must run first for the
             // platform's data to be in place.
-            zipFileLoc = new ZipFileLocator(symbol, Rep, m_config.ConnectStr, m_config.SymbolDirectory, ref m_config);
-            retVal = zipFileLoc.ZipFile;
-
-            return retVal;
+            ZipFileLocator zipFileLoc = new ZipFileLocator(symbol, Rep, m_config.ConnectStr, m_config.SymbolDirectory, ref m_config);
+            return zipFileLoc.ZipFile;
         }
 
         /// <summary>
@@ -670,12 +665,12 @@ namespace ELRIBEX
                 // calendar day LastUpdate + UpdateDaysToWait, whatever the time. Example:
                 // LastUpdate 10:30 on the 3rd with 7 days to wait gives midnight on the 10th, and
                 // any call on the 10th qualifies.
-                DateTime dtTaregt = new DateTime( dtToUpdate.Year,
-                    m_config.LastUpdate.AddDays( m_config.UpdateDaysToWait ).Month,
-                    m_config.LastUpdate.AddDays( m_config.UpdateDaysToWait ).Day );
+                DateTime dtTarget = new DateTime( dtToUpdate.Year,
+                    dtToUpdate.Month,
+                    dtToUpdate.Day );
 
                 // If it's time for an update...
-                if ( DateTime.Today.Date >= dtTaregt )
+                if ( DateTime.Today.Date >= dtTarget )
                 {
                     // See if there is a new version available...
                     VALDEVIOWebCheck webCheck = new VALDEVIOWebCheck( ref m_config );
