@@ -44,11 +44,11 @@ namespace ELRIBEX
 
 					while ((theEntry = s.GetNextEntry()) != null)
 					{
-						string directoryName = Path.GetFileName(theEntry.Name);
+						string fileName = Path.GetFileName(theEntry.Name);
 
 						// Directory entries have an empty file name and are skipped, as are
 						// entries that could escape the output directory.
-						if (directoryName != "" && IsRelativeEntryName(theEntry.Name))
+						if (fileName != "" && IsRelativeEntryName(theEntry.Name))
 						{
 							// outputDirectory is joined without a separator, so it must end with
 							// one; subfolders named in the entry are created first.

@@ -63,7 +63,7 @@ namespace ELRIBEX
 			catch (Exception e)
 			{
 				ELRIBEXErrorLog el = new ELRIBEXErrorLog(m_config);
-				el.WriteErrorToLog("(AddNode) - " + e.Message + " - " + e.StackTrace.ToString());
+				el.WriteErrorToLog("(AddNode) - " + e.Message + " - " + e.StackTrace);
 			}
 		}
 	
@@ -90,7 +90,7 @@ namespace ELRIBEX
 			catch (Exception e)
 			{
 				ELRIBEXErrorLog el = new ELRIBEXErrorLog(m_config);
-				el.WriteErrorToLog("(SelectNode) - " + e.Message + " - " + e.StackTrace.ToString());
+				el.WriteErrorToLog("(SelectNode) - " + e.Message + " - " + e.StackTrace);
 			}
 		}
 		#endregion
@@ -109,10 +109,10 @@ namespace ELRIBEX
 
 			// Loading runs off the UI thread; every tree change is marshalled back with Invoke, so
 			// the control handle must exist before this is called.
-			Thread m_thread = new Thread(new ThreadStart(loadTreeFromXML));
-			m_thread.Priority = ThreadPriority.Highest;
-			m_thread.IsBackground = true;
-			m_thread.Start();
+			Thread thread = new Thread(new ThreadStart(loadTreeFromXML));
+			thread.Priority = ThreadPriority.Highest;
+			thread.IsBackground = true;
+			thread.Start();
 
 			// Returns before the tree is loaded; callers cannot use this value to know the load
 			// succeeded.
@@ -124,20 +124,20 @@ namespace ELRIBEX
 		/// </summary>
 		private void loadTreeFromXML()
 		{
-			string fileName;
-			string catCode;
+			string directory;
+			string catalogFile;
 			string fileNamePath;
 			XmlDocument doc;
 			XmlNodeList nodeList;
 
 			try
 			{
-				fileName = m_config.HierarchyDirectory;
-                catCode = m_config.LastCatalogCode;
-				catCode += ".xml";
+				directory = m_config.HierarchyDirectory;
+                catalogFile = m_config.LastCatalogCode;
+				catalogFile += ".xml";
 				// Example: directory "C:\Data\Hierarchy" and catalog code "AB" give
 				// "C:\Data\Hierarchy\AB.xml"; the directory keeps its case.
-				fileNamePath = fileName + "\\" + catCode;
+				fileNamePath = directory + "\\" + catalogFile;
 				if (File.Exists(fileNamePath) == false)
 				{
 					new VALDEVIOWarningMessageBox(null, "Unable to locate " + fileNamePath + "\nContact Fenvalor Inc. for updated xml files.", m_messageCaption);
@@ -154,21 +154,21 @@ namespace ELRIBEX
 					BuildTreeFromNode(nodeList[0].ChildNodes[0], null);
 				}
 				// Called even when nothing was built; with no remembered node it does nothing.
-				SelectNodeDelegate Selectime = new SelectNodeDelegate(SelectNode);
+				SelectNodeDelegate selectDel = new SelectNodeDelegate(SelectNode);
 				object[] paramsSelect = new object[]{null};
-				this.Invoke(Selectime, paramsSelect);
+				this.Invoke(selectDel, paramsSelect);
 			}
 			catch (Exception e)
 			{
 				ELRIBEXErrorLog el = new ELRIBEXErrorLog(m_config);
-				el.WriteErrorToLog("(loadTreeFromXML) - " + e.Message + " - " + e.StackTrace.ToString());
+				el.WriteErrorToLog("(loadTreeFromXML) - " + e.Message + " - " + e.StackTrace);
 			}
 		}
 
 
 		
 		/// <summary>
-		/// Builds the TreeView using resursion
+		/// Builds the TreeView using recursion
 		/// </summary>
 		/// <param name="xmlNode"></param>
 		/// <param name="parentNode"></param>
@@ -184,20 +184,19 @@ namespace ELRIBEX
 
 			// Every non-Product node, text nodes included, must carry an "n" attribute, otherwise
 			// this throws and the loader's catch stops the whole build.
-			string nodeText = xmlNode.Attributes["n"].Value.ToString();
+			string nodeText = xmlNode.Attributes["n"].Value;
 			TreeNode newNode = new TreeNode(nodeText);		
 			
 			try
 			{
-				AddNodeDelegate Addtime = new AddNodeDelegate(AddNode);
+				AddNodeDelegate addDel = new AddNodeDelegate(AddNode);
 				object[] paramsAdd = new object[]{parentNode, newNode};
-				this.Invoke(Addtime, paramsAdd);
+				this.Invoke(addDel, paramsAdd);
 			}
 			catch (Exception e)
 			{
 				ELRIBEXErrorLog el = new ELRIBEXErrorLog(m_config);
 				el.WriteErrorToLog("(BuildTreeFromNode) - " + e.Message);
-				e.ToString();
 			}
 
 			// Children are added under newNode even if the Invoke above failed, so they end up in
@@ -220,46 +219,45 @@ namespace ELRIBEX
 		/// <param name="parentNode"></param>
 		private void AddProductNode( XmlNode xmlNode, TreeNode parentNode )
 		{
-			string ProdNode =  xmlNode.Attributes["sn"].Value.ToString();
+			string styleNumber =  xmlNode.Attributes["sn"].Value;
 			// Products with an empty "sn" are skipped; "id", "de" and "nid" must all be present or
 			// the lookup throws.
-			if (ProdNode.Equals(""))
+			if (styleNumber.Equals(""))
 				return;
 
-			string toolTip	=  xmlNode.Attributes["id"].Value.ToString();
-			string lMSKU	=  xmlNode.Attributes["de"].Value.ToString();
+			string productId	=  xmlNode.Attributes["id"].Value;
+			string description	=  xmlNode.Attributes["de"].Value;
 
-			string nodeText	= String.Format("{0}", lMSKU);
+			string nodeText	= description;
 			TreeNode newNode = new TreeNode(nodeText);		
 			// The "id" value rides in Tag while the "de" value is the visible text.
-			newNode.Tag = toolTip;
+			newNode.Tag = productId;
 
 			// Any non-empty "nid" marks the product in red.
-			if (xmlNode.Attributes["nid"].Value.ToString().Length > 0)
+			if (xmlNode.Attributes["nid"].Value.Length > 0)
 			{
 				newNode.ForeColor = System.Drawing.Color.Red;
 			}
 
 			try
 			{
-				AddNodeDelegate Addtime = new AddNodeDelegate(AddNode);
+				AddNodeDelegate addDel = new AddNodeDelegate(AddNode);
 				object[] paramsAdd = new object[]{parentNode, newNode};
-				this.Invoke(Addtime, paramsAdd);
+				this.Invoke(addDel, paramsAdd);
 
 				// Matching is by the displayed text, so duplicates with the same text compete and
 				// the first one reaches SelectNode.
 				if (newNode.Text.Equals(m_lastSelected))
 				{
-					SelectNodeDelegate Selectime = new SelectNodeDelegate(SelectNode);
+					SelectNodeDelegate selectDel = new SelectNodeDelegate(SelectNode);
 					object[] paramsSelect = new object[]{newNode};
-					this.Invoke(Selectime, paramsSelect);
+					this.Invoke(selectDel, paramsSelect);
 				}
 			}
 			catch (Exception e)
 			{
 				ELRIBEXErrorLog el = new ELRIBEXErrorLog(m_config);
 				el.WriteErrorToLog("(AddProductNode) - " + e.Message);
-				e.ToString();
 			}
 		}
 
