@@ -92,7 +92,7 @@ namespace ELRIBEX
         return;
       // This is shown once per load, after the first selection, if any row was flagged in
       // AddEditItem.
-      new VALDEVIOWarningMessageBox((IWin32Window) null, "There are non-cross referenced FSL symbols in your selected symbols. \nPlease assign a style number to them.", this.m_exceptionCaption);
+      new VALDEVIOWarningMessageBox(null, "There are non-cross referenced FSL symbols in your selected symbols. \nPlease assign a style number to them.", this.m_exceptionCaption);
     }
 
     protected override void Dispose(bool disposing)
@@ -135,38 +135,38 @@ namespace ELRIBEX
         // With no resolver, external DTDs and entities named in the file are not fetched.
         xmlDocument.XmlResolver = null;
         xmlDocument.Load(this.m_xmlFile);
-        foreach (XmlNode elementsByTagName in xmlDocument.GetElementsByTagName("Symbol"))
+        foreach (XmlNode symbolNode in xmlDocument.GetElementsByTagName("Symbol"))
         {
-          string symbol = "";
+          string id = "";
           string refTag = "";
           string style = "";
-          string startingQual = "";
+          string sq = "";
           string desc1 = "";
           string desc2 = "";
           string tag1 = "";
           string tag2 = "";
           string special = "";
           string catlg = "";
-          string str1 = "";
-          if (elementsByTagName.Attributes != null && elementsByTagName.Attributes.Count > 0)
+          string name = "";
+          if (symbolNode.Attributes != null && symbolNode.Attributes.Count > 0)
           {
             // If the element has attributes but none named n, namedItem is null. The outer catch
             // then ends the whole load.
-            XmlNode namedItem = elementsByTagName.Attributes.GetNamedItem("n");
-            str1 = namedItem.InnerText;
+            XmlNode namedItem = symbolNode.Attributes.GetNamedItem("n");
+            name = namedItem.InnerText;
           }
-          foreach (XmlNode childNode in elementsByTagName.ChildNodes)
+          foreach (XmlNode childNode in symbolNode.ChildNodes)
           {
             // Element names are matched ignoring case, and a repeated child overwrites the earlier
             // value.
             if (string.Compare(childNode.Name, "id", true) == 0)
-              symbol = childNode.InnerText;
+              id = childNode.InnerText;
             else if (string.Compare(childNode.Name, "reftag", true) == 0)
               refTag = childNode.InnerText;
             else if (string.Compare(childNode.Name, "style", true) == 0)
               style = childNode.InnerText;
             else if (string.Compare(childNode.Name, "sq", true) == 0)
-              startingQual = childNode.InnerText;
+              sq = childNode.InnerText;
             else if (string.Compare(childNode.Name, "desc1", true) == 0)
               desc1 = childNode.InnerText;
             else if (string.Compare(childNode.Name, "desc2", true) == 0)
@@ -184,48 +184,48 @@ namespace ELRIBEX
           // row and their IDs are collected in it. The key is n and the fields joined with '\0',
           // which no XML text holds, so only equal values give equal keys. The id is not part of
           // the key.
-          string key = string.Join("\0", new string[] { str1, refTag, style, startingQual, desc1, desc2, tag1, tag2, special, catlg });
+          string key = string.Join("\0", new string[] { name, refTag, style, sq, desc1, desc2, tag1, tag2, special, catlg });
           if (this.m_symbolTable.ContainsKey(key))
           {
-            ((MEDataStruct) this.m_symbolTable[key]).IDs.Add(symbol);
+            ((MEDataStruct) this.m_symbolTable[key]).IDs.Add(id);
           }
           else
           {
             MEDataStruct meDataStruct = new MEDataStruct();
             meDataStruct.Changed = false;
             meDataStruct.IDs = new StringCollection();
-            meDataStruct.IDs.Add(symbol);
+            meDataStruct.IDs.Add(id);
             meDataStruct.Key = key;
-            meDataStruct.Symbol = str1;
+            meDataStruct.Symbol = name;
             meDataStruct.RefTag = refTag;
             meDataStruct.Style = style;
-            meDataStruct.SQ = startingQual;
+            meDataStruct.SQ = sq;
             meDataStruct.Desc1 = desc1;
             meDataStruct.Desc2 = desc2;
             meDataStruct.Catlg = catlg;
             meDataStruct.Tag1 = tag1;
             meDataStruct.Tag2 = tag2;
             meDataStruct.Special = special;
-            this.m_symbolTable.Add((object) key, (object) meDataStruct);
+            this.m_symbolTable.Add(key, meDataStruct);
           }
         }
-        int num3 = 0;
+        int index = 0;
         IDictionaryEnumerator enumerator = this.m_symbolTable.GetEnumerator();
         while (enumerator.MoveNext())
         {
           MEDataStruct meDataStruct1 = (MEDataStruct) enumerator.Value;
-          ListViewItem lvItem = new ListViewItem(meDataStruct1.IDs.Count.ToString(), num3);
+          ListViewItem lvItem = new ListViewItem(meDataStruct1.IDs.Count.ToString(), index);
           lvItem.SubItems.Add(meDataStruct1.Catlg);
           lvItem.SubItems.Add(meDataStruct1.Style);
           lvItem.SubItems.Add(meDataStruct1.Desc1);
           lvItem.SubItems.Add(meDataStruct1.SQ);
-          lvItem.Tag = (object) meDataStruct1;
+          lvItem.Tag = meDataStruct1;
           try
           {
             // Controls must be touched on the thread that created them, so each row is added
             // through Invoke. If the form is already gone, Invoke throws; the error is logged and
             // the loop goes on.
-            this.Invoke((Delegate) new AddEditItemDelegate(this.AddEditItem), new object[1]
+            this.Invoke(new AddEditItemDelegate(this.AddEditItem), new object[1]
             {
               lvItem
             });
@@ -233,21 +233,19 @@ namespace ELRIBEX
           catch (Exception ex)
           {
             new ELRIBEXErrorLog(this.m_config).WriteErrorToLog("(buildList) - " + ex.Message);
-            ex.ToString();
           }
-          ++num3;
+          ++index;
         }
         try
         {
           // Selecting the first row raises SelectedIndexChanged, which fills the tag fields and
           // the possible-styles list. SelectEditItem checks the count, so an empty file selects
           // nothing.
-          this.Invoke((Delegate) new SelectEditItemDelegate(this.SelectEditItem), new object[1] { 0 });
+          this.Invoke(new SelectEditItemDelegate(this.SelectEditItem), new object[1] { 0 });
         }
         catch (Exception ex)
         {
           new ELRIBEXErrorLog(this.m_config).WriteErrorToLog("(buildList 2) - " + ex.Message);
-          ex.ToString();
         }
       }
       catch (Exception ex)
@@ -384,9 +382,9 @@ namespace ELRIBEX
       this.label5.TabIndex = 12;
       this.label5.Text = "  Possible values for highlighted symbol above:";
       this.AutoScaleBaseSize = new Size(5, 13);
-      this.CancelButton = (IButtonControl) this.CancelBtn;
+      this.CancelButton = this.CancelBtn;
       this.ClientSize = new Size(648, 424);
-      this.Controls.AddRange(new Control[13]{(Control) this.applyBtn,(Control) this.reftagEdit,(Control) this.label3,(Control) this.tag2Edit,(Control) this.tag1Edit,(Control) this.label2,(Control) this.label1,(Control) this.okBtn,(Control) this.possibleSymbolsListView,(Control) this.label5,(Control) this.selectedSymbolsListView,(Control) this.label4,(Control) this.CancelBtn});
+      this.Controls.AddRange(new Control[13]{this.applyBtn,this.reftagEdit,this.label3,this.tag2Edit,this.tag1Edit,this.label2,this.label1,this.okBtn,this.possibleSymbolsListView,this.label5,this.selectedSymbolsListView,this.label4,this.CancelBtn});
       this.FormBorderStyle = FormBorderStyle.FixedDialog;
       this.Icon = (Icon) resources.GetObject("$this.Icon");
       this.MaximizeBox = false;
@@ -470,11 +468,11 @@ namespace ELRIBEX
       toolTip.ReshowDelay = 500;
       toolTip.ShowAlways = true;
       string str = "attribute";
-      toolTip.SetToolTip((Control) this.tag1Edit, "Enter new value for Tag1 " + str);
-      toolTip.SetToolTip((Control) this.tag2Edit, "Enter new value for Tag2 " + str);
-      toolTip.SetToolTip((Control) this.okBtn, "Close window and save all changes.");
-      toolTip.SetToolTip((Control) this.CancelBtn, "Close window and discard all changes");
-      toolTip.SetToolTip((Control) this.applyBtn, "Apply changes to selected symbol");
+      toolTip.SetToolTip(this.tag1Edit, "Enter new value for Tag1 " + str);
+      toolTip.SetToolTip(this.tag2Edit, "Enter new value for Tag2 " + str);
+      toolTip.SetToolTip(this.okBtn, "Close window and save all changes.");
+      toolTip.SetToolTip(this.CancelBtn, "Close window and discard all changes");
+      toolTip.SetToolTip(this.applyBtn, "Apply changes to selected symbol");
       this.LoadXML();
     }
 
@@ -499,10 +497,10 @@ namespace ELRIBEX
         // The symbol name is the text before the first underscore, with quotes doubled for the SQL
         // literal: "DESK_01" gives DESK, "A'B_2" gives A''B. A name with no underscore makes
         // Substring throw, and the catch below shows the error with the list left empty.
-        string SQL = string.Format("SELECT * FROM Symbols WHERE SYMBOLNAME = '{0}' ORDER BY STYLENO", (object) lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''"));
+        string SQL = string.Format("SELECT * FROM Symbols WHERE SYMBOLNAME = '{0}' ORDER BY STYLENO", lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''"));
         clsDataAccess clsDataAccess = new clsDataAccess();
         int num = 0;
-        foreach (DataRow row in (InternalDataCollectionBase) clsDataAccess.GetSymbolData(SQL, string.Format("SYMBOLNAME = '{0}'", (object) lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''")), "STYLENO ASC", this.m_config).Rows)
+        foreach (DataRow row in clsDataAccess.GetSymbolData(SQL, string.Format("SYMBOLNAME = '{0}'", lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''")), "STYLENO ASC", this.m_config).Rows)
         {
           SymbolDataStruct symbolDataStruct = new SymbolDataStruct();
           symbolDataStruct.VirtualCatalog = row["VIRTUALCATALOG"].ToString().Trim();
@@ -515,7 +513,7 @@ namespace ELRIBEX
           symbolDataStruct.CatalogGroup = row["CATALOGGROUP"].ToString().Trim();
           symbolDataStruct.QualifierDescription = row["QUALIFIERDESC"].ToString().Trim();
           ListViewItem listViewItem = new ListViewItem(symbolDataStruct.Catalog, num);
-          listViewItem.Tag = (object) symbolDataStruct;
+          listViewItem.Tag = symbolDataStruct;
           listViewItem.SubItems.Add(symbolDataStruct.StyleNumber);
           listViewItem.SubItems.Add(symbolDataStruct.StyleDescription);
           listViewItem.SubItems.Add(symbolDataStruct.StyleQualifier);
@@ -545,7 +543,7 @@ namespace ELRIBEX
         tag.Tag2 = this.tag2Edit.Text;
         // Tag is assigned back after each edit, so the row keeps the new values even if
         // MEDataStruct is a value type and the cast returned a copy.
-        this.selectedSymbolsListView.SelectedItems[0].Tag = (object) tag;
+        this.selectedSymbolsListView.SelectedItems[0].Tag = tag;
         if (this.possibleSymbolsListView.SelectedItems.Count > 0)
         {
           SymbolDataStruct symbolDataStruct = (SymbolDataStruct) this.possibleSymbolsListView.SelectedItems[0].Tag;
@@ -554,7 +552,7 @@ namespace ELRIBEX
           tag.Desc2 = symbolDataStruct.SymbolDescription;
           tag.SQ = symbolDataStruct.StyleQualifier;
           tag.Style = symbolDataStruct.StyleNumber;
-          this.selectedSymbolsListView.SelectedItems[0].Tag = (object) tag;
+          this.selectedSymbolsListView.SelectedItems[0].Tag = tag;
           // Sub-item indexes 1 to 4 follow the column order set in buildList: catalog, style,
           // description, SQ.
           this.selectedSymbolsListView.SelectedItems[0].SubItems[1].Text = tag.Catlg;
