@@ -117,22 +117,22 @@ namespace ELRIBEX
 											m_config);
 					
 				int iIndex = 0;
-				string compS = "";
-				string compD = "";
+				string lastKey = "";
+				string key = "";
 				
 				foreach(DataRow objRW in dtSym.Rows)
 				{
 					// The key is the symbol name joined to the style qualifier, e.g. "CHAIR" and
 					// "A" give "CHAIRA". The same form must be stored in LastSelection for the
 					// restore check below to match.
-					compD = objRW["SYMBOLNAME"].ToString().Trim() + objRW["STYLEQUAL"].ToString().Trim();
+					key = objRW["SYMBOLNAME"].ToString().Trim() + objRW["STYLEQUAL"].ToString().Trim();
 					// Only consecutive rows are compared, so duplicates are skipped only because
 					// the sort (SYMBOLNAME, STYLEQUAL) puts equal keys next to each other. With
 					// DEFAULT DESC, the kept row of each group is the one with the highest DEFAULT
 					// value.
-					if (!compS.Equals(compD))
+					if (!lastKey.Equals(key))
 					{
-						compS = compD;
+						lastKey = key;
 
 						SymbolDataStruct sds = new SymbolDataStruct();
 		
@@ -147,7 +147,7 @@ namespace ELRIBEX
 						sds.QualifierDescription = objRW["QUALIFIERDESC"].ToString().Trim();
 
 						//Need to select style item, so do these things in the first list item.
-						ListViewItem item = new ListViewItem((string)objRW["SYMBOLNAME"].ToString().Trim(),iIndex);
+						ListViewItem item = new ListViewItem(objRW["SYMBOLNAME"].ToString().Trim(),iIndex);
 						// The struct is boxed into Tag as a copy, so later changes to sds do not
 						// reach the item.
 						item.Tag = sds;
@@ -158,7 +158,7 @@ namespace ELRIBEX
 						// Only on a first load. The index is recorded before the item is added,
 						// which works because selectItem does not touch Items while m_firstTime is
 						// set.
-						if (m_lastSelected.Equals(compS) && m_firstTime == true)
+						if (m_lastSelected.Equals(lastKey) && m_firstTime == true)
 						{
 							try
 							{
@@ -170,7 +170,6 @@ namespace ELRIBEX
 							{
 								ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 								eLog.WriteErrorToLog("(buildSymbolList) - " + exs.Message);
-								exs.ToString();
 							}
 						}
 						try
@@ -183,7 +182,6 @@ namespace ELRIBEX
 						{
 							ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 							eLog.WriteErrorToLog("(buildSymbolList 2) - " + ext.Message);
-							ext.ToString();
 						}
 						iIndex++;
 					}
@@ -204,7 +202,6 @@ namespace ELRIBEX
 				{
 					ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 					eLog.WriteErrorToLog("(buildSymbolList 3) - " + ex3.Message);
-					ex3.ToString();
 				}
 			}
 			catch(Exception ex)
@@ -247,17 +244,17 @@ namespace ELRIBEX
 											m_config);
 				
 				int iIndex = 0;
-				string compS = "";
-				string compD = "";
+				string lastKey = "";
+				string key = "";
 				
 				foreach(DataRow objRW in dtSym.Rows)
 				{
 					// Same rule as in buildSymbolList, but the key is the style number joined to
 					// the qualifier, so the sort is STYLENO, STYLEQUAL.
-					compD = objRW["STYLENO"].ToString().Trim() + objRW["STYLEQUAL"].ToString().Trim();
-					if (!compS.Equals(compD))
+					key = objRW["STYLENO"].ToString().Trim() + objRW["STYLEQUAL"].ToString().Trim();
+					if (!lastKey.Equals(key))
 					{
-						compS = compD;
+						lastKey = key;
 
 						SymbolDataStruct sds = new SymbolDataStruct();
 		
@@ -273,7 +270,7 @@ namespace ELRIBEX
 						sds.CullNote = objRW["CULLNOTE"].ToString().Trim();
 
 						//Need to select style item, so do these things in the first list item.
-						ListViewItem item = new ListViewItem((string)objRW["STYLENO"].ToString().Trim(),iIndex);
+						ListViewItem item = new ListViewItem(objRW["STYLENO"].ToString().Trim(),iIndex);
 						item.Tag = sds;
 						item.SubItems.Add(sds.StyleDescription);
 						item.SubItems.Add(sds.StyleQualifier);
@@ -284,7 +281,7 @@ namespace ELRIBEX
 						{
 							item.ForeColor = Color.Red;
 						}
-						if (m_lastSelected.Equals(compS) && m_firstTime == true)
+						if (m_lastSelected.Equals(lastKey) && m_firstTime == true)
 						{
 							try
 							{
@@ -296,7 +293,6 @@ namespace ELRIBEX
 							{
 								ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 								eLog.WriteErrorToLog("(buildList) - " + exs.Message);
-								exs.ToString();
 							}
 						}
 						try
@@ -309,7 +305,6 @@ namespace ELRIBEX
 						{
 							ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 							eLog.WriteErrorToLog("(buildList 2) - " + ext.Message);
-							ext.ToString();
 						}
 						iIndex++;
 					}
@@ -330,7 +325,6 @@ namespace ELRIBEX
 				{
 					ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 					eLog.WriteErrorToLog("(buildList 3) - " + ex3.Message);
-					ex3.ToString();
 				}
 			}
 			catch(Exception ex)

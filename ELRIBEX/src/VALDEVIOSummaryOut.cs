@@ -78,7 +78,7 @@ namespace ELRIBEX
             {
                 // The time of day is appended so repeated runs do not overwrite a workbook still
                 // open in Excel. For example 2:05:09 PM becomes "20509PM", giving
-                // elribexsummary20509PM.xml; runs at the same time on different days still share
+                // stlcfslsummary20509PM.xml; runs at the same time on different days still share
                 // a name.
                 m_fileName = m_outputDir + string.Format("\\stlcfslsummary{0}.xml",
                                                          DateTime.Now.ToLongTimeString().Replace(":",
@@ -489,7 +489,7 @@ namespace ELRIBEX
                 }
                 
                 string styleNumber = "";
-                string descriptionNumber = "";
+                string fieldValue = "";
                 int totalFields;
                 int fieldIndex;
 
@@ -497,7 +497,7 @@ namespace ELRIBEX
                 foreach (string record in m_symbolTable.Keys)
                 {
                     row = sheet.Table.Rows.Add();
-                    descriptionNumber = "";
+                    fieldValue = "";
                     if (m_config.ReportQuantity)
                     {
                         int qtyCount = (int)m_symbolTable[record];
@@ -518,94 +518,94 @@ namespace ELRIBEX
                     }
                     if (m_config.ReportDescription)
                     {
-                        descriptionNumber = "";
+                        fieldValue = "";
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             if (fieldAry[fieldIndex].IndexOf("DESC1") == 0)
                             {
-                                descriptionNumber += fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
+                                fieldValue += fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
                                 break;
                             }
                         }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(fieldValue, DataType.String));
                     }
                     if (m_config.ReportSymbolName)
                     {
-                        descriptionNumber = "";
+                        fieldValue = "";
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             if (fieldAry[fieldIndex].IndexOf("REFTAG") == 0)
                             {
-                                descriptionNumber = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
+                                fieldValue = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
                                 break;
                             }
                         }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(fieldValue, DataType.String));
                     }
                     if (m_config.ReportStyleQualifier)
                     {
-                        descriptionNumber = "";
+                        fieldValue = "";
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             if (fieldAry[fieldIndex].IndexOf("SQ") == 0)
                             {
-                                descriptionNumber = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
+                                fieldValue = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
                                 break;
                             }
                         }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(fieldValue, DataType.String));
                     }
                     if (m_config.ReportStyleQualifierDescription)
                     {
-                        descriptionNumber = "";
+                        fieldValue = "";
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             if (fieldAry[fieldIndex].IndexOf("SQ") == 0)
                             {
-                                descriptionNumber = GetQualifierDescription(fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1), styleNumber);
+                                fieldValue = GetQualifierDescription(fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1), styleNumber);
                                 break;
                             }
                         }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(fieldValue, DataType.String));
                     }
                     if (m_config.ReportCatalog)
                     {
-                        descriptionNumber = "";
+                        fieldValue = "";
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             if (fieldAry[fieldIndex].IndexOf("CATLG") == 0)
                             {
-                                descriptionNumber = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
+                                fieldValue = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
                                 break;
                             }
                         }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(fieldValue, DataType.String));
                     }
                     if (m_config.ReportTag1)
                     {
-                        descriptionNumber = "";
+                        fieldValue = "";
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             if (fieldAry[fieldIndex].IndexOf("TAG1") == 0)
                             {
-                                descriptionNumber = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
+                                fieldValue = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
                                 break;
                             }
                         }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(fieldValue, DataType.String));
                     }
                     if (m_config.ReportTag2)
                     {
-                        descriptionNumber = "";
+                        fieldValue = "";
                         for (fieldIndex = 0; fieldIndex < totalFields; fieldIndex++)
                         {
                             if (fieldAry[fieldIndex].IndexOf("TAG2") == 0)
                             {
-                                descriptionNumber = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
+                                fieldValue = fieldAry[fieldIndex].Substring(fieldAry[fieldIndex].IndexOf(":") + 1);
                                 break;
                             }
                         }
-                        row.Cells.Add(new WorksheetCell(descriptionNumber, DataType.String));
+                        row.Cells.Add(new WorksheetCell(fieldValue, DataType.String));
                     }
                 }
                 // Doubled backslashes are collapsed in case the output directory already ended
