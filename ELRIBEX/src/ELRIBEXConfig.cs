@@ -74,7 +74,7 @@ namespace ELRIBEX
 	    private string m_cadPlatform = "Microstation";
 		
 		private DateTime m_lastUpdate = new DateTime(2004, 1, 1);
-		private DateTime m_nextUpdatedDate = new DateTime(2004, 1, 1);
+		private DateTime m_nextUpdateDate = new DateTime(2004, 1, 1);
 		private bool m_FirstRun = true;
 		private string m_InstalledCats = ""; 
 		private string m_InstallType = "CD";
@@ -149,8 +149,7 @@ namespace ELRIBEX
 		{
 			try
 			{
-				RegistryKey rkElribex = null;
-                rkElribex = Registry.LocalMachine.OpenSubKey(m_elribexKey);
+				RegistryKey rkElribex = Registry.LocalMachine.OpenSubKey(m_elribexKey);
                 if (rkElribex != null)
 				{
 					m_logExceptions = (rkElribex.GetValue("LogExceptions", "0").ToString().ToUpper() == "1") ? true : false;
@@ -188,8 +187,7 @@ namespace ELRIBEX
 					Registry.LocalMachine.CreateSubKey(m_elribexKey);
 				}
 
-				RegistryKey rkMainFrame = null;
-				rkMainFrame = Registry.CurrentUser.OpenSubKey(m_mainFrameKey);
+				RegistryKey rkMainFrame = Registry.CurrentUser.OpenSubKey(m_mainFrameKey);
 				if (rkMainFrame != null)
 				{
 					// The casts need DWORD values. A value stored as a string throws
@@ -205,8 +203,7 @@ namespace ELRIBEX
 					Registry.CurrentUser.CreateSubKey(m_mainFrameKey);
 				}
 
-				RegistryKey rkSettings = null;
-				rkSettings = Registry.CurrentUser.OpenSubKey(m_settingsKey);
+				RegistryKey rkSettings = Registry.CurrentUser.OpenSubKey(m_settingsKey);
 				if (rkSettings != null)
 				{
 					// Update timing is read only when checking is on. Otherwise the field defaults
@@ -220,11 +217,7 @@ namespace ELRIBEX
 						// DateTime.Parse follows the current culture. So the default string, or a
 						// date stored by SaveSettings under another culture, may read differently.
 						// An unparsable value throws and ends GetSettings.
-						String tmp = DateTime.Parse(rkSettings.GetValue("NextUpdateDate", "05/09/2021").ToString()).ToString() ;
-						DateTime tempDate = DateTime.Parse(rkSettings.GetValue("NextUpdateDate", "05/09/2021").ToString());
-						m_nextUpdatedDate   = tempDate;
-						
-						tmp = m_nextUpdatedDate.ToString();
+						m_nextUpdateDate = DateTime.Parse(rkSettings.GetValue("NextUpdateDate", "05/09/2021").ToString());
 					}
 					
 					// This must run after UtilsDir is set from DataDir above, because it reads
@@ -300,8 +293,7 @@ namespace ELRIBEX
 					Registry.CurrentUser.CreateSubKey(m_settingsKey);
 				}
 
-				RegistryKey rkFSLSettings = null;
-				rkFSLSettings = Registry.CurrentUser.OpenSubKey(m_elribexKey);
+				RegistryKey rkFSLSettings = Registry.CurrentUser.OpenSubKey(m_elribexKey);
 				if (rkFSLSettings != null)
 				{
 					// The product key is read after the Settings key, so whenever it exists its
@@ -313,11 +305,7 @@ namespace ELRIBEX
 					{
 						m_updateDaysToWait = (int) rkFSLSettings.GetValue("UpdateDaysToWait", 30);
 
-						String tmp = DateTime.Parse(rkFSLSettings.GetValue("NextUpdateDate", "05/09/2021").ToString()).ToString() ;
-						DateTime tempDate = DateTime.Parse(rkFSLSettings.GetValue("NextUpdateDate", "05/09/2021").ToString());
-						m_nextUpdatedDate   = tempDate;
-						
-						tmp = m_nextUpdatedDate.ToString();
+						m_nextUpdateDate = DateTime.Parse(rkFSLSettings.GetValue("NextUpdateDate", "05/09/2021").ToString());
 					}
 
 
@@ -334,8 +322,7 @@ namespace ELRIBEX
 					Registry.CurrentUser.CreateSubKey(m_elribexKey);
 				}
 
-				RegistryKey rkECATSettings = null;
-				rkECATSettings = Registry.CurrentUser.OpenSubKey(m_ecatsKey);
+				RegistryKey rkECATSettings = Registry.CurrentUser.OpenSubKey(m_ecatsKey);
 				if (rkECATSettings != null)
 				{
 					m_threeDSymbolsInstall = rkECATSettings.GetValue("All_3d", "0").ToString().Equals("1");
@@ -491,7 +478,7 @@ namespace ELRIBEX
         /// </summary>
         private static int ReadAllBytesFromStream(Stream stream, byte[] buffer)
 		{
-			// Use this method is used to read all bytes from a stream.
+			// This method is used to read all bytes from a stream.
 			int offset = 0;
 			int totalCount = 0;
 			while (true)
@@ -516,10 +503,10 @@ namespace ELRIBEX
 		/// Returns "" when the attribute is absent, so a missing attribute cannot be told apart
 		/// from an empty one.
 		/// </summary>
-		private string GetAttributeValue (XmlNode catalog, string attrName)
+		private string GetAttributeValue (XmlNode node, string attrName)
 		{
 
-			XmlAttribute attr = catalog.Attributes[attrName];
+			XmlAttribute attr = node.Attributes[attrName];
 
 			if (attr != null)
 				return attr.Value;
@@ -629,10 +616,9 @@ namespace ELRIBEX
 					{
 						rkFSLSettings.SetValue("CheckForUpdates", 1);
 						rkFSLSettings.SetValue("UpdateDaysToWait", m_updateDaysToWait);
-						m_nextUpdatedDate.Date.ToShortDateString();
 						// The short date uses the current culture, and GetSettings reads it back
 						// with DateTime.Parse under whatever culture is current then.
-						rkFSLSettings.SetValue("NextUpdateDate", m_nextUpdatedDate.Date.ToShortDateString());
+						rkFSLSettings.SetValue("NextUpdateDate", m_nextUpdateDate.Date.ToShortDateString());
 					}
 					else
 					{
@@ -735,8 +721,7 @@ namespace ELRIBEX
 		/// </summary>
 		private void SaveHKCUSharedValues()
 		{
-			XmlDocument doc = null;
-			doc = new XmlDocument();
+			XmlDocument doc = new XmlDocument();
 
 			XmlNode hkcu_shared = null;
 			if (File.Exists (UtilsDirectory + @"\FSLUpdate.xml"))
@@ -892,7 +877,7 @@ namespace ELRIBEX
         public string SupportLink {get {return m_supportLink;}}
         public string FenvalorLink {get { return m_fenvalorLink; }}
         public DateTime LastUpdate {get {return m_lastUpdate; } set { m_lastUpdate = value; } }
-        public DateTime NextUpdateDate {get { return m_nextUpdatedDate; } set { m_nextUpdatedDate = value; } }
+        public DateTime NextUpdateDate {get { return m_nextUpdateDate; } set { m_nextUpdateDate = value; } }
         public int UpdateDaysToWait { get { return m_updateDaysToWait; } set { m_updateDaysToWait = value; } }
         public bool CheckForUpdates {get {return m_checkForUpdates;} set {m_checkForUpdates = value;}	}
         public bool HierarchyXML {get {return m_hierarchyXML;}}
