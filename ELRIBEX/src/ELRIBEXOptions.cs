@@ -719,7 +719,7 @@ namespace ELRIBEX
 
 		private void updateNowBtn_Click(object sender, System.EventArgs e)
 		{
-			//Read the Applicaiton Version Web Page
+			//Read the Application Version Web Page
 			VALDEVIOWebCheck check = new VALDEVIOWebCheck(ref m_config);
 			// Only a return of 1 stops the update. Any other value goes on to the download.
 			if( check.CheckForNewVersion() == 1)
