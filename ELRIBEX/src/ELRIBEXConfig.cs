@@ -152,7 +152,7 @@ namespace ELRIBEX
 				RegistryKey rkElribex = Registry.LocalMachine.OpenSubKey(m_elribexKey);
                 if (rkElribex != null)
 				{
-					m_logExceptions = (rkElribex.GetValue("LogExceptions", "0").ToString().ToUpper() == "1") ? true : false;
+					m_logExceptions = (rkElribex.GetValue("LogExceptions", "0").ToString().ToUpper() == "1");
 
 					m_installationDir  = RemoveTrailingSlashes (rkElribex.GetValue("InstallationDir", "[Registry value not set]").ToString());
 					m_dataDir  = RemoveTrailingSlashes (rkElribex.GetValue("DataDir", "[Registry value not set]").ToString());
@@ -172,12 +172,12 @@ namespace ELRIBEX
                     m_InstallType = rkElribex.GetValue("InstallType", m_InstallType).ToString();
 					// Network "1" marks a master and "0" a client. A missing or other value makes
 					// the install neither.
-					m_NetworkMaster = (rkElribex.GetValue("Network", "").ToString().ToUpper() == "1") ? true : false;
-					m_NetworkClient = (rkElribex.GetValue("Network", "").ToString().ToUpper() == "0") ? true : false;
-					m_TraceExecution = (rkElribex.GetValue("Trace", "0").ToString().ToUpper() == "1") ? true : false;
+					m_NetworkMaster = (rkElribex.GetValue("Network", "").ToString().ToUpper() == "1");
+					m_NetworkClient = (rkElribex.GetValue("Network", "").ToString().ToUpper() == "0");
+					m_TraceExecution = (rkElribex.GetValue("Trace", "0").ToString().ToUpper() == "1");
 
                     // Matches any FSLType that contains "64-bit", in any case.
-                    m_Is64Bit = (rkElribex.GetValue("FSLType", "").ToString().ToLower().Contains("64-bit")) ? true : false;
+                    m_Is64Bit = (rkElribex.GetValue("FSLType", "").ToString().ToLower().Contains("64-bit"));
 					rkElribex.Close();
 				}
 				else
@@ -348,7 +348,7 @@ namespace ELRIBEX
                 test.Close();
 
                 ExcelPath = BriteRex.FindExe.FindExecutable(m_workingDir + "\\test.xls");
-                ExcelAvailable = File.Exists(ExcelPath) ? true : false;
+                ExcelAvailable = File.Exists(ExcelPath);
 
                 File.Delete(m_workingDir + "\\test.xls");
 

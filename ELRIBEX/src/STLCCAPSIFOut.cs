@@ -82,8 +82,7 @@ namespace ELRIBEX
 					
 					string strData;				
 					char[] splitter = {'~'};
-					string[] fieldAry = null;
-					fieldAry = record.Split(splitter);				
+					string[] fieldAry = record.Split(splitter);				
 
 					for (int i = 0; i < fieldAry.Length; i++)
 					{

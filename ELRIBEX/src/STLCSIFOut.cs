@@ -65,8 +65,7 @@ namespace ELRIBEX
 		/// <param name="data">Symbol XML the records were parsed from.</param>
 		public void WriteFile(string data)
 		{
-			DateTime now;
-			now = DateTime.Now;
+			DateTime now = DateTime.Now;
 		    StreamWriter sw = null;
 			
 			try
@@ -135,8 +134,7 @@ namespace ELRIBEX
 					string strData;
 
 					char[] splitter = {'~'};
-					string[] fieldAry = null;
-					fieldAry = record.Split(splitter);				
+					string[] fieldAry = record.Split(splitter);				
 
 					// Each line is written only when its field is present, so one item may have no
 					// PN, CT, PQ or TG line.

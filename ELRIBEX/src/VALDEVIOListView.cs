@@ -34,7 +34,7 @@ namespace ELRIBEX
 				// Items.
 				ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 				eLog.WriteErrorToLog("(AddItem) - " + ex.Message);
-				VALDEVIOExceptionMessage emsg = new VALDEVIOExceptionMessage(ex);
+				new VALDEVIOExceptionMessage(ex);
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace ELRIBEX
 			{
 				ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 				eLog.WriteErrorToLog("(selectItem) - " + ex.Message);
-				VALDEVIOExceptionMessage emsg = new VALDEVIOExceptionMessage(ex);
+				new VALDEVIOExceptionMessage(ex);
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace ELRIBEX
 			}
 			catch(Exception ex)
 			{
-				VALDEVIOExceptionMessage emsg = new VALDEVIOExceptionMessage(ex, m_messageCaption);
+				new VALDEVIOExceptionMessage(ex, m_messageCaption);
 			}
 
 		}
@@ -331,7 +331,7 @@ namespace ELRIBEX
 			{
 				ELRIBEXErrorLog eLog = new ELRIBEXErrorLog(m_config);
 				eLog.WriteErrorToLog("(buildList 4) - " + ex.Message);
-				VALDEVIOExceptionMessage emsg = new VALDEVIOExceptionMessage(ex, m_messageCaption);
+				new VALDEVIOExceptionMessage(ex, m_messageCaption);
 			}
 		}
 

@@ -112,9 +112,8 @@ namespace ELRIBEX
             StreamWriter sw = null;
             try
             {
-                DateTime now;
+                DateTime now = DateTime.Now;
                 string strData;
-                now = DateTime.Now;
 
                 sw = File.CreateText(m_fileName);
                 
@@ -505,8 +504,7 @@ namespace ELRIBEX
                         row.Cells.Add(new WorksheetCell(qtyCount.ToString(), DataType.Number, "Default"));
                     }
                     char[] splitter = { '~' };
-                    string[] fieldAry = null;
-                    fieldAry = record.Split(splitter);
+                    string[] fieldAry = record.Split(splitter);
                     totalFields = fieldAry.Length;
                     // This record's own style number, for the Style column and for its SQ description
                     // lookup further down.

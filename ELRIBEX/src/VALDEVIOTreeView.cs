@@ -228,8 +228,7 @@ namespace ELRIBEX
 			string productId	=  xmlNode.Attributes["id"].Value;
 			string description	=  xmlNode.Attributes["de"].Value;
 
-			string nodeText	= description;
-			TreeNode newNode = new TreeNode(nodeText);		
+			TreeNode newNode = new TreeNode(description);		
 			// The "id" value rides in Tag while the "de" value is the visible text.
 			newNode.Tag = productId;
 

@@ -68,8 +68,7 @@ namespace ELRIBEX
 
 				// Get the update.txt file
 				Msg(String.Format("Checking data version from {0}", m_config.CloudFrontSymbolsUrl));
-				string sUpdateFileName = "update.txt";
-				webClient.DownloadFile(String.Format("{1}{0}", sUpdateFileName, m_config.CloudFrontSymbolsUrl), m_config.WorkingDirectory + "\\update.txt");
+				webClient.DownloadFile(String.Format("{1}{0}", "update.txt", m_config.CloudFrontSymbolsUrl), m_config.WorkingDirectory + "\\update.txt");
 
 				Msg("");
 				Msg("Getting latest symbol database...");
