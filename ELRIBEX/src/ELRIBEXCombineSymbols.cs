@@ -29,37 +29,37 @@ namespace ELRIBEX
         public Hashtable CombineSymbols(string xml)
         {
             m_doc.LoadXml(xml);
-            string outString;
+            string key;
             XmlNodeList symbolList = m_doc.GetElementsByTagName("Symbol");
 
             foreach (XmlNode symbol in symbolList)
             {
                 XmlNodeList fields = symbol.ChildNodes;
-                outString = "";
+                key = "";
                 foreach (XmlNode field in fields)
                 {
                     // The separator is added before the name check, so a skipped ID or text node
                     // after the first field still adds a '~' and an empty field. For example ID,
                     // STYLE gives "STYLE:A"; but STYLE, ID, SQ gives "STYLE:A~~SQ:B".
-                    if (outString != "")
+                    if (key != "")
                     {
-                        outString += "~";
+                        key += "~";
                     }
                     if (!field.Name.Equals("#text") && !field.Name.Equals("ID"))
                     {
-                        outString += field.Name + ":" + field.InnerText;
+                        key += field.Name + ":" + field.InnerText;
                     }
                 }
-                if (m_symbolTable.ContainsKey(outString))
+                if (m_symbolTable.ContainsKey(key))
                 {
-                    int value = (int)m_symbolTable[outString];
+                    int value = (int)m_symbolTable[key];
                     value++;
-                    m_symbolTable[outString] = value;
+                    m_symbolTable[key] = value;
                 }
                 else
                 {
                     // A symbol with no child elements produces the empty key and is still counted.
-                    m_symbolTable.Add(outString, 1);
+                    m_symbolTable.Add(key, 1);
                 }
             }
 

@@ -498,9 +498,9 @@ namespace ELRIBEX
         // literal: "DESK_01" gives DESK, "A'B_2" gives A''B. A name with no underscore makes
         // Substring throw, and the catch below shows the error with the list left empty.
         string SQL = string.Format("SELECT * FROM Symbols WHERE SYMBOLNAME = '{0}' ORDER BY STYLENO", lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''"));
-        clsDataAccess clsDataAccess = new clsDataAccess();
+        clsDataAccess dataAccess = new clsDataAccess();
         int num = 0;
-        foreach (DataRow row in clsDataAccess.GetSymbolData(SQL, string.Format("SYMBOLNAME = '{0}'", lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''")), "STYLENO ASC", this.m_config).Rows)
+        foreach (DataRow row in dataAccess.GetSymbolData(SQL, string.Format("SYMBOLNAME = '{0}'", lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''")), "STYLENO ASC", this.m_config).Rows)
         {
           SymbolDataStruct symbolDataStruct = new SymbolDataStruct();
           symbolDataStruct.VirtualCatalog = row["VIRTUALCATALOG"].ToString().Trim();
