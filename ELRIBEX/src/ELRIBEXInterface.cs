@@ -37,7 +37,7 @@ namespace ELRIBEX
         private bool m_alreadyCheckedForUpdates;
 
         /// <summary>
-        /// The FSL CAD add-in interface constructor. Sets up variables, registry keys,
+        /// The FSL Solidworks Add-in interface constructor. Sets up variables, registry keys,
         /// catalog lists, etc.
         /// </summary>
         public ELRIBEXInterface()
@@ -50,7 +50,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// The FSL CAD add-in interface destructor... Not normally used.
+        /// The FSL Solidworks Add-in interface destructor... Not normally used.
         /// </summary>
         ~ELRIBEXInterface()
         {
@@ -79,7 +79,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to place a symbol in the working drawing.
+        /// Called from the Solidworks interface to place a symbol in the working Solid Model document.
         /// </summary>
         public String Insert()
         {
@@ -135,7 +135,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to do a Summary Out report.
+        /// Called from the Solidworks interface to do a Summary Out report.
         /// </summary>
         public void SummaryOut( String xmlFile )
         {
@@ -158,7 +158,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to do a CAP SIF Out report.
+        /// Called from the Solidworks interface to do a CAP SIF Out report.
         /// </summary>
         public void CapSifOut( String xmlFile )
         {
@@ -181,7 +181,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to do a SIF Out report.
+        /// Called from the Solidworks interface to do a SIF Out report.
         /// </summary>
         public void SifOut( String xmlFile )
         {
@@ -204,7 +204,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to show the application About box.
+        /// Called from the Solidworks interface to show the application About box.
         /// </summary>
         public void About()
         {
@@ -244,7 +244,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to show the edit dialog.
+        /// Called from the Solidworks interface to show the edit dialog.
         /// Currently the ALT+SHIFT+E keys invoke this dialog.
         /// </summary>
         public String Edit( String xmlFile )
@@ -275,7 +275,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to show the help file.
+        /// Called from the Solidworks interface to show the help file.
         /// </summary>
         public void Help()
         {
@@ -297,7 +297,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to show the Technical Support dialog.
+        /// Called from the Solidworks interface to show the Technical Support dialog.
         /// </summary>
         public void TechSupport()
         {
@@ -320,7 +320,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to Empty the working directory.
+        /// Called from the Solidworks interface to Empty the working directory.
         /// Used to clear out and old Symbol Models and related files not needed anymore.
         /// </summary>
         public void ClearWorkingDir()
@@ -340,7 +340,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to get the name of the Zip File associated with
+        /// Called from the Solidworks interface to get the name of the Zip File associated with
         /// a script file.  ZipFileLocator does the heavy lifting for this method.
         /// </summary>
         public String GetSymbolZipLocation( String symbol, String Rep )
@@ -367,7 +367,7 @@ namespace ELRIBEX
         }
 
         /// <summary>
-        /// Called from the CAD add-in to extract the script for a Symbol Model out
+        /// Called from the Solidworks interface to extract the script for a Symbol Model out
         /// of the Zip file.  It gets copied to pathOut as symbolOut.
         /// </summary>
         public int ExtractSymbolFromZipfile( String zipfile, String symbol, String pathOut, String symbolOut )
