@@ -734,14 +734,14 @@ namespace ELRIBEX
 				hkcu_shared = doc.CreateElement("FSL_HKCU_SharedValues");
 				doc.AppendChild(hkcu_shared);
 	
-				XmlNode node1 = doc.CreateElement("FirstRun");
-				hkcu_shared.AppendChild(node1);
+				XmlNode firstRunNode = doc.CreateElement("FirstRun");
+				hkcu_shared.AppendChild(firstRunNode);
 	
-				XmlNode node2 = doc.CreateElement("InstalledCats");
-				hkcu_shared.AppendChild(node2);
+				XmlNode installedCatsNode = doc.CreateElement("InstalledCats");
+				hkcu_shared.AppendChild(installedCatsNode);
 		
-				XmlNode node3 = doc.CreateElement("lastUpdate");
-				hkcu_shared.AppendChild(node3);
+				XmlNode lastUpdateNode = doc.CreateElement("lastUpdate");
+				hkcu_shared.AppendChild(lastUpdateNode);
 			}
 
 			XmlNodeList group = hkcu_shared.ChildNodes;

@@ -213,13 +213,13 @@ namespace ELRIBEX
         IDictionaryEnumerator enumerator = this.m_symbolTable.GetEnumerator();
         while (enumerator.MoveNext())
         {
-          MEDataStruct meDataStruct1 = (MEDataStruct) enumerator.Value;
-          ListViewItem lvItem = new ListViewItem(meDataStruct1.IDs.Count.ToString(), index);
-          lvItem.SubItems.Add(meDataStruct1.Catlg);
-          lvItem.SubItems.Add(meDataStruct1.Style);
-          lvItem.SubItems.Add(meDataStruct1.Desc1);
-          lvItem.SubItems.Add(meDataStruct1.SQ);
-          lvItem.Tag = meDataStruct1;
+          MEDataStruct meDataStruct = (MEDataStruct) enumerator.Value;
+          ListViewItem lvItem = new ListViewItem(meDataStruct.IDs.Count.ToString(), index);
+          lvItem.SubItems.Add(meDataStruct.Catlg);
+          lvItem.SubItems.Add(meDataStruct.Style);
+          lvItem.SubItems.Add(meDataStruct.Desc1);
+          lvItem.SubItems.Add(meDataStruct.SQ);
+          lvItem.Tag = meDataStruct;
           try
           {
             // Controls must be touched on the thread that created them, so each row is added
@@ -406,8 +406,8 @@ namespace ELRIBEX
     private void okBtn_Click(object sender, EventArgs e)
     {
       XmlDocument xmlDocument = new XmlDocument();
-      XmlNode node1 = xmlDocument.CreateNode(XmlNodeType.Element, "FSLSymbols", "");
-      xmlDocument.AppendChild(node1);
+      XmlNode symbolsNode = xmlDocument.CreateNode(XmlNodeType.Element, "FSLSymbols", "");
+      xmlDocument.AppendChild(symbolsNode);
       for (int index = 0; index < this.selectedSymbolsListView.Items.Count; ++index)
       {
         MEDataStruct tag = (MEDataStruct) this.selectedSymbolsListView.Items[index].Tag;
@@ -415,45 +415,45 @@ namespace ELRIBEX
         {
           for (int i = 0; i < tag.IDs.Count; ++i)
           {
-            XmlNode node2 = xmlDocument.CreateNode(XmlNodeType.Element, "SYMBOL", "");
-            node1.AppendChild(node2);
-            XmlAttribute attribute1 = xmlDocument.CreateAttribute("n");
-            attribute1.Value = tag.Symbol;
-            node2.Attributes.Append(attribute1);
-            XmlNode node3 = xmlDocument.CreateNode(XmlNodeType.Element, "ID", "");
-            node3.InnerText = tag.IDs[i];
-            node2.AppendChild(node3);
-            XmlNode node4 = xmlDocument.CreateNode(XmlNodeType.Element, "REFTAG", "");
-            node4.InnerText = tag.RefTag;
-            node2.AppendChild(node4);
-            XmlNode node5 = xmlDocument.CreateNode(XmlNodeType.Element, "STYLE", "");
-            node5.InnerText = tag.Style;
-            node2.AppendChild(node5);
-            XmlNode node6 = xmlDocument.CreateNode(XmlNodeType.Element, "SQ", "");
-            node6.InnerText = tag.SQ;
-            node2.AppendChild(node6);
-            XmlNode node7 = xmlDocument.CreateNode(XmlNodeType.Element, "DESC1", "");
+            XmlNode symbolNode = xmlDocument.CreateNode(XmlNodeType.Element, "SYMBOL", "");
+            symbolsNode.AppendChild(symbolNode);
+            XmlAttribute nameAttribute = xmlDocument.CreateAttribute("n");
+            nameAttribute.Value = tag.Symbol;
+            symbolNode.Attributes.Append(nameAttribute);
+            XmlNode idNode = xmlDocument.CreateNode(XmlNodeType.Element, "ID", "");
+            idNode.InnerText = tag.IDs[i];
+            symbolNode.AppendChild(idNode);
+            XmlNode refTagNode = xmlDocument.CreateNode(XmlNodeType.Element, "REFTAG", "");
+            refTagNode.InnerText = tag.RefTag;
+            symbolNode.AppendChild(refTagNode);
+            XmlNode styleNode = xmlDocument.CreateNode(XmlNodeType.Element, "STYLE", "");
+            styleNode.InnerText = tag.Style;
+            symbolNode.AppendChild(styleNode);
+            XmlNode sqNode = xmlDocument.CreateNode(XmlNodeType.Element, "SQ", "");
+            sqNode.InnerText = tag.SQ;
+            symbolNode.AppendChild(sqNode);
+            XmlNode desc1Node = xmlDocument.CreateNode(XmlNodeType.Element, "DESC1", "");
             // This rewrites the row's own Desc1, so the shown data changes too. "Desk & Return"
             // becomes "Desk AND Return". Repeating it for each ID has no further effect.
             tag.Desc1 = tag.Desc1.Replace("&", "AND");
-            node7.InnerText = tag.Desc1;
-            node2.AppendChild(node7);
-            XmlNode node8 = xmlDocument.CreateNode(XmlNodeType.Element, "DESC2", "");
+            desc1Node.InnerText = tag.Desc1;
+            symbolNode.AppendChild(desc1Node);
+            XmlNode desc2Node = xmlDocument.CreateNode(XmlNodeType.Element, "DESC2", "");
             tag.Desc2 = tag.Desc2.Replace("&", "AND");
-            node8.InnerText = tag.Desc2;
-            node2.AppendChild(node8);
-            XmlNode node9 = xmlDocument.CreateNode(XmlNodeType.Element, "CATLG", "");
-            node9.InnerText = tag.Catlg;
-            node2.AppendChild(node9);
-            XmlNode node10 = xmlDocument.CreateNode(XmlNodeType.Element, "TAG1", "");
-            node10.InnerText = tag.Tag1;
-            node2.AppendChild(node10);
-            XmlNode node11 = xmlDocument.CreateNode(XmlNodeType.Element, "TAG2", "");
-            node11.InnerText = tag.Tag2;
-            node2.AppendChild(node11);
-            XmlNode node12 = xmlDocument.CreateNode(XmlNodeType.Element, "SPECIAL", "");
-            node12.InnerText = tag.Special;
-            node2.AppendChild(node12);
+            desc2Node.InnerText = tag.Desc2;
+            symbolNode.AppendChild(desc2Node);
+            XmlNode catlgNode = xmlDocument.CreateNode(XmlNodeType.Element, "CATLG", "");
+            catlgNode.InnerText = tag.Catlg;
+            symbolNode.AppendChild(catlgNode);
+            XmlNode tag1Node = xmlDocument.CreateNode(XmlNodeType.Element, "TAG1", "");
+            tag1Node.InnerText = tag.Tag1;
+            symbolNode.AppendChild(tag1Node);
+            XmlNode tag2Node = xmlDocument.CreateNode(XmlNodeType.Element, "TAG2", "");
+            tag2Node.InnerText = tag.Tag2;
+            symbolNode.AppendChild(tag2Node);
+            XmlNode specialNode = xmlDocument.CreateNode(XmlNodeType.Element, "SPECIAL", "");
+            specialNode.InnerText = tag.Special;
+            symbolNode.AppendChild(specialNode);
           }
         }
       }
@@ -499,7 +499,7 @@ namespace ELRIBEX
         // Substring throw, and the catch below shows the error with the list left empty.
         string SQL = string.Format("SELECT * FROM Symbols WHERE SYMBOLNAME = '{0}' ORDER BY STYLENO", lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''"));
         clsDataAccess dataAccess = new clsDataAccess();
-        int num = 0;
+        int index = 0;
         foreach (DataRow row in dataAccess.GetSymbolData(SQL, string.Format("SYMBOLNAME = '{0}'", lvItemtag.Symbol.Substring(0, lvItemtag.Symbol.IndexOf('_')).Replace("'", "''")), "STYLENO ASC", this.m_config).Rows)
         {
           SymbolDataStruct symbolDataStruct = new SymbolDataStruct();
@@ -512,13 +512,13 @@ namespace ELRIBEX
           symbolDataStruct.SymbolDescription = row["SYMBOLDESCR"].ToString().Trim();
           symbolDataStruct.CatalogGroup = row["CATALOGGROUP"].ToString().Trim();
           symbolDataStruct.QualifierDescription = row["QUALIFIERDESC"].ToString().Trim();
-          ListViewItem listViewItem = new ListViewItem(symbolDataStruct.Catalog, num);
+          ListViewItem listViewItem = new ListViewItem(symbolDataStruct.Catalog, index);
           listViewItem.Tag = symbolDataStruct;
           listViewItem.SubItems.Add(symbolDataStruct.StyleNumber);
           listViewItem.SubItems.Add(symbolDataStruct.StyleDescription);
           listViewItem.SubItems.Add(symbolDataStruct.StyleQualifier);
           this.possibleSymbolsListView.Items.Add(listViewItem);
-          ++num;
+          ++index;
         }
       }
       catch (Exception ex)
